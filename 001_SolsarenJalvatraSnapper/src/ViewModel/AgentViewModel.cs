@@ -573,7 +573,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
             ReasonCode = _previousReasonCode;
             StopTimer();
 
-            WeakReferenceMessenger.Default.Send(new HeaderNotificationMessage(NotificationType.Error, $"{Resources.RemotePresenceUpdater_Error}: {_agent.SipUri}", ChangeActionType.None));
+            WeakReferenceMessenger.Default.Send(new HeaderNotificationMessage(NotificationType.Error, $"{Resources.Properties.Resources.RemotePresenceUpdater_Error}: {_agent.SipUri}", ChangeActionType.None));
         }
 
         private void SetReasonCodeTimer(DateTime currentTime)

@@ -86,10 +86,10 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
             switch (Model.TimeOfCall.Date)
             {
                 case var d when d.Equals(DateTime.Today):
-                    NameOfTheDay = Resources.CallHistory_Today;
+                    NameOfTheDay = Resources.Properties.Resources.CallHistory_Today;
                     break;
                 case var d when d.Equals(DateTime.Today.AddDays(-1)):
-                    NameOfTheDay = Resources.CallHistory_Yesterday;
+                    NameOfTheDay = Resources.Properties.Resources.CallHistory_Yesterday;
                     break;
                 default:
                     {

@@ -17,7 +17,7 @@ using Solsaren.Jalvatra.Generic;
 using Solsaren.Jalvatra.Snapper.Configuration;
 using Solsaren.Jalvatra.Snapper.FrameworkShared.Configuration;
 using Solsaren.Jalvatra.Snapper.Messages;
-using Solsaren.Jalvatra.Snapper.Resources;
+using Properties = Solsaren.Jalvatra.Snapper.Resources.Properties;
 using Solsaren.Jalvatra.Snapper.Service;
 using UccRole = Solsaren.Jalvatra.Client.GUI.Components.Enum.UccRole;
 using AgentState = Solsaren.Jalvatra.Client.GUI.Components.Enum.AgentState;
