@@ -9,6 +9,7 @@ using Telerik.Windows;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 using Telerik.Windows.Data;
+using GridViewColumn = Telerik.Windows.Controls.GridViewColumn;
 using TextBox = System.Windows.Controls.TextBox;
 
 namespace Solsaren.Jalvatra.Client.GUI.Components.Controls
