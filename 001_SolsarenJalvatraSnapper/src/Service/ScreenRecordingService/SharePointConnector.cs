@@ -310,9 +310,9 @@ public class SharePointConnector
                 // the same uploadId and the offset the server returned.
                 if (first)
                 {
-                    // An empty file is created first; its content arrives through the upload
-                    // session.
-                    using var contentStream = new MemoryStream();
+                    // A file that fits in one chunk is created with its content; a larger one is
+                    // created empty and its content arrives through the upload session.
+                    using var contentStream = last ? new MemoryStream(lastBuffer) : new MemoryStream();
 
                     var fci = new FileCreationInformation
                     {
@@ -324,10 +324,10 @@ public class SharePointConnector
                     uploadFile = list.RootFolder.Files.Add(fci);
                     using var memoryStream = new MemoryStream(buffer);
 
-                    var uploadResult = uploadFile.StartUpload(uploadId, memoryStream);
+                    var uploadResult = last ? null : uploadFile.StartUpload(uploadId, memoryStream);
                     ctx.ExecuteQuery();
 
-                    fileoffset = uploadResult.Value;
+                    fileoffset = uploadResult?.Value ?? bytesRead;
 
                     first = false;
                 }
