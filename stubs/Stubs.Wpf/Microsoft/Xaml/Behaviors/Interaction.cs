@@ -13,17 +13,17 @@ namespace Microsoft.Xaml.Behaviors
     {
         // Registered under another name than "Behaviors", so XAML goes through GetBehaviors and adds to
         // the element's own collection instead of setting a new one.
-        private static readonly DependencyProperty ShadowBehaviorsProperty =
-            DependencyProperty.RegisterAttached("ShadowBehaviors", typeof(BehaviorCollection), typeof(Interaction),
+        private static readonly DependencyProperty BehaviorCollectionProperty =
+            DependencyProperty.RegisterAttached("BehaviorCollection", typeof(BehaviorCollection), typeof(Interaction),
                 new FrameworkPropertyMetadata(null));
 
         public static BehaviorCollection GetBehaviors(DependencyObject obj)
         {
-            var behaviors = (BehaviorCollection)obj.GetValue(ShadowBehaviorsProperty);
+            var behaviors = (BehaviorCollection)obj.GetValue(BehaviorCollectionProperty);
             if (behaviors == null)
             {
                 behaviors = new BehaviorCollection(obj);
-                obj.SetValue(ShadowBehaviorsProperty, behaviors);
+                obj.SetValue(BehaviorCollectionProperty, behaviors);
             }
 
             return behaviors;

@@ -57,6 +57,12 @@ namespace Telerik.Windows.Controls.GridView
             {
                 column.DataControl = null;
                 column.SortingState = SortingState.None;
+            }
+
+            // A Reset (Clear) carries no old items, so the filters are checked against what is left.
+            foreach (var column in _filters.Keys.Where(c => !Columns.Contains(c)).ToList())
+            {
+                _filters[column].Detach();
                 _filters.Remove(column);
             }
 
@@ -98,7 +104,7 @@ namespace Telerik.Windows.Controls.GridView
         {
             var sorted = new Dictionary<GridViewColumn, ListSortDirection>();
 
-            if (Items.CanSort)
+            if (Items.CanSort && (_appliedSorts.Count > 0 || SortDescriptors.Count > 0))
             {
                 using (Items.DeferRefresh())
                 {
@@ -157,6 +163,10 @@ namespace Telerik.Windows.Controls.GridView
             }
 
             var active = _filters.Values.Where(f => f.IsFiltering).ToList();
+            if (active.Count == 0 && !_filterApplied)
+            {
+                return;
+            }
 
             // The rows' own view may filter already; that filter keeps applying under the columns'.
             if (!_filterApplied)
