@@ -136,7 +136,7 @@ namespace Solsaren.Jalvatra.Snapper
                 clientTypeName = ClientType.UCAAS.ToString();
             }
             // If the stored name is not a ClientType member, TryParse leaves the enum's default
-            // value, and the else branches below treat that value as Teams.
+            // value, Skype for Business, which is UCAAS.
             Enum.TryParse(clientTypeName, out _clientType);
 
             var teamsClientId = string.Empty;

@@ -36,6 +36,8 @@ namespace Solsaren.Jalvatra.Snapper.Configuration
             _fileLocation = fileLocation;
             _configuration = ConfigurationConstructor.CreateConfig();
             _configMigrator = new ConfigMigrator(snapperMigration.Migrations, LogInfoAction, LogErrorAction);
+            // A first start loads nothing, so commits on the defaults must save as well.
+            RegisterEvents();
             return _configuration;
         }
 
@@ -140,23 +142,28 @@ namespace Solsaren.Jalvatra.Snapper.Configuration
 
         /// <summary>
         /// Every group in the Ucc module saves on commit, and the module itself also tracks added
-        /// and removed groups; every other module uses the general handler.
+        /// and removed groups; every other module uses the general handler. Removing before adding
+        /// keeps one subscription when the same configuration is registered again.
         /// </summary>
         private void RegisterEvents()
         {
+            _configuration.CommitUpdateEvent -= ModuleOnCommitUpdateEvent;
             _configuration.CommitUpdateEvent += ModuleOnCommitUpdateEvent;
             var uccConfigModule = _configuration.Module("UccModule");
             foreach (var ccGroup in uccConfigModule.ConfigurableItems.OfType<ConfigurableGroup>())
             {
+                ccGroup.CommitUpdateEvent -= UccOnCommitUpdateEvent;
                 ccGroup.CommitUpdateEvent += UccOnCommitUpdateEvent;
             }
 
+            uccConfigModule.CommitUpdateEvent -= UccListOnCommitUpdateEvent;
             uccConfigModule.CommitUpdateEvent += UccListOnCommitUpdateEvent;
 
             foreach (ConfigModule configModule in _configuration.Modules())
             {
                 if (!configModule.Equals(uccConfigModule))
                 {
+                    configModule.CommitUpdateEvent -= ModuleOnCommitUpdateEvent;
                     configModule.CommitUpdateEvent += ModuleOnCommitUpdateEvent;
                 }
             }

@@ -180,7 +180,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
                 checkBoxList.Clear();
                 if (isChecked)
                 {
-                    var range = new List<DialogueValue> { DialogueValue.Unknown, DialogueValue.InCall, DialogueValue.OutCall };
+                    var range = new List<DialogueValue> { DialogueValue.Inbound, DialogueValue.Outbound, DialogueValue.Direct };
                     checkBoxList.AddRange(range);
                 }
                 return;

@@ -10,6 +10,6 @@ public abstract class MigrationBase : Migration
     public event EventHandler Migrated;
     public void OnMigrated()
     {
-        Migrated?.Invoke(this, EventArgs.Empty);
+        Migrated?.Invoke(this, System.EventArgs.Empty);
     }
 }

@@ -64,7 +64,7 @@ public class SnapperMigration
     /// Once this is set it never resets for this instance.
     /// </summary>
     public bool IsMigrated { get; private set; } = false;
-    private void OnMigrated(object sender, EventArgs args)
+    private void OnMigrated(object sender, System.EventArgs args)
     {
         IsMigrated = true;
     }
