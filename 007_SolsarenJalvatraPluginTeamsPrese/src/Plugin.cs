@@ -425,7 +425,7 @@ namespace Solsaren.Jalvatra.Plugin.TeamsPresence
                     break;
                 case TeamsActivity.DoNotDisturb:
                     presence.Presence = Client.Interface.Ucc.Presence.OnLine;
-                    presence.Code = 12500;
+                    presence.Code = 9500;
                     break;
                 case TeamsActivity.Presenting:
                     presence.Presence = Client.Interface.Ucc.Presence.Busy;
@@ -434,11 +434,11 @@ namespace Solsaren.Jalvatra.Plugin.TeamsPresence
                 case TeamsActivity.Offline:
                 case TeamsActivity.PresenceUnknown:
                     presence.Presence = Client.Interface.Ucc.Presence.Offline;
-                    presence.Code = 9500;
+                    presence.Code = 18000;
                     break;
                 case TeamsActivity.PendingOrWorking:
                     presence.Presence = Client.Interface.Ucc.Presence.Offline;
-                    presence.Code = 9500;
+                    presence.Code = 18000;
                     presence.ActivityToken = activity.ToString();
                     break;
                 case TeamsActivity.InACall:

@@ -19,16 +19,16 @@ namespace Solsaren.Jalvatra.Snapper.Converter
                 case 3500:
                     return Status.Available;
                 case 6500:
-                    return Status.Away;
-                case 9500:
                     return Status.Busy;
+                case 9500:
+                    return Status.DND;
                 // 18000 is listed on its own but gives the same result as the default branch.
                 case 18000:
                     return Status.Unknown;
                 case 12500:
                     return Status.BRB;
                 case 15500:
-                    return Status.DND;
+                    return Status.Away;
                 default:
                     return Status.Unknown;
             }

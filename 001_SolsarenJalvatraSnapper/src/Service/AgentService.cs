@@ -15,7 +15,6 @@ using Solsaren.Jalvatra.Snapper.Service;
 using SnapperClientType = Solsaren.Jalvatra.Snapper.FrameworkShared.Configuration.Enum.ClientType;
 using SfbPresence = Solsaren.Jalvatra.Snapper.Enum.SfbPresence;
 using Solsaren.Jalvatra.Snapper.Resources.Properties;
-using Solsaren.Jalvatra.Client.Generic.Enum;
 
 namespace Solsaren.Jalvatra.Snapper.Service
 {
@@ -30,7 +29,7 @@ namespace Solsaren.Jalvatra.Snapper.Service
         private readonly List<Action<AgentEventArgs>> _actionsAdd;
         private readonly List<Action<AgentEventArgs>> _actionsRemoved;
         private readonly IClient _client;
-        private readonly Core.Core _core;
+        private readonly Client.Core.Core _core;
         private readonly IIdentityService _identityService;
 
         private IUccManager? _uccManager;
@@ -40,7 +39,7 @@ namespace Solsaren.Jalvatra.Snapper.Service
         private bool _isUpdateAgentPresence;
         private ConfigurableGroup? _uccConfig;
 
-        public AgentService(IClient client, Core.Core core)
+        public AgentService(IClient client, Client.Core.Core core)
         {
             _log.Debug(".ctor");
 

@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.Messaging;
 using Solsaren.Jalvatra.Client.Adapter.Teams;
 using Solsaren.Jalvatra.Client.Interface;
-using Solsaren.Jalvatra.Client.Interface.Adapter;
 using Solsaren.Jalvatra.Client.Interface.Conversation;
 using Solsaren.Jalvatra.Client.Security;
 using Solsaren.Jalvatra.Configuration;

@@ -146,17 +146,17 @@ namespace Solsaren.Jalvatra.Snapper.Service
             }
 
             AgentStateEventCallback returnAgentStateEvent;
-            if (agentState == AgentState.LoggedOn)
+            if (agentState == AgentState.FormalActive)
             {
                 returnAgentStateEvent = await uccManager.AgentLogonAsync(AgentSipAddress, false);
                 return ProcessAgentStateEventCallback(returnAgentStateEvent, uccManager);
             }
-            else if (agentState == AgentState.LoggedOff)
+            else if (agentState == AgentState.FormalInactive)
             {
                 returnAgentStateEvent = await uccManager.AgentLogoffAsync(AgentSipAddress, false);
                 return ProcessAgentStateEventCallback(returnAgentStateEvent, uccManager);
             }
-            // States other than LoggedOn and LoggedOff are not sent to the server and give null,
+            // States other than FormalActive and FormalInactive are not sent to the server and give null,
             // as does being signed out.
             return null;
         }

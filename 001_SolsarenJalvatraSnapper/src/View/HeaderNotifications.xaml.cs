@@ -1,4 +1,3 @@
-using Solsaren.Jalvatra.Client.GUI.Interface.Control;
 using System.Windows.Controls;
 
 namespace Solsaren.Jalvatra.Snapper.View

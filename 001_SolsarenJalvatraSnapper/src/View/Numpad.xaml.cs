@@ -1,5 +1,4 @@
 using Solsaren.Jalvatra.Client.GUI.Components.Enum;
-using Solsaren.Jalvatra.Client.GUI.Interface.Control;
 using Solsaren.Jalvatra.Snapper.ViewModel;
 using System.Windows.Controls;
 

@@ -26,8 +26,9 @@ using Solsaren.Jalvatra.Snapper.FrameworkShared.Configuration.Enum;
 using Solsaren.Jalvatra.Snapper.Helpers;
 using Solsaren.Jalvatra.Snapper.Model;
 using Solsaren.Jalvatra.Snapper.Service;
-using SOLSAREN.UCC.DashboardService.Common.Model.Message;
 using CommunityToolkit.Mvvm.DependencyInjection;
+using IContactManager = Solsaren.Jalvatra.Client.GUI.Interface.IContactManager;
+using UccRole = Solsaren.Jalvatra.Client.Interface.Ucc.UccRole;
 
 namespace Solsaren.Jalvatra.Snapper.ViewModel
 {

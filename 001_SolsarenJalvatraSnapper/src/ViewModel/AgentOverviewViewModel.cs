@@ -440,8 +440,8 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
                 agentVm.Agent.Skills = agent.Skills;
             }
 
-            var presenceProperty = AgentProperty.Presence;
-            if (_showAgentUccPresence) presenceProperty = AgentProperty.Presence;
+            var presenceProperty = AgentProperty.PresenceState;
+            if (_showAgentUccPresence) presenceProperty = AgentProperty.PresenceState;
 
             if (args.AgentProperties.Contains(presenceProperty) ||
                 args.AgentProperties.Contains(AgentProperty.ActivityToken) ||
@@ -451,14 +451,14 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
                 agentVm.ReasonCode = ReasonCodeConverter.GetReasonCode(agent, _showAgentUccPresence);
             }
 
-            if (args.AgentProperties.Contains(AgentProperty.PresenceChange))
+            if (args.AgentProperties.Contains(AgentProperty.LastPresenceChange))
             {
                 agentVm.LastStateChange = agent.LastPresenceChange;
             }
 
             // If both changes arrive in one event, the reason-code time wins because it is
             // assigned second.
-            if (args.AgentProperties.Contains(AgentProperty.ReasonCodeChange))
+            if (args.AgentProperties.Contains(AgentProperty.LastReasonCodeChange))
             {
                 agentVm.LastStateChange = agent.LastReasonCodeChange;
             }
@@ -497,7 +497,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
             _allAgents = new AgentOptionViewModel(null, "");
             _availableAgents = new AgentOptionViewModel(Status.Available, "");
             _busyAgents = new AgentOptionViewModel(Status.Busy, "");
-            _awayAgents = new AgentOptionViewModel(Status.Away, "");
+            _awayAgents = new AgentOptionViewModel(Status.BeRightBack, "");
             _offlineAgents = new AgentOptionViewModel(Status.Offline, "");
             _busyOnlyStateAgents = new AgentOptionViewModel(Status.Busy, "Status_Busy");
             _inCallAgents = new AgentOptionViewModel(Status.Busy, "State_InCall");

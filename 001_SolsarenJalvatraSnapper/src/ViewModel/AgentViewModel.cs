@@ -26,6 +26,7 @@ using Solsaren.Jalvatra.Snapper.Resources.Properties;
 using Solsaren.Jalvatra.Snapper.ViewModel.Converter;
 using IContact = Solsaren.Jalvatra.Client.GUI.Interface.IContact;
 using IContactManager = Solsaren.Jalvatra.Client.Interface.IContactManager;
+using IModalityChat = Solsaren.Jalvatra.Client.Interface.Conversation.IModalityChat;
 
 namespace Solsaren.Jalvatra.Snapper.ViewModel
 {

@@ -9,6 +9,7 @@ using Solsaren.Jalvatra.Client.Interface.Ucc;
 using Solsaren.Jalvatra.Snapper.Converter;
 using Solsaren.Jalvatra.Snapper.Enum;
 using Solsaren.Jalvatra.Snapper.Helpers;
+using IAgent = Solsaren.Jalvatra.Client.Interface.Ucc.IAgent;
 
 namespace Solsaren.Jalvatra.Snapper.ViewModel
 {
@@ -434,7 +435,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
         {
             // Only presence and call-state changes can alter the derived status, so other agent
             // updates are ignored.
-            if (!e.AgentProperties.Contains(AgentProperty.Presence) && !e.AgentProperties.Contains(AgentProperty.CallState))
+            if (!e.AgentProperties.Contains(AgentProperty.PresenceState) && !e.AgentProperties.Contains(AgentProperty.CallState))
             {
                 return;
             }

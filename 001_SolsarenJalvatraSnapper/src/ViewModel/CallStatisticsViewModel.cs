@@ -38,6 +38,10 @@ using Solsaren.Jalvatra.Snapper.Resources.Properties;
 using Solsaren.Jalvatra.Snapper.Service;
 using Solsaren.Jalvatra.Snapper.Service.SupervisorService;
 using Solsaren.Jalvatra.Snapper.View;
+using IAgent = Solsaren.Jalvatra.Client.Interface.Ucc.IAgent;
+using IContact = Solsaren.Jalvatra.Client.GUI.Interface.IContact;
+using IContactManager = Solsaren.Jalvatra.Client.GUI.Interface.IContactManager;
+using UccRole = Solsaren.Jalvatra.Client.Interface.Ucc.UccRole;
 namespace Solsaren.Jalvatra.Snapper.ViewModel;
 public class CallStatisticsViewModel : ObservableRecipient
 {

@@ -199,7 +199,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
 
             // An empty status asks the service for the total across all statuses.
             TotalAgents = _agentService.GetAgentCount(uccName, string.Empty, _showAgentUccPresence);
-            Available.Value = _agentService.GetAgentCount(uccName, "Online", _showAgentUccPresence);
+            Available.Value = _agentService.GetAgentCount(uccName, "Available", _showAgentUccPresence);
             Busy.Value = _agentService.GetAgentCount(uccName, "Busy", _showAgentUccPresence);
             Away.Value = _agentService.GetAgentCount(uccName, "Away", _showAgentUccPresence);
             Offline.Value = _agentService.GetAgentCount(uccName, "Offline", _showAgentUccPresence);

@@ -12,7 +12,6 @@ using Solsaren.Jalvatra.Generic;
 using Solsaren.Jalvatra.Snapper.Enum;
 using Solsaren.Jalvatra.Snapper.Resources.Properties;
 using Solsaren.Jalvatra.Snapper.Service;
-using SOLSAREN.UCC.DashboardService.Common.Model.Message;
 
 namespace Solsaren.Jalvatra.Snapper.ViewModel
 {

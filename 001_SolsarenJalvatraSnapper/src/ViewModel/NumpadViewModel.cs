@@ -33,6 +33,9 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel;
 using Resources = Solsaren.Jalvatra.Snapper.Resources.Properties.Resources;
 using Configuration = Solsaren.Jalvatra.Configuration;
 using IContact = Solsaren.Jalvatra.Client.GUI.Interface.IContact;
+using IAgent = Solsaren.Jalvatra.Client.Interface.Ucc.IAgent;
+using IContactManager = Solsaren.Jalvatra.Client.GUI.Interface.IContactManager;
+using IEndpoint = Solsaren.Jalvatra.Client.GUI.Interface.IEndpoint;
 
 public class NumpadViewModel : ObservableRecipient
 {

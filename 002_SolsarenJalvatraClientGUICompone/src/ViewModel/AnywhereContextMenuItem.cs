@@ -8,7 +8,7 @@ namespace Solsaren.Jalvatra.Client.GUI.Components.ViewModel
     /// One entry of a context menu, nestable through Items; every setter raises change notification
     /// so a bound menu updates when any field is replaced.
     /// </summary>
-    public class AnywhereContextMenuItem : BaseNotifyPropertyChanged
+    public class AnywhereContextMenuItem : NotifyPropertyChangedBase
     {
         private string _header;
         private ICommand _command;

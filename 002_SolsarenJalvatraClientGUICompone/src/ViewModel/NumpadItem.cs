@@ -6,7 +6,7 @@ namespace Solsaren.Jalvatra.Client.GUI.Components.ViewModel
     /// <summary>
     /// One dial-pad key: the digit plus the letters shown under it.
     /// </summary>
-    public class NumpadItem : BaseNotifyPropertyChanged
+    public class NumpadItem : NotifyPropertyChangedBase
     {
         private char _number;
         private IEnumerable<char> _characters;

@@ -8,7 +8,7 @@ namespace Solsaren.Jalvatra.Client.GUI.Components.ViewModel
     /// Wraps a WaitTimeModel created in the constructor; the null checks in the setters can never
     /// take effect, since the field is readonly and always set.
     /// </summary>
-    public class WaitTime : BaseNotifyPropertyChanged
+    public class WaitTime : NotifyPropertyChangedBase
     {
         readonly WaitTimeModel _model;
 

@@ -41,13 +41,13 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel.Converter
                     break;
                 case Presence.Away:
                     description = ResourceService.GetResource("LyncAway", CultureInfo.CurrentUICulture);
-                    status = Status.Away;
+                    status = Status.BeRightBack;
                     break;
-                case Presence.InCall:
+                case Presence.InACall:
                     description = Resources.Properties.Resources.ResourceManager.GetString("State_InCall");
                     status = Status.Busy;
                     break;
-                case Presence.InMeeting:
+                case Presence.InAMeeting:
                     description = Resources.Properties.Resources.ResourceManager.GetString("State_InMeeting");
                     status = Status.Busy;
                     break;

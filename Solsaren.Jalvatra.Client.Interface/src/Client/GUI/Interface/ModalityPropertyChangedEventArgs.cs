@@ -1,0 +1,17 @@
+using System;
+
+namespace Solsaren.Jalvatra.Client.GUI.Interface
+{
+    public class ModalityPropertyChangedEventArgs : EventArgs
+    {
+        public ModalityPropertyChangedEventArgs(string property, object value)
+        {
+            Property = property;
+            Value = value;
+        }
+
+        public string Property { get; }
+
+        public object Value { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Solsaren.Jalvatra.Client.Generic
+{
+    public enum ConversationState
+    {
+        Empty,
+        Closed
+    }
+}

@@ -1,0 +1,9 @@
+namespace Solsaren.Jalvatra.Client.Interface.Authentication
+{
+    /// <summary>
+    /// The Core's identity manager, registered for the views.
+    /// </summary>
+    public interface IIdentityManager
+    {
+    }
+}

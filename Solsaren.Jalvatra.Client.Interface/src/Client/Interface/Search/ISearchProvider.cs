@@ -1,0 +1,9 @@
+namespace Solsaren.Jalvatra.Client.Interface.Search
+{
+    /// <summary>
+    /// A source the search manager asks for contacts, registered with ISearchManager.Register.
+    /// </summary>
+    public interface ISearchProvider
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace Solsaren.Jalvatra.Client.Interface.Ucc
+{
+    /// <summary>
+    /// The kind of queue a statistics row counts.
+    /// </summary>
+    public enum InteractionType
+    {
+        ChatQueue,
+        EmailQueue
+    }
+}

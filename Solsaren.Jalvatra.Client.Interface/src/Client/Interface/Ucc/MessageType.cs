@@ -1,0 +1,7 @@
+namespace Solsaren.Jalvatra.Client.Interface.Ucc
+{
+    public enum MessageType
+    {
+        Information
+    }
+}

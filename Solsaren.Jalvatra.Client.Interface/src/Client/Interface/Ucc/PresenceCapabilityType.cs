@@ -1,0 +1,9 @@
+namespace Solsaren.Jalvatra.Client.Interface.Ucc
+{
+    public enum PresenceCapabilityType
+    {
+        Audio,
+        Im,
+        Video
+    }
+}

@@ -1,0 +1,9 @@
+namespace Solsaren.Jalvatra.Client.Interface.Ucc
+{
+    public enum StatisticsRowChangeType
+    {
+        Add,
+        Update,
+        Remove
+    }
+}

@@ -1,0 +1,11 @@
+namespace Solsaren.Jalvatra.Client.Interface.Ucc
+{
+    public enum SupervisorCommandState
+    {
+        Unknown,
+        Listen,
+        Whisper,
+        Speak,
+        TakeOver
+    }
+}
