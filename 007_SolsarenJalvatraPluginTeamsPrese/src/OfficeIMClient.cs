@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using Microsoft.Office.Uc;
 using Microsoft.Win32;
 using Solsaren.Jalvatra.Generic;
+using Solsaren.Jalvatra.Client.Interface.Ucc;
 
 namespace Solsaren.Jalvatra.Plugin.TeamsPresence
 {
