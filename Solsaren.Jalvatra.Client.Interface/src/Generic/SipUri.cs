@@ -32,6 +32,14 @@ namespace Solsaren.Jalvatra.Generic
         /// </summary>
         public string PhoneUri => Uri != null && Uri.StartsWith(TelScheme, StringComparison.OrdinalIgnoreCase) ? Uri.Substring(TelScheme.Length) : string.Empty;
 
+        /// <summary>
+        /// The address as given, so a SipUri can be dialled and shown as text.
+        /// </summary>
+        public override string ToString()
+        {
+            return Uri;
+        }
+
         private static string StripScheme(string address)
         {
             if (address == null)
