@@ -3,7 +3,8 @@ using System;
 namespace Solsaren.Jalvatra.Client.Interface
 {
     /// <summary>
-    /// Raised by a contact-centre hub connection whose keep-alive went missing or came back. Name is
+    /// Raised by a contact-centre hub connection whose keep-alive went missing or came back. Name
+    /// is
     /// the hub ("AttendantHub", "DashboardHub"), Url its address.
     /// </summary>
     public class HubConnectionTimedOutEventArgs : EventArgs

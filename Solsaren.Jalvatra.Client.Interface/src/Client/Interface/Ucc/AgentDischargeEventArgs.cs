@@ -3,7 +3,8 @@ using System;
 namespace Solsaren.Jalvatra.Client.Interface.Ucc
 {
     /// <summary>
-    /// The wrap-up time of an agent started or was extended; DurationMs is its length in milliseconds.
+    /// The wrap-up time of an agent started or was extended; DurationMs is its length in
+    /// milliseconds.
     /// </summary>
     public class AgentDischargeEventArgs : EventArgs
     {

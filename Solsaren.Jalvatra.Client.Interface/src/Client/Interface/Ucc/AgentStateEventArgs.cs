@@ -3,7 +3,8 @@ using System;
 namespace Solsaren.Jalvatra.Client.Interface.Ucc
 {
     /// <summary>
-    /// The agent's state on a contact centre: formal (in a formal role) or not, active (started) or not, and its roles.
+    /// The agent's state on a contact centre: formal (in a formal role) or not, active (started) or
+    /// not, and its roles.
     /// </summary>
     public class AgentStateEventArgs : EventArgs
     {

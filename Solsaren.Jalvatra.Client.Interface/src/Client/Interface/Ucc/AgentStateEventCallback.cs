@@ -4,7 +4,8 @@ using System.Collections.Generic;
 namespace Solsaren.Jalvatra.Client.Interface.Ucc
 {
     /// <summary>
-    /// The contact centre's answer to a logon or logoff: the agent's new state, the messages to show, and whether the contact centre asks for a confirmation.
+    /// The contact centre's answer to a logon or logoff: the agent's new state, the messages to
+    /// show, and whether the contact centre asks for a confirmation.
     /// </summary>
     public class AgentStateEventCallback
     {

@@ -3,7 +3,8 @@ using System;
 namespace Solsaren.Jalvatra.Client.Interface.Ucc
 {
     /// <summary>
-    /// An agent's call was connected; DefaultDischargeTime is the wrap-up time in milliseconds that follows it.
+    /// An agent's call was connected; DefaultDischargeTime is the wrap-up time in seconds that
+    /// follows it.
     /// </summary>
     public class DialogueConnectedEventArgs : EventArgs
     {

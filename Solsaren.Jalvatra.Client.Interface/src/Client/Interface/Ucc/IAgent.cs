@@ -33,14 +33,8 @@ namespace Solsaren.Jalvatra.Client.Interface.Ucc
         /// </summary>
         Dictionary<string, int> Skills { get; }
 
-        /// <summary>
-        /// Seconds.
-        /// </summary>
         int AvarageHandlingTime { get; }
 
-        /// <summary>
-        /// Seconds.
-        /// </summary>
         int RemainingWrapUpTime { get; }
 
         int TotalCallsToday { get; }

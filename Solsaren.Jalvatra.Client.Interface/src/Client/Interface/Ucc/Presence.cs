@@ -2,7 +2,8 @@ namespace Solsaren.Jalvatra.Client.Interface.Ucc
 {
     /// <summary>
     /// An agent's presence. The contact centre's agent counts compare these names as text
-    /// ("Available", "Busy", "InACall", "InAMeeting", "DoNotDisturb", "Away", "Offline"). OnLine and
+    /// ("Available", "Busy", "InACall", "InAMeeting", "DoNotDisturb", "Away", "Offline"). OnLine
+    /// and
     /// Break are the Teams plug-in's own states for do not disturb and away.
     /// </summary>
     public enum Presence

@@ -3,7 +3,7 @@ using System;
 namespace Solsaren.Jalvatra.Client.Interface.Ucc
 {
     /// <summary>
-    /// The remaining wrap-up time of an agent, in milliseconds.
+    /// The remaining wrap-up time of an agent, in seconds.
     /// </summary>
     public class WrapUpEventArgs : EventArgs
     {
