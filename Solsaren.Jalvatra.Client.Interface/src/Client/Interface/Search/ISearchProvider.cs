@@ -1,3 +1,6 @@
+using System.Threading;
+using System.Threading.Tasks;
+
 namespace Solsaren.Jalvatra.Client.Interface.Search
 {
     /// <summary>
@@ -5,5 +8,9 @@ namespace Solsaren.Jalvatra.Client.Interface.Search
     /// </summary>
     public interface ISearchProvider
     {
+        /// <summary>
+        /// The contacts matching the query, at most MaxResults of them when it is set.
+        /// </summary>
+        Task<ISearchResult> SearchAsync(SearchProperties searchProperties, CancellationToken cancellationToken);
     }
 }

@@ -1,13 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using Solsaren.Jalvatra.Generic;
 
 namespace Solsaren.Jalvatra.Client.Interface.Ucc
 {
     /// <summary>
     /// One contact centre (UCC) and its hub connections: the attendant service (agents, calls) and
     /// the dashboard service (statistics). It is initialised, connected and started, then the
-    /// agent is registered on it.
+    /// agent is registered on it. Its managers hold this contact centre's agents, calls and
+    /// statistics; the Core gathers them over all contact centres.
     /// </summary>
     public interface IUccManager
     {
@@ -82,5 +85,35 @@ namespace Solsaren.Jalvatra.Client.Interface.Ucc
         Task<AgentStateEventCallback> AgentLogoffAsync(string agentSipUri, bool force);
 
         Task UpdateAgentPresenceAsync(string agentSipUri, AgentPresence agentPresence);
+
+        IAgentManager AgentManager { get; }
+
+        IQueueManager QueueManager { get; }
+
+        ISessionManager SessionManager { get; }
+
+        IStatisticsManager StatisticsManager { get; }
+
+        IReasonCodeManager ReasonCodeManager { get; }
+
+        IWrapUpManager WrapUpManager { get; }
+
+        ISupervisorManager SupervisorManager { get; }
+
+        ICallOnBehalfManager CallOnBehalfManager { get; }
+
+        IDciManager DciManager { get; }
+
+        IEmailStateManager EmailStateManager { get; }
+
+        /// <summary>
+        /// The further contact centres this one announces to the agent.
+        /// </summary>
+        Task<IEnumerable<UccManagerInfo>> DiscoverAsync(string agentSipUri);
+
+        /// <summary>
+        /// Connects the hubs again with a new access token.
+        /// </summary>
+        Task UpdateConnectionAsync(SecurityMessage securityMessage, string agentSipUri);
     }
 }
