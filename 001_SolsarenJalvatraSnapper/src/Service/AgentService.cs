@@ -9,7 +9,6 @@ using Solsaren.Jalvatra.Configuration;
 using Solsaren.Jalvatra.Generic;
 using Solsaren.Jalvatra.Snapper.Configuration;
 using Solsaren.Jalvatra.Snapper.EventArgs;
-using Solsaren.Jalvatra.Snapper.FrameworkShared.Configuration.Extension;
 using Solsaren.Jalvatra.Snapper.Messages;
 using Solsaren.Jalvatra.Snapper.Service;
 using SnapperClientType = Solsaren.Jalvatra.Snapper.FrameworkShared.Configuration.Enum.ClientType;

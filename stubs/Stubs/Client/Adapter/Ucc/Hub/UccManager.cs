@@ -9,7 +9,6 @@ using Solsaren.Jalvatra.Generic;
 
 namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
 {
-#pragma warning disable CS0067
     public class UccManager : IUccManager
     {
         public UccManager(UccManagerInfo uccManagerInfo, CancellationToken token, SecurityMessage securityMessage)
@@ -61,5 +60,4 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
         public Task<IEnumerable<UccManagerInfo>> DiscoverAsync(string agentSipUri) => throw new NotImplementedException();
         public Task UpdateConnectionAsync(SecurityMessage securityMessage, string agentSipUri) => throw new NotImplementedException();
     }
-#pragma warning restore CS0067
 }
