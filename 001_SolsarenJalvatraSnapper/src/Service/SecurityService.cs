@@ -162,7 +162,7 @@ namespace Solsaren.Jalvatra.Snapper.Service
 			await _core.UpdateAdaptersConnectionAsync(SecurityTokenManager.GetCurrent(), _identityService.AgentSipUri);
 		}
 
-		private async void OnAccessTokenExpirationTick(object sender, EventArgs e)
+		private async void OnAccessTokenExpirationTick(object sender, System.EventArgs e)
 		{
 			// The timer is stopped while the renewal runs so a second tick cannot start an
 			// overlapping renewal; it is only restarted at the end.

@@ -1,3 +1,6 @@
+using System.Threading;
+using System.Threading.Tasks;
+
 namespace Solsaren.Jalvatra.Client.Interface.Search
 {
     /// <summary>
@@ -5,5 +8,10 @@ namespace Solsaren.Jalvatra.Client.Interface.Search
     /// </summary>
     public interface ISearchProvider
     {
+        /// <summary>
+        /// The contacts of this source that match the query, at most MaxResults of them when that is
+        /// set; cancelling the source stops the search.
+        /// </summary>
+        Task<ISearchResult> SearchAsync(SearchProperties searchProperties, CancellationTokenSource cancellationTokenSource);
     }
 }
