@@ -6,6 +6,11 @@ namespace Solsaren.Jalvatra.Client.Interface.Ucc
     public enum InteractionType
     {
         ChatQueue,
-        EmailQueue
+        EmailQueue,
+
+        /// <summary>
+        /// A queue of calls.
+        /// </summary>
+        AudioQueue
     }
 }
