@@ -184,7 +184,7 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
 
             if (changed.Count > 0)
             {
-                AgentInformationChanged?.Invoke(this, new AgentPropertyEventArgs(changed));
+                _centre.Send(() => AgentInformationChanged?.Invoke(this, new AgentPropertyEventArgs(changed)));
             }
         }
     }

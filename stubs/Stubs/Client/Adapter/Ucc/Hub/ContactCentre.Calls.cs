@@ -54,7 +54,7 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
                 {
                     SessionType = Inbound
                 };
-                session.SetState(WaitingForAgents);
+                SetState(session, WaitingForAgents);
                 _sessions.Add(session);
                 SyncSessions();
                 Route();
@@ -77,11 +77,10 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
 
                 var agent = Require(session.AgentSipAddress);
                 session.AcceptedSince = Now;
-                agent.Change(() => session.SetState(Connected));
-                foreach (var manager in RegisteredFor(agent.SipAddress))
-                {
-                    manager.WrapUp.OnDialogueConnected(agent.SipAddress, session.AcceptedSince, WrapUpTime.TotalSeconds);
-                }
+                agent.Change(() => SetState(session, Connected));
+                var since = session.AcceptedSince;
+                var dischargeTime = WrapUpTime.TotalSeconds;
+                SendTo(RegisteredFor(agent.SipAddress), m => m.WrapUp.OnDialogueConnected(agent.SipAddress, since, dischargeTime));
             });
         }
 
@@ -114,7 +113,7 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
                 }
                 else
                 {
-                    session.SetState(Disconnected);
+                    SetState(session, Disconnected);
                 }
 
                 _sessions.Remove(session);
@@ -133,10 +132,8 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
                 EnsureQueue(skill);
                 var emailState = new UccEmailState(from, skill, Now);
                 _emailStates.Add(emailState);
-                foreach (var connection in _dashboards.ToList())
-                {
-                    connection.Manager.EmailStates.Sync(_emailStates);
-                }
+                var emailStates = _emailStates.ToList();
+                SendTo(_dashboards, m => m.EmailStates.Sync(emailStates));
 
                 return emailState;
             });
@@ -151,6 +148,7 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
             {
                 var emailState = _emailStates.FirstOrDefault(e => e.Id == id) ?? throw new InvalidOperationException($"No e-mail {id} at {Name}");
                 emailState.SetState(state, agentSipUri ?? emailState.AgentSipUri, Now);
+                Send(emailState.OnStateChanged);
             });
         }
 
@@ -180,12 +178,15 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
                     _dashboards.Add(connection);
                 }
 
-                var manager = connection.Manager;
-                manager.OnDisplayName(DisplayName);
-                manager.Queues.Sync(_queues);
-                manager.Sessions.Sync(_sessions);
-                manager.EmailStates.Sync(_emailStates);
-                manager.Statistics.OnStatistics(new UccStatistics(_calls));
+                var (displayName, queues, sessions, emailStates, statistics) = (DisplayName, _queues.ToList(), _sessions.ToList(), _emailStates.ToList(), new UccStatistics(_calls));
+                SendTo(new[] { connection }, m =>
+                {
+                    m.OnDisplayName(displayName);
+                    m.Queues.Sync(queues);
+                    m.Sessions.Sync(sessions);
+                    m.EmailStates.Sync(emailStates);
+                    m.Statistics.OnStatistics(statistics);
+                });
             });
         }
 
@@ -236,14 +237,11 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
                 agent.Change(() =>
                 {
                     agent.Session = session;
-                    session.SetState(Connecting);
+                    SetState(session, Connecting);
                 });
                 _sessions.Add(session);
                 SyncSessions();
-                foreach (var manager in RegisteredFor(agent.SipAddress))
-                {
-                    manager.OnOutboundIntercepted(session);
-                }
+                SendTo(RegisteredFor(agent.SipAddress), m => m.OnOutboundIntercepted(session));
             });
         }
 
@@ -252,7 +250,8 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
             Locked(() =>
             {
                 var agent = Require(agentSipUri);
-                connection.Manager.WrapUp.OnWrapUp(agent.SipAddress, agent.RemainingWrapUpTime);
+                var remaining = agent.RemainingWrapUpTime;
+                SendTo(new[] { connection }, m => m.WrapUp.OnWrapUp(agent.SipAddress, remaining));
             });
         }
 
@@ -265,10 +264,7 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
                 agent.WrapUpEnds = ends.AddSeconds(seconds);
                 var remaining = agent.WrapUpEnds.Value - Now;
                 agent.WrapUpTimer.Change(remaining, Timeout.InfiniteTimeSpan);
-                foreach (var manager in RegisteredFor(agent.SipAddress))
-                {
-                    manager.WrapUp.OnDischarge(agent.SipAddress, remaining.TotalMilliseconds, true);
-                }
+                SendTo(RegisteredFor(agent.SipAddress), m => m.WrapUp.OnDischarge(agent.SipAddress, remaining.TotalMilliseconds, true));
             });
         }
 
@@ -362,7 +358,8 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
                     _slaSubscribers.Add(connection);
                 }
 
-                connection.Manager.Statistics.OnSlaSettings(_slaSettings);
+                var settings = _slaSettings;
+                SendTo(new[] { connection }, m => m.Statistics.OnSlaSettings(settings));
             });
         }
 
@@ -396,12 +393,10 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
             agent.Change(() =>
             {
                 agent.Session = session;
-                session.SetState(Hunting);
+                SetState(session, Hunting);
             });
-            foreach (var manager in RegisteredFor(agent.SipAddress))
-            {
-                manager.OnHunt(session);
-            }
+            var (callId, correlationId, agentSipUri) = (session.CallId, session.AudioSessionCorrelationId, agent.SipAddress);
+            SendTo(RegisteredFor(agent.SipAddress), m => m.OnHunt(callId, correlationId, agentSipUri));
         }
 
         /// <summary>
@@ -414,7 +409,7 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
             agent.Change(() =>
             {
                 agent.Session = null;
-                session.SetState(state);
+                SetState(session, state);
             });
 
             if (state == WaitingForAgents)
@@ -429,10 +424,8 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
             }
 
             agent.CountHandled(Now - session.AcceptedSince);
-            foreach (var manager in RegisteredFor(agent.SipAddress))
-            {
-                manager.WrapUp.OnDialogueDisconnected(agent.SipAddress, Now);
-            }
+            var since = Now;
+            SendTo(RegisteredFor(agent.SipAddress), m => m.WrapUp.OnDialogueDisconnected(agent.SipAddress, since));
 
             StartWrapUp(agent);
         }
@@ -462,10 +455,7 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
                 }
             }), null, duration, Timeout.InfiniteTimeSpan);
 
-            foreach (var manager in RegisteredFor(agent.SipAddress))
-            {
-                manager.WrapUp.OnDischarge(agent.SipAddress, duration.TotalMilliseconds, false);
-            }
+            SendTo(RegisteredFor(agent.SipAddress), m => m.WrapUp.OnDischarge(agent.SipAddress, duration.TotalMilliseconds, false));
         }
 
         private void EndWrapUp(Agent agent)
@@ -473,29 +463,22 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
             agent.WrapUpTimer?.Dispose();
             agent.WrapUpTimer = null;
             agent.Change(() => agent.WrapUpEnds = null);
-            foreach (var manager in RegisteredFor(agent.SipAddress))
-            {
-                manager.WrapUp.OnDischargeEnded(agent.SipAddress, Now);
-            }
+            var endedAt = Now;
+            SendTo(RegisteredFor(agent.SipAddress), m => m.WrapUp.OnDischargeEnded(agent.SipAddress, endedAt));
 
             Route();
         }
 
         private void NotifyLeg(SupervisorLeg leg)
         {
-            foreach (var manager in RegisteredFor(leg.SupervisorSipUri))
-            {
-                manager.Supervisor.OnReceived(leg);
-            }
+            var state = leg.State;
+            SendTo(RegisteredFor(leg.SupervisorSipUri), m => m.Supervisor.OnReceived(leg, state));
         }
 
         private void EndLeg(SupervisorLeg leg)
         {
             _legs.Remove(leg);
-            foreach (var manager in RegisteredFor(leg.SupervisorSipUri))
-            {
-                manager.Supervisor.OnEnded(leg.CallId);
-            }
+            SendTo(RegisteredFor(leg.SupervisorSipUri), m => m.Supervisor.OnEnded(leg.CallId));
         }
 
         private Session RequireSession(string callId)
@@ -511,27 +494,26 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
             }
 
             _queues.Add(new UccQueue(skill));
-            foreach (var connection in _dashboards.ToList())
-            {
-                connection.Manager.Queues.Sync(_queues);
-            }
+            var queues = _queues.ToList();
+            SendTo(_dashboards, m => m.Queues.Sync(queues));
         }
 
         private void SyncSessions()
         {
-            foreach (var connection in _dashboards.ToList())
-            {
-                connection.Manager.Sessions.Sync(_sessions);
-            }
+            var sessions = _sessions.ToList();
+            SendTo(_dashboards, m => m.Sessions.Sync(sessions));
+        }
+
+        private void SetState(Session session, string state)
+        {
+            var changed = session.SetState(state);
+            Send(() => session.OnStateChanged(changed));
         }
 
         private void SendStatistics(CallRecord call)
         {
             var statistics = new UccStatistics(_calls);
-            foreach (var connection in _dashboards.ToList())
-            {
-                connection.Manager.Statistics.OnStatistics(statistics);
-            }
+            SendTo(_dashboards, m => m.Statistics.OnStatistics(statistics));
 
             var keys = new List<(string, string)> { (call.Skill, null) };
             if ((call.AgentSipUri ?? call.MissedBy) is { } agent)
@@ -566,7 +548,7 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
 
             if (changes.Count > 0)
             {
-                subscription.Connection.Manager.Statistics.OnRows(changes);
+                SendTo(new[] { subscription.Connection }, m => m.Statistics.OnRows(changes));
             }
         }
 

@@ -19,6 +19,8 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
         private static readonly List<ContactCentre> _open = new List<ContactCentre>();
 
         private readonly object _sync = new object();
+        private readonly Queue<Action> _outbox = new Queue<Action>();
+        private int _depth;
         private readonly TimeProvider _clock;
         private readonly List<Agent> _agents = new List<Agent>();
         private readonly List<UccReasonCode> _reasonCodes = new List<UccReasonCode>();
@@ -67,10 +69,7 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
             set => Locked(() =>
             {
                 _displayName = value;
-                foreach (var connection in _connections.ToList())
-                {
-                    connection.Manager.OnDisplayName(value);
-                }
+                SendTo(_connections, m => m.OnDisplayName(value));
             });
         }
 
@@ -92,10 +91,7 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
             set => Locked(() =>
             {
                 _slaSettings = value;
-                foreach (var connection in _slaSubscribers.ToList())
-                {
-                    connection.Manager.Statistics.OnSlaSettings(value);
-                }
+                SendTo(_slaSubscribers, m => m.Statistics.OnSlaSettings(value));
             });
         }
 
@@ -242,10 +238,8 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
             {
                 var reasonCode = new UccReasonCode(name, code, availabilityValue);
                 _reasonCodes.Add(reasonCode);
-                foreach (var connection in _attendants.ToList())
-                {
-                    connection.Manager.ReasonCodes.Sync(_reasonCodes);
-                }
+                var reasonCodes = _reasonCodes.ToList();
+                SendTo(_attendants, m => m.ReasonCodes.Sync(reasonCodes));
 
                 return reasonCode;
             });
@@ -304,8 +298,13 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
                     _attendants.Add(connection);
                 }
 
-                connection.Manager.Agents.Sync(_agents);
-                connection.Manager.OnDisplayName(DisplayName);
+                var agents = _agents.ToList();
+                var displayName = DisplayName;
+                SendTo(new[] { connection }, m =>
+                {
+                    m.Agents.Sync(agents);
+                    m.OnDisplayName(displayName);
+                });
             });
         }
 
@@ -326,7 +325,7 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
             Locked(() =>
             {
                 var agent = Find(agentSipUri) ?? throw new NullReferenceException($"{Name} has no state for {agentSipUri}");
-                connection.Manager.OnAgentState(agent);
+                SendTo(new[] { connection }, m => m.OnAgentState(agent));
             });
         }
 
@@ -438,7 +437,11 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
 
         internal void SendReasonCodes(HubConnection connection)
         {
-            Locked(() => connection.Manager.ReasonCodes.Sync(_reasonCodes));
+            Locked(() =>
+            {
+                var reasonCodes = _reasonCodes.ToList();
+                SendTo(new[] { connection }, m => m.ReasonCodes.Sync(reasonCodes));
+            });
         }
 
         internal List<IAgent> AgentsWith(string sipUri)
@@ -465,10 +468,7 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
                 var line = _lines.FirstOrDefault(l => l.Uri == uri && l.Enabled && (l.Agents.Count == 0 || l.Agents.Contains(agent.SipAddress)))
                     ?? throw new InvalidOperationException($"{agentSipUri} may not call on behalf of {uri}");
                 agent.ActiveEndpoint = line.Uri;
-                foreach (var connection in _attendants.ToList())
-                {
-                    connection.Manager.CallOnBehalf.OnActiveEndpoint(agent.SipAddress, line.Uri);
-                }
+                SendTo(_attendants, m => m.CallOnBehalf.OnActiveEndpoint(agent.SipAddress, line.Uri));
             });
         }
 
@@ -531,10 +531,7 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
             }
 
             agent.Change(() => agent.SetActive(active));
-            foreach (var manager in RegisteredFor(agent.SipAddress))
-            {
-                manager.OnAgentState(agent);
-            }
+            SendTo(RegisteredFor(agent.SipAddress), m => m.OnAgentState(agent));
 
             if (!active && agent.Session is { State: Hunting } session)
             {
@@ -546,10 +543,8 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
 
         private void SyncAgents()
         {
-            foreach (var connection in _attendants.ToList())
-            {
-                connection.Manager.Agents.Sync(_agents);
-            }
+            var agents = _agents.ToList();
+            SendTo(_attendants, m => m.Agents.Sync(agents));
         }
 
         private Agent Find(string sipUri)
@@ -563,26 +558,68 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
         }
 
         /// <summary>
-        /// The managers whose connections speak for the agent.
+        /// The connections that speak for the agent.
         /// </summary>
-        private List<UccManager> RegisteredFor(string agentSipUri)
+        private List<HubConnection> RegisteredFor(string agentSipUri)
         {
-            return _registeredAgents.Where(r => r.Value.Equals(agentSipUri, StringComparison.OrdinalIgnoreCase)).Select(r => r.Key.Manager).ToList();
+            return _registeredAgents.Where(r => r.Value.Equals(agentSipUri, StringComparison.OrdinalIgnoreCase)).Select(r => r.Key).ToList();
+        }
+
+        /// <summary>
+        /// What the hubs send goes out once the contact centre's state is left, so no listener runs inside it.
+        /// </summary>
+        internal void Send(Action notification)
+        {
+            _outbox.Enqueue(notification);
+        }
+
+        private void SendTo(IEnumerable<HubConnection> connections, Action<UccManager> notification)
+        {
+            foreach (var manager in connections.Select(c => c.Manager).ToList())
+            {
+                Send(() => notification(manager));
+            }
         }
 
         private void Locked(Action action)
         {
-            lock (_sync)
+            Locked<object>(() =>
             {
                 action();
-            }
+                return null;
+            });
         }
 
         private T Locked<T>(Func<T> function)
         {
+            T result;
             lock (_sync)
             {
-                return function();
+                _depth++;
+                try
+                {
+                    result = function();
+                }
+                finally
+                {
+                    _depth--;
+                }
+            }
+
+            while (true)
+            {
+                Action notification;
+                lock (_sync)
+                {
+                    if (_depth > 0 || _outbox.Count == 0)
+                    {
+                        return result;
+                    }
+
+                    notification = _outbox.Dequeue();
+                }
+
+                notification();
             }
         }
 

@@ -56,11 +56,16 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
         /// </summary>
         internal string AudioSessionCorrelationId { get; set; }
 
-        internal void SetState(string state)
+        internal SessionStateChanged SetState(string state)
         {
-            var oldState = State;
+            var changed = new SessionStateChanged(State, state);
             State = state;
-            SessionStateChanged?.Invoke(this, new SessionStateChanged(oldState, state));
+            return changed;
+        }
+
+        internal void OnStateChanged(SessionStateChanged changed)
+        {
+            SessionStateChanged?.Invoke(this, changed);
         }
     }
 }

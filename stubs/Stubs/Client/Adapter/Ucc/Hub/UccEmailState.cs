@@ -41,6 +41,10 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
             State = state;
             AgentSipUri = agentSipUri;
             InStateSince = since;
+        }
+
+        internal void OnStateChanged()
+        {
             EmailStatePropertyChanged?.Invoke(this, new EmailStatePropertyEventArgs());
         }
     }

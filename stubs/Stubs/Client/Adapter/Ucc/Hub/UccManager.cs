@@ -306,9 +306,9 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
             AgentStateChanged?.Invoke(this, new AgentStateEventArgs(agent.Formal, agent.Active, agent.Roles));
         }
 
-        internal void OnHunt(Session session)
+        internal void OnHunt(string callId, string audioSessionCorrelationId, string agentSipUri)
         {
-            HuntEvent?.Invoke(this, new CurrentlyHuntingEventArgs(session.CallId, session.AudioSessionCorrelationId, session.AgentSipAddress));
+            HuntEvent?.Invoke(this, new CurrentlyHuntingEventArgs(callId, audioSessionCorrelationId, agentSipUri));
         }
 
         internal void OnOutboundIntercepted(Session session)

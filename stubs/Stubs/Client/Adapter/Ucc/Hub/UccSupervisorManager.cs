@@ -33,9 +33,9 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
             return UccManager.Call(() => _owner.Attendant.Require().SupervisorState(correlationId, conversationId, state));
         }
 
-        internal void OnReceived(SupervisorLeg leg)
+        internal void OnReceived(SupervisorLeg leg, SupervisorCommandState state)
         {
-            UccSupervisorReceived?.Invoke(this, new SupervisorEventArgs(_owner.Name, leg.SupervisorSipUri, leg.CallId, leg.ConversationId, leg.State));
+            UccSupervisorReceived?.Invoke(this, new SupervisorEventArgs(_owner.Name, leg.SupervisorSipUri, leg.CallId, leg.ConversationId, state));
         }
 
         internal void OnEnded(string callId)
