@@ -24,6 +24,7 @@ using Solsaren.Jalvatra.Snapper.EventArgs;
 using Solsaren.Jalvatra.Snapper.FrameworkShared.Configuration;
 using Solsaren.Jalvatra.Snapper.FrameworkShared.Configuration.Enum;
 using Solsaren.Jalvatra.Snapper.Helpers;
+using Solsaren.Jalvatra.Client.GUI.WPF.Helpers;
 using Solsaren.Jalvatra.Snapper.Model;
 using Solsaren.Jalvatra.Snapper.Service;
 using CommunityToolkit.Mvvm.DependencyInjection;

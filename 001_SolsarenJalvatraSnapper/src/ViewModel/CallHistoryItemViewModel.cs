@@ -10,6 +10,7 @@ using Solsaren.Jalvatra.Client.GUI.Interface;
 using Solsaren.Jalvatra.Generic;
 using Solsaren.Jalvatra.Snapper.FrameworkShared.Configuration.Enum;
 using Solsaren.Jalvatra.Snapper.Helpers;
+using Solsaren.Jalvatra.Client.GUI.WPF.Helpers;
 using Solsaren.Jalvatra.Snapper.Model;
 using Solsaren.Jalvatra.Snapper.Service;
 using Solsaren.Jalvatra.Snapper.Resources.Properties;

@@ -9,6 +9,7 @@ using Solsaren.Jalvatra.Client.Interface.Ucc;
 using Solsaren.Jalvatra.Snapper.Converter;
 using Solsaren.Jalvatra.Snapper.Enum;
 using Solsaren.Jalvatra.Snapper.Helpers;
+using Solsaren.Jalvatra.Client.GUI.WPF.Helpers;
 using IAgent = Solsaren.Jalvatra.Client.Interface.Ucc.IAgent;
 
 namespace Solsaren.Jalvatra.Snapper.ViewModel

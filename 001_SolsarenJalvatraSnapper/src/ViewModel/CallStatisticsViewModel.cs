@@ -33,6 +33,7 @@ using Solsaren.Jalvatra.Snapper.Elements;
 using Solsaren.Jalvatra.Snapper.Enum;
 using Solsaren.Jalvatra.Snapper.FrameworkShared.Configuration.Enum;
 using Solsaren.Jalvatra.Snapper.Helpers;
+using Solsaren.Jalvatra.Client.GUI.WPF.Helpers;
 using Solsaren.Jalvatra.Snapper.Messages;
 using Solsaren.Jalvatra.Snapper.Resources.Properties;
 using Solsaren.Jalvatra.Snapper.Service;

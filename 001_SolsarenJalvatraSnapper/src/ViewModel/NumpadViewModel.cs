@@ -27,6 +27,7 @@ using Solsaren.Jalvatra.Snapper.Model;
 using Solsaren.Jalvatra.Snapper.Resources.Properties;
 using Solsaren.Jalvatra.Snapper.Service;
 using Solsaren.Jalvatra.Snapper.Helpers;
+using Solsaren.Jalvatra.Client.GUI.WPF.Helpers;
 
 namespace Solsaren.Jalvatra.Snapper.ViewModel;
 

@@ -1,3 +1,4 @@
+using Solsaren.Jalvatra.Client.GUI.WPF.Helpers;
 using Solsaren.Jalvatra.Generic;
 using Solsaren.Jalvatra.Snapper.Helpers;
 using Xunit;

@@ -2,7 +2,7 @@ using System;
 using System.Text.RegularExpressions;
 using Solsaren.Jalvatra.Generic;
 
-namespace Solsaren.Jalvatra.Snapper.Helpers
+namespace Solsaren.Jalvatra.Client.GUI.WPF.Helpers
 {
     public static class ContactHelper
     {
