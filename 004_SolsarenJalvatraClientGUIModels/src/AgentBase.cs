@@ -32,7 +32,7 @@ namespace Solsaren.Jalvatra.Client.GUI.Models
         /// <summary>
         /// Exposes the wrapped record; InitAsync and UninitAsync cast it back to IAgent.
         /// </summary>
-        public object InnerObject => _adapterAgent;
+        public IAgent InnerObject => _adapterAgent;
 
         public string DisplayName
         {

@@ -1,9 +1,16 @@
+using Solsaren.Jalvatra.Client.Generic;
+using Solsaren.Jalvatra.Generic;
+
 namespace Solsaren.Jalvatra.Client.Interface
 {
     /// <summary>
-    /// One way of reaching a contact, as the client gives it in the contact's Endpoints property.
+    /// One way of reaching a contact, as the client gives it in the contact's Endpoints property:
+    /// its kind and the address to dial (004 EndpointBase copies both).
     /// </summary>
     public interface IEndpoint
     {
+        EndPointType Type { get; }
+
+        SipUri Sip { get; }
     }
 }
