@@ -13,7 +13,6 @@ using Solsaren.Jalvatra.Snapper.Messages;
 using System.Windows;
 using Solsaren.Jalvatra.Configuration;
 using Solsaren.Jalvatra.Snapper.Model;
-using Solsaren.Jalvatra.Snapper.Service.V1;
 
 namespace Solsaren.Jalvatra.Snapper.ViewModel
 {
