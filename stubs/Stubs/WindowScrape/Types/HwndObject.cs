@@ -24,6 +24,11 @@ namespace WindowScrape.Types
         }
 
         /// <summary>
+        /// The window's handle.
+        /// </summary>
+        public IntPtr Hwnd => _hwnd;
+
+        /// <summary>
         /// The desktop shell's window; zero where there is none.
         /// </summary>
         public static IntPtr GetShellWindow()
