@@ -137,7 +137,7 @@ namespace Solsaren.Jalvatra.Snapper
             }
             // If the stored name is not a ClientType member, TryParse leaves the enum's default
             // value, Skype for Business, which is UCAAS.
-            Enum.TryParse(clientTypeName, out _clientType);
+            System.Enum.TryParse(clientTypeName, out _clientType);
 
             var teamsClientId = string.Empty;
             if (_clientType != ClientType.UCAAS)
@@ -180,7 +180,7 @@ namespace Solsaren.Jalvatra.Snapper
                 // enum's default value.
                 snapperLayout = SnapperLayoutType.Toolbar.ToString();
             }
-            Enum.TryParse(snapperLayout, out _snapperLayoutType);
+            System.Enum.TryParse(snapperLayout, out _snapperLayoutType);
             // Layout changes committed later are applied to the main window while the application
             // runs.
             _configurationService.GerneralModule.CommitUpdateEvent += OnCommitUpdateEvent;
@@ -660,7 +660,7 @@ namespace Solsaren.Jalvatra.Snapper
             {
                 // An unparsable value resets the layout to the enum's default value before
                 // visibility is reapplied.
-                Enum.TryParse((snapperLayoutUpdate.ConfigurableItem as ConfigurableValue).Value, out _snapperLayoutType);
+                System.Enum.TryParse((snapperLayoutUpdate.ConfigurableItem as ConfigurableValue).Value, out _snapperLayoutType);
                 ChangeMainWindowVisibility();
             }
             catch (Exception ex)

@@ -35,7 +35,7 @@ namespace Solsaren.Jalvatra.Snapper.Converter
 
                 // The third binding value picks the mode; null means Normal, and a name other than
                 // Normal or Inverted throws and falls back to Visible.
-                var paramString = Enum.Parse(typeof(Parameters), (string)value[2] ?? Parameters.Normal.ToString());
+                var paramString = System.Enum.Parse(typeof(Parameters), (string)value[2] ?? Parameters.Normal.ToString());
                 // The index is zero-based and compared with a strict greater-than, so a limit of 5
                 // keeps indexes 0 to 5, which is six items, in the normal list.
                 if ((Parameters)paramString == Parameters.Inverted)

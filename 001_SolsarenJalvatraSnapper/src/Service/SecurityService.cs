@@ -40,7 +40,7 @@ namespace Solsaren.Jalvatra.Snapper.Service
 			var generalModule = CommunityToolkit.Mvvm.DependencyInjection.Ioc.Default.GetRequiredService<IConfigurationService>().GerneralModule;
 			// A missing ClientType setting defaults to UCMA; an unparseable value leaves the enum
 			// default.
-			Enum.TryParse(generalModule.Value("ClientType")?.Value ?? ClientType.UCMA.ToString(), out _clientType);
+			System.Enum.TryParse(generalModule.Value("ClientType")?.Value ?? ClientType.UCMA.ToString(), out _clientType);
 
 			_identityService = CommunityToolkit.Mvvm.DependencyInjection.Ioc.Default.GetRequiredService<IIdentityService>();
 

@@ -21,7 +21,7 @@ namespace Solsaren.Jalvatra.Snapper.Service
 
 			var generalModule = configurationService.GerneralModule;
 			// A missing setting defaults to SipUri; an unparseable value leaves the enum default.
-			Enum.TryParse(generalModule.Value("TeamsIdentityProperty")?.Value ?? TeamsIdentityProperty.SipUri.ToString(), out _teamsIdentityProperty);
+			System.Enum.TryParse(generalModule.Value("TeamsIdentityProperty")?.Value ?? TeamsIdentityProperty.SipUri.ToString(), out _teamsIdentityProperty);
 		}
 
 		public ISelf Self => _core.Self;

@@ -143,7 +143,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
                 bool.Parse(generalConfigModule.Value("ShowAgentUccPresence").Value);
 
             // An unparsable or missing value leaves the enum default.
-            Enum.TryParse(generalConfigModule.Value("ShowAgentLastPresenceChangeTimer")?.Value, out _showAgentLastPresenceChangeTimer);
+            System.Enum.TryParse(generalConfigModule.Value("ShowAgentLastPresenceChangeTimer")?.Value, out _showAgentLastPresenceChangeTimer);
 
             AgentCollection = new ObservableCollection<AgentViewModel>();
             // This allows the collection to be changed from non-UI threads while bound.
@@ -801,7 +801,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
                 {
                     // An unparsable value becomes the enum default, which is then compared and
                     // applied.
-                    Enum.TryParse((showAgentLastPresenceChangeTimerUpdate.ConfigurableItem as ConfigurableValue).Value.ToString(), out LastPresenceChangeTimerOption updatedValue);
+                    System.Enum.TryParse((showAgentLastPresenceChangeTimerUpdate.ConfigurableItem as ConfigurableValue).Value.ToString(), out LastPresenceChangeTimerOption updatedValue);
                     if (_showAgentLastPresenceChangeTimer != updatedValue)
                     {
                         _showAgentLastPresenceChangeTimer = updatedValue;

@@ -54,8 +54,8 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
             var configurationService = Ioc.Default.GetRequiredService<IConfigurationService>();
             Config = configurationService.ScreenRecordingModule;
 
-            SaveLocationList = Enum.GetValues(typeof(SaveLocation)).Cast<SaveLocation>().ToList();
-            SharePointLocationList = Enum.GetValues(typeof(SharePointLocation)).Cast<SharePointLocation>().ToList();
+            SaveLocationList = System.Enum.GetValues(typeof(SaveLocation)).Cast<SaveLocation>().ToList();
+            SharePointLocationList = System.Enum.GetValues(typeof(SharePointLocation)).Cast<SharePointLocation>().ToList();
             SettingInformation = new Dictionary<string, SettingItemViewModel>
             {
                 { ENABLEINCOMINGRECORDING, new SettingItemViewModel(typeof(bool)) },
