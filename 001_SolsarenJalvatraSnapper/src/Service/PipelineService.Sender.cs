@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using System.Windows;
+using Microsoft.Toolkit.Uwp.Notifications;
 using Solsaren.Jalvatra.Snapper.Enum;
 using Solsaren.Jalvatra.Snapper.Messages;
 
@@ -26,6 +27,13 @@ namespace Solsaren.Jalvatra.Snapper.Service
             var message = new PipelineMessage(PipelineMessageType.Call, args);
             if (!isSecondSender)
             {
+                // A click on one of Snapper's toasts after Snapper closed starts it with the
+                // toast's own argument, which is no link.
+                if (ToastNotificationManagerCompat.WasCurrentProcessToastActivated())
+                {
+                    return;
+                }
+
                 Task.Run(() => Send(message, _STARTING_SNAPPER_TIMEOUT));
                 return;
             }
