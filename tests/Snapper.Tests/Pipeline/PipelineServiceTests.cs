@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
-using CommunityToolkit.Mvvm.DependencyInjection;
 using CommunityToolkit.Mvvm.Messaging;
-using Microsoft.Extensions.DependencyInjection;
 using Snapper.Tests.Configuration;
 using Solsaren.Jalvatra.Client.GUI.Components.Enum;
 using Solsaren.Jalvatra.Client.Interface;
@@ -49,11 +47,9 @@ namespace Snapper.Tests.Pipeline
             Configuration = new ConfigurationService();
             Configuration.Initialize(_folder.File("config.xml"), new SnapperMigration());
 
-            var services = new ServiceCollection();
-            services.AddSingleton<IConfigurationService>(Configuration);
-            services.AddSingleton<IIdentityService>(new SignedInAgent());
-            services.AddSingleton<IDciManager>(Dci);
-            Ioc.Default.ConfigureServices(services.BuildServiceProvider());
+            TestServices.Set<IConfigurationService>(Configuration);
+            TestServices.Set<IIdentityService>(new SignedInAgent());
+            TestServices.Set<IDciManager>(Dci);
 
             new PipelineService().RegisterServer();
         }
