@@ -37,12 +37,6 @@ namespace Snapper.Tests.ScreenRecording
         private const string UserName = "recorder@contoso.test";
         private const string Password = "Rec0rd!ngs";
 
-        /// <summary>
-        /// The connector takes the configuration service from the program's container, which can
-        /// be set up once a process; each test puts its own configuration behind it.
-        /// </summary>
-        private static IConfigurationService _currentConfiguration;
-
         private readonly TempFolder _folder = new();
         private readonly ConfigurationService _configuration = new();
         private readonly List<HeaderNotificationMessage> _notices = new();
@@ -51,20 +45,14 @@ namespace Snapper.Tests.ScreenRecording
         private readonly string _siteUrl = $"http://127.0.0.1/sites/recordings-{Guid.NewGuid():N}";
         private readonly string _siteFolder;
 
-        static SharePointUploadTests()
-        {
-            Ioc.Default.ConfigureServices(new ServiceCollection()
-                .AddTransient<IConfigurationService>(_ => _currentConfiguration)
-                .BuildServiceProvider());
-        }
-
         public SharePointUploadTests()
         {
             _siteFolder = _folder.File("site");
 
             _configuration.Initialize(_folder.File(Path.Combine("Talririx", "Snapper", "config.xml")), new SnapperMigration());
             _configuration.CreateConfigDirectory();
-            _currentConfiguration = _configuration;
+            // The connector takes the configuration service from the program's container.
+            TestServices.Set<IConfigurationService>(_configuration);
 
             // The progress of each chunk shows only in the connector's log.
             var repository = (Hierarchy)LogManager.GetRepository(typeof(Solsaren.Jalvatra.Generic.Logger).Assembly);
