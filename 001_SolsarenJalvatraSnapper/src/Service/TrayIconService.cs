@@ -334,7 +334,7 @@ namespace Solsaren.Jalvatra.Snapper.Service
 			}
 		}
 
-		private async void OnReasonCodeChangedCommand(object sender, EventArgs args)
+		private async void OnReasonCodeChangedCommand(object sender, System.EventArgs args)
 		{
 			var item = (ToolStripDropDownItem)sender;
 			// Looks up the reason code by the clicked item's visible text, ignoring case; an entry
@@ -348,7 +348,7 @@ namespace Solsaren.Jalvatra.Snapper.Service
 			await MainViewModelV8.DashboardViewModel.ReasonCodes.OnReasonCodeChangedCommand(reasonCode);
 		}
 
-		private void OnUccChangedCommand(object sender, EventArgs args)
+		private void OnUccChangedCommand(object sender, System.EventArgs args)
 		{
 			var item = (ToolStripDropDownItem)sender;
 
@@ -369,7 +369,7 @@ namespace Solsaren.Jalvatra.Snapper.Service
 			}
 		}
 
-		private void OnCloseSnapper(object sender, EventArgs args)
+		private void OnCloseSnapper(object sender, System.EventArgs args)
 		{
 			WeakReferenceMessenger.Default.Send(new TrayIconMessage("close"));
 		}
@@ -389,7 +389,7 @@ namespace Solsaren.Jalvatra.Snapper.Service
 			_ignoreMouseClick = false;
 		}
 
-		private void OnNotifyIconMessageClicked(object sender, EventArgs e)
+		private void OnNotifyIconMessageClicked(object sender, System.EventArgs e)
 		{
 			_ignoreMouseClick = true;
 			// Unsubscribes so the balloon only opens the popup once.
@@ -401,7 +401,7 @@ namespace Solsaren.Jalvatra.Snapper.Service
 		/// Refreshes both drop-downs before the menu is used, then enables each one only if it has
 		/// entries. Errors are swallowed so a failed refresh leaves the menu as it was.
 		/// </summary>
-		private async void OnClick(object sender, EventArgs e)
+		private async void OnClick(object sender, System.EventArgs e)
 		{
 			try
 			{

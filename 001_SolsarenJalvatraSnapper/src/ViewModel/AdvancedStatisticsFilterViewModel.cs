@@ -347,7 +347,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
         /// 1. Called by user of the component.
         /// 2. DispatcherTimer operates on the Dispatcher.
         /// </remarks>
-        private void OnTimerTick(object sender, EventArgs e)
+        private void OnTimerTick(object sender, System.EventArgs e)
         {
             // The timer is stopped first, so one burst of changes gives exactly one log entry and
             // one refresh.

@@ -731,7 +731,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
             }
         }
 
-        private void OnReasonCodeTimerTick(object sender, EventArgs eventArgs)
+        private void OnReasonCodeTimerTick(object sender, System.EventArgs eventArgs)
         {
             // The list is copied first so that agents registered or removed while the tick runs do
             // not break the enumeration.

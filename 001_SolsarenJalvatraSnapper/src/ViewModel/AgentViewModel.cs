@@ -566,7 +566,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
         /// </summary>
         /// <param name="sender">The sender object.</param>
         /// <param name="eventArgs">The event args.</param>
-        private void OnRemotePresenceTimerTick(object sender, EventArgs eventArgs)
+        private void OnRemotePresenceTimerTick(object sender, System.EventArgs eventArgs)
         {
             // Restoring the reason code runs before StopTimer, while the flag still reports the
             // timer as started, so the ReasonCode setter does not overwrite _previousReasonCode

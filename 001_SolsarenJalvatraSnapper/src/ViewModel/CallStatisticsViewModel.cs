@@ -1132,7 +1132,7 @@ public class CallStatisticsViewModel : ObservableRecipient
 		}
 	}
 
-	private void OnTimerTick(object? sender, EventArgs eventArgs)
+	private void OnTimerTick(object? sender, System.EventArgs eventArgs)
 	{
 		foreach (Action item in _timerActions.ToList())
 		{

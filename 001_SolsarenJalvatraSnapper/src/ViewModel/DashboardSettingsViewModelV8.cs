@@ -227,7 +227,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
         /// Fires once after the pause. Stopping first keeps it from writing the same score every
         /// half second.
         /// </summary>
-        private void OnAgentSkillScoreTimerTick(object sender, EventArgs args)
+        private void OnAgentSkillScoreTimerTick(object sender, System.EventArgs args)
         {
             _agentSkillScoreTimer.Stop();
             SettingInformation[AGENTSKILLFILTER].Value = AgentSkillScore;

@@ -10,13 +10,11 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
-using Solsaren.Jalvatra.Client.GUI.Core.Annotations;
 using Solsaren.Jalvatra.Client.GUI.Components.Enum;
 using Solsaren.Jalvatra.Snapper.Configuration;
 using Solsaren.Jalvatra.Snapper.Messages;
 using Solsaren.Jalvatra.Snapper.Service;
 using Solsaren.Jalvatra.Configuration;
-using Solsaren.Jalvatra.Snapper.Service.V1;
 using Solsaren.Jalvatra.Snapper.Model;
 
 namespace Solsaren.Jalvatra.Snapper.ViewModel
@@ -169,7 +167,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
 			}
 		}
 
-		private void TimerOnTick(object sender, EventArgs eventArgs)
+		private void TimerOnTick(object sender, System.EventArgs eventArgs)
 		{
 			try
 			{

@@ -314,7 +314,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
                 HeaderNotificationMessage message = new HeaderNotificationMessage(
                    NotificationType.Warning,
                    Resourses.ResourceManager.GetString("ScreenRecorder_Recording", Thread.CurrentThread.CurrentUICulture),
-                   changeActionType: ChangeActionType.None
+                   action: ChangeActionType.None
                 );
 
                 WeakReferenceMessenger.Default.Send(message);
@@ -331,11 +331,11 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
                 HeaderNotificationMessage message = sharePointUploadFileInfo.IsDeprecated ? new HeaderNotificationMessage(
                    NotificationType.Warning,
                    Resourses.ResourceManager.GetString("SharePoint_UploadInterruption", Thread.CurrentThread.CurrentUICulture),
-                   changeActionType: ChangeActionType.None
+                   action: ChangeActionType.None
                 ) : new HeaderNotificationMessage(
                    NotificationType.Warning,
                    Resourses.ResourceManager.GetString("SharePoint_UploadInterruptionProcess", Thread.CurrentThread.CurrentUICulture) + " " + sharePointUploadFileInfo.UploadProcess,
-                   changeActionType: ChangeActionType.None
+                   action: ChangeActionType.None
                 );
 
                 WeakReferenceMessenger.Default.Send(message);
@@ -380,8 +380,8 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
             HeaderNotificationMessage message = new HeaderNotificationMessage(
                NotificationType.Warning,
                confirmMessage,
-               notificationSource: notificationSource,
-               changeActionType: ChangeActionType.None
+               source: notificationSource,
+               action: ChangeActionType.None
             );
 
             WeakReferenceMessenger.Default.Send(message);

@@ -339,7 +339,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
             StartView();
         }
 
-        internal void OnDeactivate(object sender, EventArgs e)
+        internal void OnDeactivate(object sender, System.EventArgs e)
         {
             HideSnapper();
             // The hide happens at once, while _isDeactivated is only set when the timer ticks 200
@@ -485,7 +485,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
                 OpenView();
                 // NumpadCloseCommand is invoked without a null check, so a subscriber must be
                 // attached before the numpad is ever closed.
-                NumpadCloseCommand.Invoke(this, EventArgs.Empty);
+                NumpadCloseCommand.Invoke(this, System.EventArgs.Empty);
             }
         }
 
@@ -510,13 +510,13 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
             MainWindowV8.Top = desktopWorkingArea.Bottom - MainWindowV8.Height;
         }
 
-        private void OnDeactivateTimerTick(object sender, EventArgs e)
+        private void OnDeactivateTimerTick(object sender, System.EventArgs e)
         {
             _deactivateTimer.Stop();
             _isDeactivated = true;
         }
 
-        private void OnHideButtonTimerTick(object sender, EventArgs e)
+        private void OnHideButtonTimerTick(object sender, System.EventArgs e)
         {
             _hideButtonTimer.Stop();
             IsScrolling = false;
@@ -588,7 +588,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
             }
         }
 
-        private void OnEasterEggTimerElapsed(object sender, EventArgs e)
+        private void OnEasterEggTimerElapsed(object sender, System.EventArgs e)
         {
             _eastereggCounter = 0;
         }

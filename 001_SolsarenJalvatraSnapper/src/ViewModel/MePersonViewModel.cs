@@ -75,7 +75,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
         {
             SelectedItem = _pageDictionary[page];
             // Throws if nobody has subscribed to ViewChanged.
-            ViewChanged.Invoke(this, EventArgs.Empty);
+            ViewChanged.Invoke(this, System.EventArgs.Empty);
         }
     }
 }

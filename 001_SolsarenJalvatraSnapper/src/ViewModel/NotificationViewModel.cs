@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.CompilerServices;
-using Solsaren.Jalvatra.Client.GUI.Core.Annotations;
 using Solsaren.Jalvatra.Client.GUI.Components.Enum;
 using Solsaren.Jalvatra.Snapper.Model;
 using CommunityToolkit.Mvvm.ComponentModel;

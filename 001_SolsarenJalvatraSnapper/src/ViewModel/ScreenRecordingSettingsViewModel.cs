@@ -261,7 +261,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
         /// <summary>
         /// Follows monitor hot-plugging and changes of the primary monitor.
         /// </summary>
-        private void OnDisplaySettingsChanged(object sender, EventArgs e)
+        private void OnDisplaySettingsChanged(object sender, System.EventArgs e)
         {
             var selectedScreensSetting = SettingInformation[SCREENSELECTION];
             var selectedScreens = (ObservableCollection<string>)selectedScreensSetting.Value;

@@ -17,12 +17,12 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
         private bool _isUserVisible;
         private bool _isUserEnabled;
 
-        public SettingItemViewModel(Type settingType, bool isRestartNecessary = false)
+        public SettingItemViewModel(Type settingType, bool isRestartNecessary = false, bool isVisible = true)
         {
             PropertyType = settingType;
             IsRestartNecessary = isRestartNecessary;
-            // Every new item starts visible and enabled, both in code and for the user.
-            IsVisible = true;
+            // Every new item starts enabled, and visible unless made hidden, both in code and for the user.
+            IsVisible = isVisible;
             IsEnabled = true;
             IsUserVisible = true;
             IsUserEnabled = true;

@@ -17,7 +17,6 @@ using Solsaren.Jalvatra.Client.Interface.Ucc;
 using Solsaren.Jalvatra.Configuration;
 using Solsaren.Jalvatra.Generic;
 using Solsaren.Jalvatra.Snapper.Configuration;
-using Solsaren.Jalvatra.Snapper.Configuration.Internal;
 using Solsaren.Jalvatra.Snapper.Converter;
 using Solsaren.Jalvatra.Snapper.Enum;
 using Solsaren.Jalvatra.Snapper.FrameworkShared.Configuration.Enum;

@@ -239,7 +239,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
             Wrapup = TimeSpan.FromMilliseconds(args.DurationMs);
 
             // Throws if no handler is subscribed, because Invoke is called without a null check.
-            AgentDischarge.Invoke(this, EventArgs.Empty);
+            AgentDischarge.Invoke(this, System.EventArgs.Empty);
 
             await StartWrapUp();
         }
@@ -328,7 +328,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
                 _timerIsStarted = true;
                 _timer.Start();
                 RaiseCanExecute();
-                Start.Invoke(this, EventArgs.Empty);
+                Start.Invoke(this, System.EventArgs.Empty);
 
                 WeakReferenceMessenger.Default.Send(new ToastNotificationActivationMessage("Wrapup", Wrapup, false));
 
@@ -366,7 +366,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
                 // Reset to zero so the window and toast show no leftover time.
                 Wrapup = new TimeSpan(0);
                 RaiseCanExecute();
-                Stop.Invoke(this, EventArgs.Empty);
+                Stop.Invoke(this, System.EventArgs.Empty);
 
                 WeakReferenceMessenger.Default.Send(
                     new ToastNotificationActivationMessage("DeleteWrapup", null));

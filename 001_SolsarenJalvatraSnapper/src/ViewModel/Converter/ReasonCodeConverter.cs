@@ -115,7 +115,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel.Converter
                 description += " - " + Resources.Properties.Resources.ResourceManager.GetString("DeviceType_Mobile");
             }
 
-            return new ReasonCode(description, status);
+            return new ReasonCode(description, status, 0);
         }
     }
 }
