@@ -1,12 +1,13 @@
 // Stand-in for the address book of the Skype for Business server that the Skype for Business client stand-in
 // (stubs/Stubs/Client/Adapter/SfB) signs in to: the organisation's contacts with their properties and presence, held
-// in memory. A test (or an example) fills it and changes a contact's properties as the contact would; every client
-// sees the change. The client's own user is added when it signs in.
+// in memory. A test (or an example) fills it (with phone numbers too) and changes a contact's properties as the
+// contact would; every client sees the change. The client's own user is added when it signs in.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Solsaren.Jalvatra.Client.Adapter.SfB;
 using Solsaren.Jalvatra.Client.Generic;
+using Solsaren.Jalvatra.Client.Interface;
 using Solsaren.Jalvatra.Client.Interface.Ucc;
 using Solsaren.Jalvatra.Generic;
 
@@ -53,6 +54,18 @@ namespace Stubs.SkypeForBusiness
         {
             var contact = Find(sipAddress) ?? throw new KeyNotFoundException($"{sipAddress} is not in the address book.");
             contact.Publish(new Dictionary<ContactPropertyType, object> { [property] = value });
+        }
+
+        /// <summary>
+        /// The contact gets a phone number ("+31 20 555 0101"), listed after its other endpoints as a "tel:"
+        /// address; its clients are told.
+        /// </summary>
+        public static void AddPhone(string sipAddress, EndPointType type, string number)
+        {
+            var contact = Find(sipAddress) ?? throw new KeyNotFoundException($"{sipAddress} is not in the address book.");
+            var endpoints = contact.GetContactPropertyAsync(ContactPropertyType.Endpoints).Result as IEnumerable<IEndpoint> ?? Enumerable.Empty<IEndpoint>();
+            var phone = new SfbEndpoint(type, new SipUri("tel:" + string.Concat(number.Where(c => c == '+' || char.IsDigit(c)))));
+            contact.Publish(new Dictionary<ContactPropertyType, object> { [ContactPropertyType.Endpoints] = endpoints.Append(phone).ToList() });
         }
 
         public static void Remove(string sipAddress)

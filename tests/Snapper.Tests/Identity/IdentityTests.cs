@@ -12,6 +12,7 @@ using Solsaren.Jalvatra.Snapper.FrameworkShared.Configuration.Enum;
 using Solsaren.Jalvatra.Snapper.Service;
 using Stubs.SkypeForBusiness;
 using Xunit;
+using ProgramCore = Solsaren.Jalvatra.Client.Core.Core;
 
 namespace Snapper.Tests.Identity
 {
@@ -35,7 +36,7 @@ namespace Snapper.Tests.Identity
         public async Task SkypeForBusiness_TheAgentIsTheSignedInUser_WhateverTheTeamsSetting()
         {
             _configuration.GerneralModule.Value("TeamsIdentityProperty").Value = TeamsIdentityProperty.Email.ToString();
-            var core = new SetUpCore();
+            var core = new ProgramCore();
             var identity = new SnapperIdentityService(core, ClientType.UCAAS, _configuration);
 
             // Before App has set up the Core with the client's user, nobody is logged on.
@@ -66,7 +67,7 @@ namespace Snapper.Tests.Identity
         public async Task Teams_TheAgentIsTheAddressTheSettingNames(string teamsIdentityProperty, string agentSipUri)
         {
             SetTeamsIdentityProperty(teamsIdentityProperty);
-            var core = new SetUpCore();
+            var core = new ProgramCore();
             var identity = new SnapperIdentityService(core, ClientType.Teams, _configuration);
 
             await SignInToTeams(core, new TeamsUser("Ada.Lovelace@Contoso.example", "Ada@Mail.Contoso.example", "sip:Ada.L@sip.contoso.example", "Ada Lovelace"));
@@ -83,7 +84,7 @@ namespace Snapper.Tests.Identity
         public async Task Teams_AnAccountWithoutTheNamedAddress_IsNotLoggedOn(string teamsIdentityProperty)
         {
             SetTeamsIdentityProperty(teamsIdentityProperty);
-            var core = new SetUpCore();
+            var core = new ProgramCore();
             var identity = new SnapperIdentityService(core, ClientType.Teams, _configuration);
 
             await SignInToTeams(core, new TeamsUser(
@@ -114,7 +115,7 @@ namespace Snapper.Tests.Identity
         /// App's Teams start: the adapter over a Teams sign-in with the client id, connected, started,
         /// and the Core set up with its user only.
         /// </summary>
-        private static async Task SignInToTeams(SetUpCore core, TeamsUser account)
+        private static async Task SignInToTeams(ProgramCore core, TeamsUser account)
         {
             var provider = new TeamsAuthenticationProvider(false) { Account = account };
             var teamsIdentity = new IdentityModel(Guid.NewGuid(), provider, IdentityType.Teams) { ClientId = Guid.NewGuid().ToString() };
@@ -122,7 +123,7 @@ namespace Snapper.Tests.Identity
             await adapter.InitAsync();
             await adapter.ConnectAsync();
             Assert.True(await adapter.StartAsync());
-            core.Setup(adapter.Self, null, null);
+            core.Setup(adapter.Self);
         }
     }
 }

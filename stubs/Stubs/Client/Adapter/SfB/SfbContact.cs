@@ -1,6 +1,7 @@
 // Stand-in for the Skype for Business client (Solsaren.Jalvatra.Client.Adapter.SfB): a contact as the client gives
 // it, its properties read from the address book entry it stands for (stubs/Stubs/SkypeForBusiness/AddressBook) and
-// ContactInformationChanged raised with the properties that changed.
+// ContactInformationChanged raised with the properties that changed. A contact with a SIP address can be reached at
+// it: that is its first endpoint.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,6 +19,11 @@ namespace Solsaren.Jalvatra.Client.Adapter.SfB
         internal SfbContact(SipUri sipUri, IDictionary<ContactPropertyType, object> properties)
         {
             SipUri = sipUri;
+            if (sipUri.Uri.StartsWith("sip:", StringComparison.OrdinalIgnoreCase))
+            {
+                _properties[ContactPropertyType.Endpoints] = new List<IEndpoint> { new SfbEndpoint(EndPointType.SkypeForBusiness, sipUri) };
+            }
+
             foreach (var property in properties.Where(p => p.Value != null))
             {
                 _properties[property.Key] = property.Value;

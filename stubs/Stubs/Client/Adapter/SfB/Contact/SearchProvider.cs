@@ -1,6 +1,7 @@
 // Stand-in for the Skype for Business client's contact search (Solsaren.Jalvatra.Client.Adapter.SfB.Contact
 // .SearchProvider): it looks through the organisation's address book (stubs/Stubs/SkypeForBusiness/AddressBook) in
-// the fields its settings name, and gives each contact found as the contact manager it was handed gives it.
+// the fields its settings name and in the contacts' phone numbers, and gives each contact found as the contact
+// manager it was handed gives it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,8 +42,10 @@ namespace Solsaren.Jalvatra.Client.Adapter.SfB.Contact
 
         /// <summary>
         /// A contact matches when each word of the query begins a word of one of the searched fields,
-        /// ignoring case: "ada lov" finds "Ada Lovelace". An empty query finds nobody. Contacts come
-        /// in the order of their display names.
+        /// ignoring case: "ada lov" finds "Ada Lovelace"; a query that is a phone number finds the
+        /// contacts one of whose phone numbers holds its digits, leading zeros left out: "020 555 0101"
+        /// finds "tel:+31205550101". An empty query finds nobody. Contacts come in the order of their
+        /// display names.
         /// </summary>
         public async Task<ISearchResult> SearchAsync(SearchProperties searchProperties, CancellationToken token)
         {
@@ -53,8 +56,9 @@ namespace Solsaren.Jalvatra.Client.Adapter.SfB.Contact
                 return new SearchResult(found);
             }
 
+            var number = Number(searchProperties.Query);
             var matches = AddressBook.Contacts()
-                .Where(c => Matches(c, queryWords))
+                .Where(c => Matches(c, queryWords) || (number != null && HasNumber(c, number)))
                 .OrderBy(c => c.DisplayName ?? c.SipUri.FriendlyUri, StringComparer.CurrentCultureIgnoreCase);
 
             foreach (var match in matches)
@@ -75,6 +79,29 @@ namespace Solsaren.Jalvatra.Client.Adapter.SfB.Contact
         {
             var fieldWords = Fields(contact).SelectMany(Words).ToList();
             return queryWords.All(q => fieldWords.Any(f => f.StartsWith(q, StringComparison.CurrentCultureIgnoreCase)));
+        }
+
+        private static bool HasNumber(SfbContact contact, string number)
+        {
+            var endpoints = contact.GetContactPropertyAsync(ContactPropertyType.Endpoints).Result as IEnumerable<IEndpoint> ?? Enumerable.Empty<IEndpoint>();
+            return endpoints.Any(e => e.Sip?.PhoneUri.Contains(number, StringComparison.Ordinal) == true);
+        }
+
+        /// <summary>
+        /// The digits of a query that is a phone number (digits, with an optional leading "+" and
+        /// separators), without leading zeros; null for any other query.
+        /// </summary>
+        private static string Number(string query)
+        {
+            var text = string.Concat(query.Where(c => !char.IsWhiteSpace(c) && c != '-' && c != '(' && c != ')' && c != '/' && c != '.'));
+            text = text.StartsWith('+') ? text.Substring(1) : text;
+            if (text.Length == 0 || !text.All(char.IsDigit))
+            {
+                return null;
+            }
+
+            text = text.TrimStart('0');
+            return text.Length == 0 ? null : text;
         }
 
         private IEnumerable<string> Fields(SfbContact contact)
