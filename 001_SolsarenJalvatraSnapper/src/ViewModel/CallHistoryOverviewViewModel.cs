@@ -226,12 +226,32 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
         }
 
         /// <summary>
-        /// An item's IsOptionMenuOpen set by its options button, other than what the shared menu shows,
-        /// shows the menu for that item or closes it.
+        /// An item selected or deselected by the view is followed at once, before the view asks for the
+        /// selected call's contact history. An item's IsOptionMenuOpen set by its options button, other
+        /// than what the shared menu shows, shows the menu for that item or closes it.
         /// </summary>
         private void OnItemPropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName != nameof(CallHistoryItemViewModel.IsOptionMenuOpen) || sender is not CallHistoryItemViewModel item)
+            if (sender is not CallHistoryItemViewModel item)
+            {
+                return;
+            }
+
+            if (e.PropertyName == nameof(CallHistoryItemViewModel.IsSelected))
+            {
+                if (item.IsSelected)
+                {
+                    Select(item);
+                }
+                else
+                {
+                    Deselect(item);
+                }
+
+                return;
+            }
+
+            if (e.PropertyName != nameof(CallHistoryItemViewModel.IsOptionMenuOpen))
             {
                 return;
             }
@@ -280,14 +300,18 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
             }
         }
 
+        /// <summary>
+        /// One call at a time is selected.
+        /// </summary>
         private void Select(CallHistoryItemViewModel item)
         {
-            if (_selectedItem != null && _selectedItem != item)
+            var previous = _selectedItem;
+            _selectedItem = item;
+            if (previous != null && previous != item)
             {
-                _selectedItem.IsSelected = false;
+                previous.IsSelected = false;
             }
 
-            _selectedItem = item;
             if (!item.IsSelected)
             {
                 item.IsSelected = true;
@@ -329,15 +353,28 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
                 }
 
                 var shown = _callHistoryService.Days(SelectedCallHistoryType).SelectMany(day => day).Select(GetItem).ToList();
-                foreach (var item in _callHistoryItems.Except(shown).Where(i => i.IsInView))
+                foreach (var item in _callHistoryItems.Except(shown).ToList())
                 {
-                    item.IsInView = false;
+                    if (item.IsInView)
+                    {
+                        item.IsInView = false;
+                    }
+
+                    _callHistoryItems.Remove(item);
                 }
 
-                _callHistoryItems.Clear();
-                foreach (var item in shown)
+                // Items shown before stay in the list, so the view keeps their selection.
+                for (var i = 0; i < shown.Count; i++)
                 {
-                    _callHistoryItems.Add(item);
+                    var index = _callHistoryItems.IndexOf(shown[i]);
+                    if (index < 0)
+                    {
+                        _callHistoryItems.Insert(i, shown[i]);
+                    }
+                    else if (index != i)
+                    {
+                        _callHistoryItems.Move(index, i);
+                    }
                 }
             });
         }
