@@ -305,7 +305,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
         {
             _log.Debug();
 
-            SharePointFileUploadInfo sharePointUploadFileInfo = Ioc.Default.GetRequiredService<ScreenRecordingService>().SharePointUploadFileInfo;
+            SharePointFileUploadInfo sharePointUploadFileInfo = Ioc.Default.GetRequiredService<ScreenRecordingService>().SharePointFileUploadInfo;
 
             // Closing is refused while recording; the user gets a warning and the application
             // keeps running.

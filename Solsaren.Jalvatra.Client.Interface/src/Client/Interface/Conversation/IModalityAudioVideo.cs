@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 
 namespace Solsaren.Jalvatra.Client.Interface.Conversation
 {
@@ -11,5 +12,10 @@ namespace Solsaren.Jalvatra.Client.Interface.Conversation
         IAudioChannel AudioChannel { get; }
 
         IVideoChannel VideoChannel { get; }
+
+        /// <summary>
+        /// Answers the call that rings (Notified): it connects. The automatic answer calls it.
+        /// </summary>
+        Task AcceptAsync();
     }
 }

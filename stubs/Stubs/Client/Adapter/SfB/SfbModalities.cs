@@ -39,6 +39,21 @@ namespace Solsaren.Jalvatra.Client.Adapter.SfB
         public IVideoChannel VideoChannel { get; } = new SfbVideoChannel();
 
         /// <summary>
+        /// The user's client answers the ringing call, which connects; a call that does not ring
+        /// cannot be answered.
+        /// </summary>
+        public Task AcceptAsync()
+        {
+            if (_state != ModalityState.Notified)
+            {
+                return Task.FromException(new InvalidOperationException($"No call rings: the call is {_state}."));
+            }
+
+            ChangeState(ModalityState.Connected);
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
         /// The call rings, connects, is answered or hangs up. For a test or an example.
         /// </summary>
         public void ChangeState(ModalityState newState)
