@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Solsaren.Jalvatra.Client.Interface.Ucc;
 using Solsaren.Jalvatra.Snapper.Comparers;
+using Solsaren.Jalvatra.Snapper.ViewModel;
 using Xunit;
 
 namespace Snapper.Tests.Contracts
@@ -72,6 +73,19 @@ namespace Snapper.Tests.Contracts
             Assert.True(emails.Add(new EmailState(Guid.NewGuid(), "a@example.com")));
 
             Assert.Equal(2, emails.Count);
+        }
+
+        [Fact]
+        public void The_call_list_keeps_one_row_per_call_id_ignoring_case()
+        {
+            var calls = new HashSet<CallInfoViewModel>(new CallInfoViewModelComparer());
+
+            calls.Add(new CallInfoViewModel { CallId = "call-1" });
+            Assert.False(calls.Add(new CallInfoViewModel { CallId = "call-1" }));
+            Assert.True(calls.Add(new CallInfoViewModel { CallId = "call-2" }));
+
+            Assert.Equal(2, calls.Count);
+            Assert.True(new CallInfoViewModelComparer().Equals(new CallInfoViewModel { CallId = "CALL-1" }, new CallInfoViewModel { CallId = "call-1" }));
         }
     }
 }
