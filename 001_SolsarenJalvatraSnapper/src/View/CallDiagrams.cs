@@ -1,4 +1,3 @@
-using Solsaren.Jalvatra.Snapper.ViewModel.Calls;
 
 namespace Solsaren.Jalvatra.Snapper.View
 {

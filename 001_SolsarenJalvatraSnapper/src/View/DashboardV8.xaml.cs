@@ -1,4 +1,3 @@
-using Solsaren.Jalvatra.Client.GUI.Components.View;
 
 namespace Solsaren.Jalvatra.Snapper.View;
 

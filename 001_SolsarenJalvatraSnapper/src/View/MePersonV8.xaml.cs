@@ -40,7 +40,7 @@ namespace Solsaren.Jalvatra.Snapper.View {
             _contentControl = (ContentControl) sender;
         }
 
-        private void OnViewChanged(object sender, EventArgs args)
+        private void OnViewChanged(object sender, System.EventArgs args)
         {
             MePersonViewModel mePersonViewModel = (MePersonViewModel)sender;
             // With no selection there is nothing to slide in, so the animation is skipped.

@@ -20,7 +20,7 @@ namespace Solsaren.Jalvatra.Snapper.View {
             MainViewModelV8.NumpadCloseCommand += OnNumpadCloseCommand; 
         }
 
-        private void OnNumpadCloseCommand(object sender, EventArgs args)
+        private void OnNumpadCloseCommand(object sender, System.EventArgs args)
         {
             NumpadControl.IsSubItemsShowing = false;
         }

@@ -39,12 +39,12 @@ public partial class WrapupV8 : UserControl
 
     protected WrapupViewModel WrapupViewModel => Ioc.Default.GetRequiredService<MainViewModelV8>().DashboardViewModel.Wrapup;
 
-    private void OnWrapupStart(object sender, EventArgs e)
+    private void OnWrapupStart(object sender, System.EventArgs e)
     {
         this.UpdateStoryBoard();
     }
 
-    private void OnWrapupStop(object sender, EventArgs e)
+    private void OnWrapupStop(object sender, System.EventArgs e)
     {
         Application.Current.Dispatcher.Invoke(() =>
         {
@@ -52,7 +52,7 @@ public partial class WrapupV8 : UserControl
         });
     }
 
-    private void OnAgentDischarge(object sender, EventArgs e)
+    private void OnAgentDischarge(object sender, System.EventArgs e)
     {
         this.UpdateStoryBoard();
     }
