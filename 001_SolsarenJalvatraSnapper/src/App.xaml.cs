@@ -319,6 +319,11 @@ namespace Solsaren.Jalvatra.Snapper
             // Register view model to listen for security messages.
             WeakReferenceMessenger.Default.Register<SecurityMessage>(this, OnApplicationAccessMessage);
 
+            // The locator (App.xaml) is made on its first look-up; it initializes the settings and
+            // registers the view models' callbacks, so it must exist before any service is resolved,
+            // Initialize runs or the main window binds to it.
+            _ = Resources["Locator"];
+
             try
             {
                 // Initialize
@@ -416,7 +421,7 @@ namespace Solsaren.Jalvatra.Snapper
         /// Runs on every activation. Without access the window is hidden again each time. Otherwise
         /// the current layout decides visibility.
         /// </summary>
-        private void OnActivated(object sender, EventArgs e)
+        private void OnActivated(object sender, System.EventArgs e)
         {
             if (!_userHasApplicationAccess)
             {

@@ -4,14 +4,12 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-using Solsaren.Jalvatra.Client.GUI.Core.Helpers;
 using Solsaren.Jalvatra.Client.GUI.Interface;
 using Solsaren.Jalvatra.Client.Interface.Ucc;
 using Solsaren.Jalvatra.Snapper.Resources;
 using Solsaren.Jalvatra.Snapper.Service;
 using Solsaren.Jalvatra.Snapper.Service.ClientIntegration;
 using Solsaren.Jalvatra.Snapper.Service.SupervisorService;
-using Solsaren.Jalvatra.Snapper.StateMachines;
 using Solsaren.Jalvatra.Snapper.ViewModel;
 
 namespace Solsaren.Jalvatra.Snapper.View

@@ -82,7 +82,7 @@ namespace Solsaren.Jalvatra.Snapper.View
             _clientIntegrationService.IntegrateWithClient();
         }
 
-        private void OnSourceInitialized(object sender, EventArgs args)
+        private void OnSourceInitialized(object sender, System.EventArgs args)
         {
             // Disable full screen mode initially
             _clientIntegrationService.DisableMaximizeWindow(new WindowInteropHelper(this).Handle);

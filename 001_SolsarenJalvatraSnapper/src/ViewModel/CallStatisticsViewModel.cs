@@ -29,7 +29,6 @@ using Solsaren.Jalvatra.Snapper.ActionCenter.Messages;
 using Solsaren.Jalvatra.Snapper.Comparers;
 using Solsaren.Jalvatra.Snapper.Configuration;
 using Solsaren.Jalvatra.Snapper.Converter;
-using Solsaren.Jalvatra.Snapper.Elements;
 using Solsaren.Jalvatra.Snapper.Enum;
 using Solsaren.Jalvatra.Snapper.FrameworkShared.Configuration.Enum;
 using Solsaren.Jalvatra.Snapper.Helpers;
@@ -555,30 +554,30 @@ public class CallStatisticsViewModel : ObservableRecipient
 	private void CreateTab(CallState callState, string? headerResourceKey)
 	{
 		string? text = Resources.Properties.Resources.ResourceManager.GetString(headerResourceKey!, Thread.CurrentThread.CurrentUICulture);
-		CallTabViewModel item = new CallTabViewModel(text, new Incoming(), new IncomingV8(), this, (object callInfoViewModel) => ((CallInfoViewModel)callInfoViewModel).State == callState);
+		CallTabViewModel item = new CallTabViewModel(text, new IncomingV8(), new IncomingV8(), this, (object callInfoViewModel) => ((CallInfoViewModel)callInfoViewModel).State == callState);
 		switch (callState)
 		{
 		case CallState.QualityMonitor:
-			item = new CallTabViewModel(text, new Waiting(), new WaitingV8(), this, (object callInfoViewModel) => ((CallInfoViewModel)callInfoViewModel).State == callState)
+			item = new CallTabViewModel(text, new WaitingV8(), new WaitingV8(), this, (object callInfoViewModel) => ((CallInfoViewModel)callInfoViewModel).State == callState)
 			{
 				IsTakeVisible = true
 			};
 			item.SetTabColors("#E8EEF0", "#C2D1DA");
 			break;
 		case CallState.WaitingForAgents:
-			item = new CallTabViewModel(text, new Waiting(), new WaitingV8(), this, (object callInfoViewModel) => ((CallInfoViewModel)callInfoViewModel).State == callState)
+			item = new CallTabViewModel(text, new WaitingV8(), new WaitingV8(), this, (object callInfoViewModel) => ((CallInfoViewModel)callInfoViewModel).State == callState)
 			{
 				IsTakeVisible = true
 			};
 			item.SetTabColors("#F7E7BF", "#F5B818");
 			break;
 		case CallState.Connected:
-			item = new CallTabViewModel(text, new Connected(), new ConnectedV8(), this, (object callInfoViewModel) => ((CallInfoViewModel)callInfoViewModel).State == callState);
+			item = new CallTabViewModel(text, new ConnectedV8(), new ConnectedV8(), this, (object callInfoViewModel) => ((CallInfoViewModel)callInfoViewModel).State == callState);
 			item.SetTabColors("#B9EDDD", "#00D090");
 			break;
 		case CallState.Incomming:
 		default:
-			item = new CallTabViewModel(text, new Incoming(), new IncomingV8(), this, (object callInfoViewModel) => ((CallInfoViewModel)callInfoViewModel).State == callState);
+			item = new CallTabViewModel(text, new IncomingV8(), new IncomingV8(), this, (object callInfoViewModel) => ((CallInfoViewModel)callInfoViewModel).State == callState);
 			item.SetTabColors("#B9CFEC", "#0058CC");
 			break;
 		}

@@ -1,5 +1,6 @@
 // Stand-in for Microsoft.Xaml.Behaviors.Wpf (Microsoft.Xaml.Behaviors.Interaction, BehaviorCollection), which no package
-// source here serves: the attached Interaction.Behaviors collection that XAML uses to attach a behavior to an element.
+// source here serves: the attached Interaction.Behaviors and Interaction.Triggers collections that XAML uses to attach a
+// behavior or an event trigger to an element.
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Windows;
@@ -27,6 +28,25 @@ namespace Microsoft.Xaml.Behaviors
             }
 
             return behaviors;
+        }
+
+        private static readonly DependencyProperty TriggerCollectionProperty =
+            DependencyProperty.RegisterAttached("TriggerCollection", typeof(TriggerCollection), typeof(Interaction),
+                new FrameworkPropertyMetadata(null));
+
+        /// <summary>
+        /// The event triggers of an element: <c>&lt;i:Interaction.Triggers&gt;&lt;i:EventTrigger …/&gt;&lt;/i:Interaction.Triggers&gt;</c>.
+        /// </summary>
+        public static TriggerCollection GetTriggers(DependencyObject obj)
+        {
+            var triggers = (TriggerCollection)obj.GetValue(TriggerCollectionProperty);
+            if (triggers == null)
+            {
+                triggers = new TriggerCollection(obj);
+                obj.SetValue(TriggerCollectionProperty, triggers);
+            }
+
+            return triggers;
         }
     }
 
