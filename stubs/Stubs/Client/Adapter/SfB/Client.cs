@@ -41,11 +41,14 @@ namespace Solsaren.Jalvatra.Client.Adapter.SfB
         /// <summary>
         /// Attaches to the client, signed in with the Windows account of this machine.
         /// </summary>
-        public Task InitAsync()
+        public async Task InitAsync()
         {
+            // Attaching to the running client completes later, as the real client's does, so the
+            // caller (the program's start) goes on first.
+            await Task.Yield();
             if (_self != null)
             {
-                return Task.CompletedTask;
+                return;
             }
 
             var provider = _identity.AuthenticationProvider as SfbAuthenticationProvider ??
@@ -55,7 +58,6 @@ namespace Solsaren.Jalvatra.Client.Adapter.SfB
             _self = new SfbSelf(me);
             _conversationManager.Me = me;
             SetState(State.Started);
-            return Task.CompletedTask;
         }
 
         /// <summary>

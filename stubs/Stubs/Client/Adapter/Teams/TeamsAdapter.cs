@@ -45,9 +45,11 @@ namespace Solsaren.Jalvatra.Client.Adapter.Teams
         /// </summary>
         public IConversationManager ConversationManager => null;
 
-        public Task InitAsync()
+        public async Task InitAsync()
         {
-            return Task.CompletedTask;
+            // Completes later, as the real client's does, so the caller (the program's start) goes
+            // on first.
+            await Task.Yield();
         }
 
         /// <summary>
