@@ -248,7 +248,7 @@ namespace Solsaren.Jalvatra.Snapper
             }
 
             // Module
-            serviceCollection.AddScoped<IPlugin>(x => new PluginManager(_core, config));
+            serviceCollection.AddScoped<IPlugin>(x => new PluginManager(_core, _configurationService.Configuration));
 
             LogApplicationVersionInformation();
             new LogCleanup();

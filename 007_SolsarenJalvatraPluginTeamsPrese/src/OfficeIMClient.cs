@@ -304,9 +304,8 @@ namespace Solsaren.Jalvatra.Plugin.TeamsPresence
                     activityToken = (string)responseContactInformation[ContactInformationType.SelfActivity];
                 }
 
-                // The activity token is read but not copied into the new IMPresence, which always
-                // keeps an empty token.
                 _imPresence = ConvertToIMPresence(availability);
+                _imPresence.ActivityToken = activityToken;
 
                 if (raisePresenceChange)
                 {

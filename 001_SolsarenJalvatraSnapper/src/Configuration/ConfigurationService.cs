@@ -28,6 +28,11 @@ namespace Solsaren.Jalvatra.Snapper.Configuration
         public ConfigModule ScreenRecordingModule => _configuration.Module("ScreenRecording");
         public ConfigModule PreferedModule => _configuration.Module("Prefered");
         /// <summary>
+        /// The configuration in use: the one Initialize returns until LoadConfiguration replaces it
+        /// with the one read from file.
+        /// </summary>
+        public Solsaren.Jalvatra.Configuration.Configuration Configuration => _configuration;
+        /// <summary>
         /// Must run before any other member, since the others check that a file location is set.
         /// </summary>
         public Solsaren.Jalvatra.Configuration.Configuration Initialize(string fileLocation, SnapperMigration snapperMigration)

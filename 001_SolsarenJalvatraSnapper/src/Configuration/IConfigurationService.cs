@@ -12,6 +12,7 @@ namespace Solsaren.Jalvatra.Snapper.Configuration
         ConfigModule UccConfigModule { get; }
         ConfigModule ScreenRecordingModule { get; }
         ConfigModule PreferedModule { get; }
+        Solsaren.Jalvatra.Configuration.Configuration Configuration { get; }
 
         Solsaren.Jalvatra.Configuration.Configuration Initialize(string fileLocation, SnapperMigration snapperMigration);
         bool ConfigDirectoryExists();

@@ -6,13 +6,13 @@ namespace Solsaren.Jalvatra.Plugin.TeamsPresence.View
     public partial class TeamsPresenceSettings : UserControl
     {
         /// <summary>
-        /// The model is only stored, and DataContext is not set here, so the XAML bindings depend
-        /// on a data context assigned elsewhere.
+        /// The model is the data context the XAML bindings read.
         /// </summary>
         public TeamsPresenceSettings(TeamsPresenceSettingsViewModel model)
         {
             InitializeComponent();
             Model = model;
+            DataContext = model;
         }
 
         public TeamsPresenceSettingsViewModel Model { get; }

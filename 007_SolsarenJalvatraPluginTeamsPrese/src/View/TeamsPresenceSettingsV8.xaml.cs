@@ -13,6 +13,7 @@ namespace Solsaren.Jalvatra.Plugin.TeamsPresence.View
         {
             InitializeComponent();
             Model = model;
+            DataContext = model;
         }
         public TeamsPresenceSettingsViewModel Model { get; }
     }
