@@ -39,7 +39,8 @@ namespace Snapper.Tests.Plugins
 
     /// <summary>
     /// J33 from the plug-in host on: Plugin.Init with the selected contact centre started runs the
-    /// presence loop every PresenceInterval seconds. On this machine no Teams desktop client is
+    /// presence loop every PresenceInterval seconds. The tests return a Task: after a void test xunit
+    /// waits for the async void handlers started while it ran, and the loop one of them runs never ends. On this machine no Teams desktop client is
     /// registered (the registry is Windows-only), as on a PC without one.
     /// </summary>
     [Collection(TeamsPresenceCollection.Name)]
@@ -103,7 +104,7 @@ namespace Snapper.Tests.Plugins
         private Agent Agent => _centre.FindAgent(AgentSipUri);
 
         [Fact]
-        public void In_Auto_the_Teams_presence_from_Graph_reaches_the_selected_contact_centre_when_it_changes_and_the_program_every_interval()
+        public async Task In_Auto_the_Teams_presence_from_Graph_reaches_the_selected_contact_centre_when_it_changes_and_the_program_every_interval()
         {
             var configModule = Start(RetrievalType.Auto);
 
@@ -134,11 +135,11 @@ namespace Snapper.Tests.Plugins
         }
 
         [Fact]
-        public void In_Sdk_without_a_Teams_client_nothing_is_read_from_Graph_nor_pushed()
+        public async Task In_Sdk_without_a_Teams_client_nothing_is_read_from_Graph_nor_pushed()
         {
             Start(RetrievalType.Sdk);
 
-            Thread.Sleep(TimeSpan.FromSeconds(1.5));
+            await Task.Delay(TimeSpan.FromSeconds(1.5));
 
             Assert.Equal(0, _messages.Count);
             Assert.Equal(Presence.Offline, Agent.CsPresenceState);
