@@ -28,7 +28,9 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
         {
             MePersonPresence = new MePersonPresenceViewModel();
 
-            ChangeViewCommand = new RelayCommand<SnapperV8MePersonPageView>(ChangeToView);
+            // The pages exist only once the me-person panel has loaded, which the classic window never
+            // does, so the command waits for them.
+            ChangeViewCommand = new RelayCommand<SnapperV8MePersonPageView>(ChangeToView, _ => _pageDictionary != null);
         }
 
         public UserControl SelectedItem
@@ -66,8 +68,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
                 { SnapperV8MePersonPageView.Settings, new SettingsOverviewV8() }
             };
 
-            // Must run before ChangeViewCommand, which indexes the dictionary and throws while it
-            // is null.
+            // ChangeViewCommand can execute only after this has run.
             SelectedItem = _pageDictionary[SnapperV8MePersonPageView.MePerson];
         }
 
