@@ -21,8 +21,10 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
         {
             PropertyType = settingType;
             IsRestartNecessary = isRestartNecessary;
-            // Every new item starts enabled, and visible unless made hidden, both in code and for the user.
-            IsVisible = isVisible;
+            // Every new item starts visible and enabled, both in code and for the user. isVisible,
+            // which the contact-centre settings pass as false for each of their fields, hides none:
+            // their page shows them, and hides by name the ones a client does not use.
+            IsVisible = true;
             IsEnabled = true;
             IsUserVisible = true;
             IsUserEnabled = true;

@@ -387,11 +387,11 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
 
         internal void SetUccAlreadyExistsException()
         {
-            // Stored under "UccName", not under the NAME key, so ValidateUccName clears it only
-            // when Validate clears all errors.
-            this.AddValidationErrors("UccName", "An UCC with the same name already exists");
+            // Stored under the NAME key, so a change of the name clears it.
+            this.AddValidationErrors(UccSettingsItemViewModel.NAME, "An UCC with the same name already exists");
             _ = this.SettingInformation[UccSettingsItemViewModel.NAME];
             OnPropertyChanged(nameof(SettingItemViewModel.Value));
+            OnPropertyChanged("Item[]");
         }
 
         private void RetreiveDataFromConfig(ConfigurableGroup config)
@@ -677,6 +677,8 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
             OnPropertyChanged(nameof(SettingItemViewModel.Value));
             OnPropertyChanged(nameof(SettingItemViewModel.Value));
             OnPropertyChanged(nameof(SettingItemViewModel.Value));
+            // The view's error texts read the indexer.
+            OnPropertyChanged("Item[]");
         }
 
         private bool ValidateUccName()
@@ -692,7 +694,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
                 return true;
             }
 
-            this.AddValidationErrors("UccName", "An empty UCC name is not allowed.");
+            this.AddValidationErrors(UccSettingsItemViewModel.NAME, "An empty UCC name is not allowed.");
             return false;
         }
 

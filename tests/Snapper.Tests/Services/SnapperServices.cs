@@ -107,12 +107,12 @@ namespace Snapper.Tests.Services
         }
 
         /// <summary>
-        /// A contact centre at an address of its own, with the signed-in user as a formal agent of
-        /// the skill "Sales".
+        /// A contact centre at an address of its own on the host, with the signed-in user as a formal
+        /// agent of the skill "Sales".
         /// </summary>
-        public ContactCentre Open(string name = "Centre")
+        public ContactCentre Open(string name = "Centre", string host = "127.0.0.1")
         {
-            var centre = ContactCentre.Open("http://127.0.0.1/" + Guid.NewGuid().ToString("N"), name);
+            var centre = ContactCentre.Open("http://" + host + "/" + Guid.NewGuid().ToString("N"), name);
             _centres.Add(centre);
             centre.AddAgent(Me, "Me", UccRole.Formal | UccRole.CallCenterAgent, new Dictionary<string, int> { ["Sales"] = 5 });
             return centre;

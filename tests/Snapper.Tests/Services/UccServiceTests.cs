@@ -8,8 +8,10 @@ using Solsaren.Jalvatra.Client.Adapter.Ucc.Hub;
 using Solsaren.Jalvatra.Client.GUI.Components.Enum;
 using Solsaren.Jalvatra.Client.Interface;
 using Solsaren.Jalvatra.Client.Interface.Ucc;
+using Solsaren.Jalvatra.Configuration;
 using Solsaren.Jalvatra.Snapper.Messages;
 using Solsaren.Jalvatra.Snapper.Model;
+using Solsaren.Jalvatra.Snapper.ViewModel;
 using StringResources = Solsaren.Jalvatra.Snapper.Resources.Properties.Resources;
 using Xunit;
 
@@ -77,6 +79,31 @@ namespace Snapper.Tests.Services
             var notice = Assert.Single(notices.Messages);
             Assert.Equal(NotificationType.Error, notice.Type);
             Assert.Equal(StringResources.Service_RegisterUCCFailed + " Nowhere", notice.Text);
+        }
+
+        [Fact]
+        public async Task J12_A_new_contact_centre_saved_with_auto_discovery_on_finds_the_one_it_announces()
+        {
+            using var snapper = await SnapperServices.StartAsync();
+            var main = snapper.Open("Main", "main.contoso.com");
+            main.Announce(snapper.Open("Branch"));
+            using var tokens = new CancellationTokenSource();
+
+            // The settings page: the new entry named, given its host and auto-discovery, saved; then its manager built.
+            var ucc = new UccSettingsItemViewModel(new ConfigurableGroup(Guid.NewGuid().ToString(), null), snapper.UccService);
+            ucc.SettingInformation["Name"].Value = "Main";
+            ucc.UccHost = main.HubAddress.Substring("http://".Length);
+            ucc.SettingInformation["IsAutodiscover"].Value = true;
+            Assert.True(ucc.Save());
+            ucc.InitializeTask(snapper.UccService.CreateUccManager(SnapperServices.Info("Main", main.HubAddress), tokens.Token), tokens.Token);
+
+            // Discovery waits up to five seconds for the attendant hub to take registrations.
+            for (var i = 0; i < 60 && snapper.UccService.FindUccManager("Branch") == null; i++)
+            {
+                await Task.Delay(100);
+            }
+
+            Assert.NotNull(snapper.UccService.FindUccManager("Branch"));
         }
 
         [Fact]

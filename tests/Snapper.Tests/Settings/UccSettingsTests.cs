@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Solsaren.Jalvatra.Configuration;
@@ -77,7 +78,7 @@ namespace Snapper.Tests.Settings
             unnamed.UccHost = "ucc.contoso.com";
 
             Assert.False(unnamed.Save());
-            Assert.Equal("An empty UCC name is not allowed.", unnamed["UccName"]);
+            Assert.Equal("An empty UCC name is not allowed.", unnamed["Name"]);
             Assert.Null(unnamed["UccHost"]);
 
             var badHost = NewUcc();
@@ -86,10 +87,30 @@ namespace Snapper.Tests.Settings
 
             Assert.False(badHost.Save());
             Assert.Equal("UCC Host is not a valid FQDN or PQDN for example: comp.contoso.com(/AD)", badHost["UccHost"]);
-            Assert.Null(badHost["UccName"]);
+            Assert.Null(badHost["Name"]);
 
             Assert.Empty(unnamed.Config.ConfigurableItems);
             Assert.Empty(badHost.Config.ConfigurableItems);
+        }
+
+        [Fact]
+        public void A_new_ucc_named_as_one_that_exists_shows_that_error_under_its_name_until_renamed()
+        {
+            // "Add UCC" makes it without a name; named, the page finds one of that name already.
+            var ucc = NewUcc();
+            ucc.SettingInformation["Name"].Value = "Zurich";
+            var changed = new List<string>();
+            ucc.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+
+            ucc.SetUccAlreadyExistsException();
+
+            Assert.Equal("An UCC with the same name already exists", ucc["Name"]);
+            Assert.Contains("Item[]", changed);
+
+            ucc.SettingInformation["Name"].Value = "Zurich 2";
+            ucc.UccHost = "ucc.contoso.com";
+            Assert.Null(ucc["Name"]);
+            Assert.True(ucc.Save());
         }
 
         [Fact]

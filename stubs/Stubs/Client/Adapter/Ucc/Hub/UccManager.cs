@@ -129,6 +129,11 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
         internal bool IsStarted { get; private set; }
 
         /// <summary>
+        /// How long the hubs take to start after StartAsync begins; until then they stay connected (CanRegister).
+        /// </summary>
+        internal static readonly TimeSpan StartDelay = TimeSpan.FromMilliseconds(200);
+
+        /// <summary>
         /// The agent registered over this manager's attendant hub.
         /// </summary>
         internal string AgentSipUri { get; private set; }
@@ -163,11 +168,13 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
         }
 
         /// <summary>
-        /// The hubs run until the token is cancelled; a lost hub comes back while they run.
+        /// The hubs run until the token is cancelled; a lost hub comes back while they run. As a real hub does,
+        /// they start a while after they are asked to (StartDelay), and run when this returns.
         /// </summary>
-        public Task StartAsync(CancellationToken cancellationToken)
+        public async Task StartAsync(CancellationToken cancellationToken)
         {
-            return Call(() =>
+            await Task.Delay(StartDelay);
+            await Call(() =>
             {
                 if (_token.IsCancellationRequested || cancellationToken.IsCancellationRequested)
                 {
@@ -181,9 +188,13 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
             });
         }
 
-        public Task RegisterConnection()
+        /// <summary>
+        /// Answered after its caller has gone on, as a real hub answers a while later.
+        /// </summary>
+        public async Task RegisterConnection()
         {
-            return Call(() => Attendant.Require().RegisterConnection(Attendant));
+            await Task.Yield();
+            await Call(() => Attendant.Require().RegisterConnection(Attendant));
         }
 
         public Task RegisterAgent(string agentSipUri)
