@@ -108,6 +108,8 @@ namespace Solsaren.Jalvatra.Snapper.Service
                 _identityService.Self.Me.ContactInformationChanged += OnContactInformationChanged;
             }
 
+            // The contact centre just chosen gets the current presence, whatever went to another.
+            _previousPresence = SfbPresence.Offline;
             await UpdateAgentPresenceAsync();
         }
 

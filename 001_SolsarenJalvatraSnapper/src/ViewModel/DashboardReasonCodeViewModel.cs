@@ -33,7 +33,8 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
 
         /// <summary>
         /// The plain presences and the reset are no reason codes of a contact centre: they stay in
-        /// the list when the contact centre changes. Code 0 takes my reason code away there.
+        /// the list when the contact centre changes (listed anew). Code 0 takes my reason code away
+        /// there.
         /// </summary>
         private readonly List<ReasonCode> _presences;
         private readonly ReasonCode _resetReasonCode;
@@ -115,7 +116,9 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
 
         /// <summary>
         /// The reason codes of the contact centre left go and the new one's are asked for. The
-        /// active one is the reset until the contact centre tells mine.
+        /// active one is the reset until the contact centre tells mine. The fixed entries are
+        /// listed again, so a listener that came after they were first listed (the tray's menu)
+        /// hears of them too.
         /// </summary>
         public async void ConfigureUccAsync(IUccManager uccManager)
         {
@@ -123,9 +126,15 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
             {
                 OnUiThread(() =>
                 {
-                    foreach (var reasonCode in ReasonCodes.Where(r => !IsFixed(r)).ToList())
+                    var listed = ReasonCodes.ToList();
+                    foreach (var reasonCode in listed)
                     {
                         ReasonCodes.Remove(reasonCode);
+                    }
+
+                    foreach (var reasonCode in listed.Where(IsFixed))
+                    {
+                        ReasonCodes.Add(reasonCode);
                     }
                 });
 

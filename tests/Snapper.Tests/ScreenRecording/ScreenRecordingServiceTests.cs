@@ -12,6 +12,8 @@ using Solsaren.Jalvatra.Client.Generic;
 using Solsaren.Jalvatra.Client.Interface.Conversation;
 using Solsaren.Jalvatra.Configuration;
 using Solsaren.Jalvatra.Generic;
+using Solsaren.Jalvatra.Snapper.Messages;
+using Solsaren.Jalvatra.Snapper.Model;
 using Solsaren.Jalvatra.Snapper.Service.ScreenRecordingService;
 using Stubs.SharePoint;
 using Xunit;
@@ -30,7 +32,11 @@ namespace Snapper.Tests.ScreenRecording
         private const string Customer = "sip:+31201234567@contoso.com;user=phone";
         private static readonly TimeSpan _timeout = TimeSpan.FromSeconds(10);
 
+        private const string UserName = "recorder@contoso.test";
+        private const string Password = "Rec0rd!ngs";
+
         private AgentWorkplace _workplace;
+        private string _siteUrl;
         private string _localSavePath;
         private ScreenRecordingService _recording;
 
@@ -52,6 +58,11 @@ namespace Snapper.Tests.ScreenRecording
             if (_recording != null)
             {
                 WeakReferenceMessenger.Default.UnregisterAll(_recording);
+            }
+
+            if (_siteUrl != null)
+            {
+                SharePointSites.Close(_siteUrl);
             }
 
             _workplace.Dispose();
@@ -88,53 +99,53 @@ namespace Snapper.Tests.ScreenRecording
         [Fact]
         public async Task On_SharePoint_the_recording_is_uploaded_and_its_url_posted_as_the_calls_property()
         {
-            const string userName = "recorder@contoso.test";
-            const string password = "Rec0rd!ngs";
-            var siteUrl = $"http://127.0.0.1/sites/recordings-{Guid.NewGuid():N}";
-            var siteFolder = _workplace.Folder.File("site");
-            SharePointSites.Open(siteUrl, siteFolder, new Version(16, 0, 0, 0), userName, password);
             using var callPropertyService = new CallPropertyListener();
-            try
-            {
-                var module = _workplace.Configuration.ScreenRecordingModule;
-                module.Value("ScreenRecordingLocation").Value = "SharePoint";
-                module.Value("SharePointLocation").Value = "Online";
-                module.Value("SharePointUrl").Value = siteUrl;
-                module.Value("SharePointUsername").Value = userName;
-                module.Value("SharePointPassword").Value = Encryption.Encrypt(password);
-                module.Value("EnableCallPropertyService").Value = bool.TrueString;
-                module.Commit();
-                // The contact centre's settings name its call-property service.
-                var ucc = new ConfigurableGroup(AgentWorkplace.UccName, null);
-                ucc.AddItem(new ConfigurableValue("Name", null, false, null) { Value = AgentWorkplace.UccName });
-                ucc.AddItem(new ConfigurableValue("CallPropertyService", null, false, null) { Value = callPropertyService.BaseUrl + "/CallPropertyService/CallPropertyManager.svc" });
-                _workplace.Configuration.UccConfigModule.AddItem(ucc);
+            var (siteUrl, siteFolder) = UseSharePoint(Password, callPropertyService);
+            StartRecordingService();
+            // The security service's sign-in.
+            WeakReferenceMessenger.Default.Send(new SecurityMessage("token-1", true));
 
-                StartRecordingService();
-                // The security service's sign-in.
-                WeakReferenceMessenger.Default.Send(new SecurityMessage("token-1", true));
+            var (session, call) = await _workplace.CustomerCallsAsync(Customer);
+            var connected = Stopwatch.StartNew();
+            await call.Voice.AcceptAsync();
+            await Task.Delay(300);
+            call.End();
+            connected.Stop();
 
-                var (session, call) = await _workplace.CustomerCallsAsync(Customer);
-                var connected = Stopwatch.StartNew();
-                await call.Voice.AcceptAsync();
-                await Task.Delay(300);
-                call.End();
-                connected.Stop();
+            var request = await callPropertyService.Request.WaitAsync(_timeout);
+            var library = Path.Combine(siteFolder, AgentWorkplace.UccName);
+            var uploaded = Assert.Single(Directory.GetFiles(library));
+            Assert.Contains(session.CallId, Path.GetFileName(uploaded));
+            Assert.InRange(RecordedMilliseconds(File.ReadAllText(uploaded)), 300 - 20, connected.ElapsedMilliseconds + 20);
+            Assert.Equal($"/CallPropertyService/api/v2/ucc/{AgentWorkplace.UccName}/session/{session.CallId}/callproperty", request.Path);
+            Assert.Equal("Bearer token-1", request.Authorization);
+            Assert.Equal($$"""[{"Name":"ScreenRecordingSaved","Value":"{{siteUrl}}/{{AgentWorkplace.UccName}}/{{Path.GetFileName(uploaded)}}"}]""", request.Body);
+            Assert.False(_recording.SharePointFileUploadInfo.IsUploading);
+        }
 
-                var request = await callPropertyService.Request.WaitAsync(_timeout);
-                var library = Path.Combine(siteFolder, AgentWorkplace.UccName);
-                var uploaded = Assert.Single(Directory.GetFiles(library));
-                Assert.Contains(session.CallId, Path.GetFileName(uploaded));
-                Assert.InRange(RecordedMilliseconds(File.ReadAllText(uploaded)), 300 - 20, connected.ElapsedMilliseconds + 20);
-                Assert.Equal($"/CallPropertyService/api/v2/ucc/{AgentWorkplace.UccName}/session/{session.CallId}/callproperty", request.Path);
-                Assert.Equal("Bearer token-1", request.Authorization);
-                Assert.Equal($$"""[{"Name":"ScreenRecordingSaved","Value":"{{siteUrl}}/{{AgentWorkplace.UccName}}/{{Path.GetFileName(uploaded)}}"}]""", request.Body);
-                Assert.False(_recording.SharePointFileUploadInfo.IsUploading);
-            }
-            finally
-            {
-                SharePointSites.Close(siteUrl);
-            }
+        [Fact]
+        public async Task After_a_refused_upload_a_retry_that_succeeds_posts_the_url_and_deletes_the_recording()
+        {
+            using var callPropertyService = new CallPropertyListener();
+            var (siteUrl, _) = UseSharePoint("wrong", callPropertyService);
+            StartRecordingService();
+
+            var (_, call) = await _workplace.CustomerCallsAsync(Customer);
+            await call.Voice.AcceptAsync();
+            call.End();
+            Assert.True(await AgentWorkplace.EventuallyAsync(() => _recording.SharePointFileUploadInfo.ConnectionFailed, _timeout));
+            var recording = _recording.SharePointFileUploadInfo.FilePath;
+            Assert.True(File.Exists(recording));
+
+            // The password mended, the notice's retry button.
+            var module = _workplace.Configuration.ScreenRecordingModule;
+            module.Value("SharePointPassword").Value = Encryption.Encrypt(Password);
+            module.Commit();
+            WeakReferenceMessenger.Default.Send(new HeaderNotificationFeedbackMessage(new NotificationSource("ConfirmRetrySharePointConnection", string.Empty)));
+
+            var request = await callPropertyService.Request.WaitAsync(_timeout);
+            Assert.Equal($$"""[{"Name":"ScreenRecordingSaved","Value":"{{siteUrl}}/{{AgentWorkplace.UccName}}/{{_recording.SharePointFileUploadInfo.FileName}}"}]""", request.Body);
+            Assert.False(File.Exists(recording));
         }
 
         [Theory]
@@ -196,6 +207,34 @@ namespace Snapper.Tests.ScreenRecording
             call.End();
 
             Assert.False(Directory.Exists(_localSavePath));
+        }
+
+        /// <summary>
+        /// Recordings go to a SharePoint site on this machine (its account: UserName with Password),
+        /// signed in with the password given, and their URL to the contact centre's call-property
+        /// service. The site closes with the test.
+        /// </summary>
+        private (string SiteUrl, string SiteFolder) UseSharePoint(string password, CallPropertyListener callPropertyService)
+        {
+            var siteUrl = $"http://127.0.0.1/sites/recordings-{Guid.NewGuid():N}";
+            var siteFolder = _workplace.Folder.File("site");
+            SharePointSites.Open(siteUrl, siteFolder, new Version(16, 0, 0, 0), UserName, Password);
+            _siteUrl = siteUrl;
+
+            var module = _workplace.Configuration.ScreenRecordingModule;
+            module.Value("ScreenRecordingLocation").Value = "SharePoint";
+            module.Value("SharePointLocation").Value = "Online";
+            module.Value("SharePointUrl").Value = siteUrl;
+            module.Value("SharePointUsername").Value = UserName;
+            module.Value("SharePointPassword").Value = Encryption.Encrypt(password);
+            module.Value("EnableCallPropertyService").Value = bool.TrueString;
+            module.Commit();
+            // The contact centre's settings name its call-property service.
+            var ucc = new ConfigurableGroup(AgentWorkplace.UccName, null);
+            ucc.AddItem(new ConfigurableValue("Name", null, false, null) { Value = AgentWorkplace.UccName });
+            ucc.AddItem(new ConfigurableValue("CallPropertyService", null, false, null) { Value = callPropertyService.BaseUrl + "/CallPropertyService/CallPropertyManager.svc" });
+            _workplace.Configuration.UccConfigModule.AddItem(ucc);
+            return (siteUrl, siteFolder);
         }
 
         /// <summary>

@@ -58,6 +58,26 @@ namespace Snapper.Tests.Services
         }
 
         [Fact]
+        public async Task J16_A_contact_centre_chosen_after_another_gets_the_current_presence()
+        {
+            using var snapper = await SnapperServices.StartAsync();
+            var north = snapper.Open("North");
+            var south = snapper.Open("South");
+            snapper.Configure("North", isUpdateAgentPresence: true);
+            snapper.Configure("South", isUpdateAgentPresence: true);
+            var northManager = await snapper.ConnectAsync(north);
+
+            // Available went to North; chosen next, South gets it too.
+            await snapper.ConnectAsync(south);
+            Assert.Equal(Presence.Available, south.FindAgent(snapper.Me).CsPresenceState);
+
+            // Away went to South; chosen again, North gets it.
+            await snapper.Client.Self.ChangePresenceAsync(Status.Away);
+            snapper.UccService.OnUccChanged(northManager);
+            Assert.Equal(Presence.Away, north.FindAgent(snapper.Me).CsPresenceState);
+        }
+
+        [Fact]
         public async Task J18_A_supervisor_sets_another_agents_presence_and_reason_code_at_the_selected_contact_centre()
         {
             using var snapper = await SnapperServices.StartAsync();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -48,6 +49,10 @@ public class ScreenRecordingService
     /// </summary>
     private readonly Dictionary<string, Recording> _recordings;
     /// <summary>
+    ///     The recordings whose upload failed, by file, until the connector's retry uploads them.
+    /// </summary>
+    private readonly ConcurrentDictionary<string, Recording> _failedUploads;
+    /// <summary>
     ///     The connector uploads one file at a time.
     /// </summary>
     private readonly SemaphoreSlim _upload;
@@ -61,6 +66,8 @@ public class ScreenRecordingService
         _configurationService = Ioc.Default.GetRequiredService<IConfigurationService>();
         _sharePointConnector = new SharePointConnector();
         _recordings = new Dictionary<string, Recording>(StringComparer.OrdinalIgnoreCase);
+        _failedUploads = new ConcurrentDictionary<string, Recording>(StringComparer.OrdinalIgnoreCase);
+        _sharePointConnector.RetryUploaded += OnRetryUploaded;
         _upload = new SemaphoreSlim(1, 1);
 
         var conversationService = Ioc.Default.GetRequiredService<ConversationService>();
@@ -236,9 +243,39 @@ public class ScreenRecordingService
 
         if (string.IsNullOrEmpty(uploadUrl))
         {
+            _failedUploads[recording.FilePath] = recording;
             return;
         }
 
+        await FinishUploadAsync(recording, uploadUrl);
+    }
+
+    /// <summary>
+    ///     The connector's retry uploaded a recording whose first upload failed: it is finished as after a first
+    ///     upload.
+    /// </summary>
+    private async void OnRetryUploaded(string filePath, string uploadUrl)
+    {
+        if (!_failedUploads.TryRemove(filePath, out var recording))
+        {
+            return;
+        }
+
+        try
+        {
+            await FinishUploadAsync(recording, uploadUrl);
+        }
+        catch (Exception ex)
+        {
+            _log.Error($"{nameof(OnRetryUploaded)} {recording.FileName}", ex);
+        }
+    }
+
+    /// <summary>
+    ///     The uploaded recording leaves this machine; with EnableCallPropertyService its URL is saved with the call.
+    /// </summary>
+    private async Task FinishUploadAsync(Recording recording, string uploadUrl)
+    {
         File.Delete(recording.FilePath);
 
         if (_configurationService.ScreenRecordingModule.GetBool(_ENABLE_CALL_PROPERTY_SERVICE))

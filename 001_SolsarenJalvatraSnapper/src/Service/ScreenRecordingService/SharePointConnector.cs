@@ -82,6 +82,11 @@ public class SharePointConnector
     public SharePointFileUploadInfo SharePointFileUploadInfo { get; set; }
 
     /// <summary>
+    ///    Raised when the retry of the connection-failed notification has uploaded the file: its path and its URL.
+    /// </summary>
+    public event Action<string, string> RetryUploaded;
+
+    /// <summary>
     ///    Upload a file to the SharePoint server on a specific library.
     /// </summary>
     /// <param name="filePath"> The current file path. </param>
@@ -505,10 +510,16 @@ public class SharePointConnector
         // Short pause before the retry starts.
         await Task.Delay(500);
         
-        await UploadFile(SharePointFileUploadInfo.FilePath ,
+        var filePath = SharePointFileUploadInfo.FilePath;
+        var uploadUrl = await UploadFile(filePath,
             SharePointFileUploadInfo.LibraryName,
             SharePointFileUploadInfo.FileName,
             SharePointFileUploadInfo.FileChunkSizeInMB);
+
+        if (!string.IsNullOrEmpty(uploadUrl))
+        {
+            RetryUploaded?.Invoke(filePath, uploadUrl);
+        }
     }
 
     /// <summary>

@@ -23,9 +23,13 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
 
         public IEnumerable<IReasonCode> UCCReasonCodes => Mirror.Copy(_reasonCodes);
 
-        public Task GetReasonCodesAsync()
+        /// <summary>
+        /// Answered after its caller has gone on, as a real hub answers a while later.
+        /// </summary>
+        public async Task GetReasonCodesAsync()
         {
-            return UccManager.Call(() => _owner.Attendant.Require().SendReasonCodes(_owner.Attendant));
+            await Task.Yield();
+            await UccManager.Call(() => _owner.Attendant.Require().SendReasonCodes(_owner.Attendant));
         }
 
         /// <summary>
