@@ -98,12 +98,7 @@ namespace Snapper.Tests.Services
             ucc.InitializeTask(snapper.UccService.CreateUccManager(SnapperServices.Info("Main", main.HubAddress), tokens.Token), tokens.Token);
 
             // Discovery waits up to five seconds for the attendant hub to take registrations.
-            for (var i = 0; i < 60 && snapper.UccService.FindUccManager("Branch") == null; i++)
-            {
-                await Task.Delay(100);
-            }
-
-            Assert.NotNull(snapper.UccService.FindUccManager("Branch"));
+            Assert.True(await AgentWorkplace.EventuallyAsync(() => snapper.UccService.FindUccManager("Branch") != null, TimeSpan.FromSeconds(6)));
         }
 
         [Fact]

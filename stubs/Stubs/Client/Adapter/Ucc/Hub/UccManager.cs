@@ -188,13 +188,9 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
             });
         }
 
-        /// <summary>
-        /// Answered after its caller has gone on, as a real hub answers a while later.
-        /// </summary>
-        public async Task RegisterConnection()
+        public Task RegisterConnection()
         {
-            await Task.Yield();
-            await Call(() => Attendant.Require().RegisterConnection(Attendant));
+            return CallLater(() => Attendant.Require().RegisterConnection(Attendant));
         }
 
         public Task RegisterAgent(string agentSipUri)
@@ -286,6 +282,15 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
             {
                 return Task.FromException<T>(ex);
             }
+        }
+
+        /// <summary>
+        /// A call answered after its caller has gone on, as a real hub answers a while later.
+        /// </summary>
+        internal static async Task CallLater(Action action)
+        {
+            await Task.Yield();
+            await Call(action);
         }
 
         internal void OnStateChanged(HubConnection hub, State oldState, State newState)

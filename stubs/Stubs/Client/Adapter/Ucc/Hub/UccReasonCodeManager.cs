@@ -23,13 +23,9 @@ namespace Solsaren.Jalvatra.Client.Adapter.Ucc.Hub
 
         public IEnumerable<IReasonCode> UCCReasonCodes => Mirror.Copy(_reasonCodes);
 
-        /// <summary>
-        /// Answered after its caller has gone on, as a real hub answers a while later.
-        /// </summary>
-        public async Task GetReasonCodesAsync()
+        public Task GetReasonCodesAsync()
         {
-            await Task.Yield();
-            await UccManager.Call(() => _owner.Attendant.Require().SendReasonCodes(_owner.Attendant));
+            return UccManager.CallLater(() => _owner.Attendant.Require().SendReasonCodes(_owner.Attendant));
         }
 
         /// <summary>
