@@ -39,7 +39,7 @@ namespace Solsaren.Jalvatra.Snapper.Configuration.Migrations
                     {
                         var dashboardConfigItem = ccGroup.Value("DashboardHub").Value;
                         var callPropertyServiceConfig =
-                            $"{dashboardConfigItem.Substring(0, dashboardConfigItem.LastIndexOf('/'))}/CallPropertyService/CallPropertyManager.svc";
+                            $"{dashboardConfigItem.Substring(0, Math.Max(0, dashboardConfigItem.LastIndexOf('/')))}/CallPropertyService/CallPropertyManager.svc";
 
                         ccGroup.ConfigurableItems.Add(new ConfigurableValue("CallPropertyService", null, false, null, true,true)
                         {
