@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Solsaren.Jalvatra.Configuration;
 
 namespace Solsaren.Jalvatra.Snapper.Configuration.Migrations
@@ -86,8 +87,8 @@ namespace Solsaren.Jalvatra.Snapper.Configuration.Migrations
         }
 
         /// <summary>
-        /// Rewrites statistic names in the formula text with plain case-sensitive substring
-        /// replacement. Set convertBack to restore the names used before 6.7.
+        /// Rewrites statistic names in the formula text with case-sensitive replacement.
+        /// Set convertBack to restore the names used before 6.7.
         /// </summary>
         private string ConvertSlaFormula(string slaFormula, bool convertBack = false)
         {
@@ -101,12 +102,12 @@ namespace Solsaren.Jalvatra.Snapper.Configuration.Migrations
 
             // Within each group the channel-specific names come first, then the bare total, so a
             // longer name is rewritten before a shorter one could match part of it.
-            slaFormula = !convertBack ? slaFormula.Replace("AcceptedInboundCallsToday", "InboundAccepted") : slaFormula.Replace("InboundAccepted", "AcceptedInboundCallsToday");
-            slaFormula = !convertBack ? slaFormula.Replace("AcceptedOutboundCallsToday", "OutboundAccepted") : slaFormula.Replace("OutboundAccepted", "AcceptedOutboundCallsToday");
-            slaFormula = !convertBack ? slaFormula.Replace("AcceptedDirectCallsToday", "DirectAccepted") : slaFormula.Replace("DirectAccepted", "AcceptedDirectCallsToday");
+            slaFormula = !convertBack ? slaFormula.Replace("AcceptedInboundCallsToday", "InboundAccepted") : Regex.Replace(slaFormula, @"\bInboundAccepted\b", "AcceptedInboundCallsToday");
+            slaFormula = !convertBack ? slaFormula.Replace("AcceptedOutboundCallsToday", "OutboundAccepted") : Regex.Replace(slaFormula, @"\bOutboundAccepted\b", "AcceptedOutboundCallsToday");
+            slaFormula = !convertBack ? slaFormula.Replace("AcceptedDirectCallsToday", "DirectAccepted") : Regex.Replace(slaFormula, @"\bDirectAccepted\b", "AcceptedDirectCallsToday");
             // With this order, "AcceptedCallsToday/(AcceptedCallsToday+NotAcceptedCallsToday)"
             // upgrades to "Accepted/(Accepted+Missed)".
-            slaFormula = !convertBack ? slaFormula.Replace("AcceptedCallsToday", "Accepted") : slaFormula.Replace("Accepted", "AcceptedCallsToday");
+            slaFormula = !convertBack ? slaFormula.Replace("AcceptedCallsToday", "Accepted") : Regex.Replace(slaFormula, @"\bAccepted\b", "AcceptedCallsToday");
 
             // The "...CallsToday" names are already gone by this point, so the SLA renames below
             // only see the remaining "...SLA1" to "...SLA3" names.
