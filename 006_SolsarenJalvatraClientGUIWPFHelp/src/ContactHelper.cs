@@ -28,7 +28,7 @@ namespace Solsaren.Jalvatra.Client.GUI.WPF.Helpers
             {
                 sipAddress = $"sip:{sipAddress}"; // sip protocol
             }
-            else if (Regex.IsMatch(str, @"([\*|#]?[1-9]\d{0,7})|([1-9]\d{0,8})"))
+            else if (Regex.IsMatch(str, @"^(?:([\*|#]?[1-9]\d{0,7})|([1-9]\d{0,8}))$"))
             {
                 sipAddress = $"tel:{sipAddress}"; // tel protocol
             }

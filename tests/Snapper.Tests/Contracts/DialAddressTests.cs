@@ -24,6 +24,7 @@ namespace Snapper.Tests.Contracts
         [InlineData("TEL:+493012345678", "TEL:+493012345678")]
         [InlineData("2041", "tel:2041")]
         [InlineData("reception", "sip:reception")]
+        [InlineData("agent7", "sip:agent7")]
         public void Typed_text_becomes_a_sip_or_tel_address(string typed, string expected)
         {
             Assert.Equal(expected, ContactHelper.StringToSip(typed).Uri);
