@@ -69,7 +69,7 @@ public class LogCleanup : RollingFileAppender
         // The pattern also matches rolled files such as "app.log.1", so current and backup files
         // are counted together.
         var fileInfo = logDirectoryInfo.GetFiles("*.log*");
-        if(fileInfo.Length <= maxLogFiles)
+        if(maxLogFiles <= 0 || fileInfo.Length <= maxLogFiles)
         {
             _log.Info("No cleanup needed");
             return;

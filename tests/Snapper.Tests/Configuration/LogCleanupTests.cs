@@ -34,11 +34,30 @@ namespace Snapper.Tests.Configuration
             }
 
             File.WriteAllText(folder.File("notes.txt"), "not a log");
+            StartWithRollingFile(folder, 3);
+
+            var left = Directory.GetFiles(folder.Path).Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal);
+            Assert.Equal(new[] { "Snapper.log", "Snapper.log.3", "Snapper.log.4", "notes.txt" }, left);
+        }
+
+        [Fact]
+        public void AnUnlimitedMaxSizeRollBackups_DeletesNoLogFile()
+        {
+            using var folder = new TempFolder();
+            File.WriteAllText(folder.File("Snapper.log.1"), "yesterday");
+
+            StartWithRollingFile(folder, -1);
+
+            Assert.Equal(new[] { "Snapper.log", "Snapper.log.1" }, Directory.GetFiles(folder.Path).Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal));
+        }
+
+        private static void StartWithRollingFile(TempFolder folder, int maxSizeRollBackups)
+        {
             var repository = LogManager.GetAllRepositories().First();
             var appender = new RollingFileAppender
             {
                 File = folder.File("Snapper.log"),
-                MaxSizeRollBackups = 3,
+                MaxSizeRollBackups = maxSizeRollBackups,
                 StaticLogFileName = true,
                 Layout = new PatternLayout("%message%newline")
             };
@@ -52,9 +71,6 @@ namespace Snapper.Tests.Configuration
             {
                 repository.ResetConfiguration();
             }
-
-            var left = Directory.GetFiles(folder.Path).Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal);
-            Assert.Equal(new[] { "Snapper.log", "Snapper.log.3", "Snapper.log.4", "notes.txt" }, left);
         }
     }
 }
