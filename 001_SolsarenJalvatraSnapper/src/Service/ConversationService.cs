@@ -424,7 +424,7 @@ public class ConversationService
     private void DisconnectSession(string conversationId)
     {
         var session = FindSession(conversationId);
-        if (session is not null)
+        if (session?.Conversation is not null)
         {
             var modalityState = session.Conversation.Modalities[ModalityTypes.Voice].State;            
             // A call already Idle has had its Disconnect raised by the state change, so it is not
