@@ -83,13 +83,13 @@ namespace Solsaren.Jalvatra.Snapper.Service.ScreenRecordingService
             var content = new ByteArrayContent(Encoding.UTF8.GetBytes(json));
             content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
-            // Sets the token on the shared client's default headers, so it applies to every later
-            // request from any instance.
-            _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
+            // Sets the token on this request only, leaving the shared client's default headers untouched.
+            var request = new HttpRequestMessage(HttpMethod.Post, postCallPropertyUrl) { Content = content };
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
 
             // Returns the response whatever its status; the caller checks success and disposes it.
             // Network errors are thrown.
-            return await _httpClient.PostAsync(postCallPropertyUrl, content);
+            return await _httpClient.SendAsync(request);
         }
     }
 }
