@@ -61,7 +61,7 @@ namespace Solsaren.Jalvatra.Snapper.Service
 		{
 			// Runs on the UI thread at Loaded priority because sign-in shows dialogs and the timer
 			// is bound to that dispatcher.
-			await Application.Current.Dispatcher.InvokeAsync(async () =>
+			await await Application.Current.Dispatcher.InvokeAsync(async () =>
 			{
 				await ServiceLoginAsync();
 				if (IsLoginCancelledByUser())
