@@ -379,7 +379,7 @@ namespace Solsaren.Jalvatra.Snapper.Service
                 return global::Solsaren.Jalvatra.Snapper.Resources.Properties.Resources.ResourceManager.GetString("Service_ConfirmButton_Message_AgentAlreadyInactive", CultureInfo.CurrentUICulture);
 
             // Text without a colon has no reason part to extract and is shown unchanged.
-            if (!message.Text.Contains(':'))
+            if (message.Text == null || !message.Text.Contains(':'))
                 return message.Text;
 
             const char separator = ':';
