@@ -52,7 +52,7 @@ namespace Solsaren.Jalvatra.Snapper.View
             // double-subscribe or keep references to the old checkboxes.
             foreach (CheckBox control in _dialogueValueCheckbox)
             {
-                control.PreviewMouseDown -= this.OnCheckboxPreviewMouseDown;
+                control.Click -= this.OnCheckboxClick;
             }
 
             _dialogueValueCheckbox.Clear();
@@ -77,7 +77,7 @@ namespace Solsaren.Jalvatra.Snapper.View
                 Model.ChangeDialogueCollection(isChecked, currentCheckbox);
 
                 // Toggling "all" pushes the same state to every other checkbox. Setting IsChecked
-                // in code does not raise PreviewMouseDown, so those boxes do not call the model
+                // in code does not raise Click, so those boxes do not call the model
                 // again.
                 if (currentCheckbox == DialogueFilter.All)
                 {
@@ -148,7 +148,7 @@ namespace Solsaren.Jalvatra.Snapper.View
             string dialogueType = checkbox.DataContext.ToString();
             var dialogueFilter = Model.SettingInformation["DialogueFilter"].GetConvertedValue<ObservableCollection<DialogueValue>>();
             checkbox.IsChecked = dialogueFilter.Any(x => x.ToString() == dialogueType);
-            checkbox.PreviewMouseDown += this.OnCheckboxPreviewMouseDown;
+            checkbox.Click += this.OnCheckboxClick;
             _dialogueValueCheckbox.Add(checkbox);
 
             // Once the last checkbox of the list has loaded, the whole set is checked if the
@@ -164,16 +164,14 @@ namespace Solsaren.Jalvatra.Snapper.View
         }
 
         /// <summary>
-        /// Event that is called when the all dialogue checkbox PreviewMouseDown occurs
+        /// Event that is called after a dialogue checkbox is toggled by mouse or keyboard
         /// </summary>
         /// <param name="sender">DependencyObject</param>
         /// <param name="e">RoutedEventArgs</param>
-        private void OnCheckboxPreviewMouseDown(object sender, MouseButtonEventArgs e)
+        private void OnCheckboxClick(object sender, RoutedEventArgs e)
         {
-            // PreviewMouseDown fires before the checkbox toggles itself, so the new state is the
-            // inverse of the current IsChecked. A null (indeterminate) state counts as unchecked.
-            bool currentIsCheckedValue = ((CheckBox)sender).IsChecked.GetValueOrDefault();
-            ExcecuteCommand((CheckBox)sender, !currentIsCheckedValue);
+            CheckBox checkbox = (CheckBox)sender;
+            ExcecuteCommand(checkbox, checkbox.IsChecked.GetValueOrDefault());
         }
 
         #endregion
