@@ -48,7 +48,7 @@ public partial class WrapupV8 : UserControl
     {
         Application.Current.Dispatcher.Invoke(() =>
         {
-            this._countDownStoryboard.Stop();
+            this._countDownStoryboard.Stop(this.CountDownWrapup);
         });
     }
 
@@ -91,7 +91,7 @@ public partial class WrapupV8 : UserControl
             doubleAnimation.From = countDownGridWidth;
             doubleAnimation.Duration = new Duration(TimeSpan.FromSeconds(this._wrapupSeconds));
 
-            this._countDownStoryboard.Begin(this.CountDownWrapup);
+            this._countDownStoryboard.Begin(this.CountDownWrapup, true);
         });
     }
 }
