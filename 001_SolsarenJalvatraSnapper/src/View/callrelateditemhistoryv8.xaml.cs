@@ -89,8 +89,11 @@ namespace Solsaren.Jalvatra.Snapper.View
                 // duration.
                 control.DoAnimation(0);
                 await Task.Delay(250);
-                // If the control was unloaded during the delay this reads a null _listview.
-                control._listview.ItemsSource = null;
+                // The control may have been unloaded during the delay, leaving _listview null.
+                if (control._listview != null)
+                {
+                    control._listview.ItemsSource = null;
+                }
             }
         }
 
