@@ -397,11 +397,11 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
                 requiresRecalculation = true;
                 roundUpValue = multiplierInt - value % multiplierInt + value;
 
-                if (value % multiplierInt >= 7)
+                if (value % multiplierInt * 10 >= multiplierInt * 7)
                 {
                     value = roundUpValue;
                 }
-                else if (value % multiplierInt <= 3)
+                else if (value % multiplierInt * 10 <= multiplierInt * 3)
                 {
                     value -= value % multiplierInt;
                 }
