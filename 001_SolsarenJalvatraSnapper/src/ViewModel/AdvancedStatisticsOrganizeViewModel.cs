@@ -220,29 +220,29 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
                             {
                                 case AdvStatisticsFilterTypeV8.Skill:
                                     // For a personal row, a skill that does not match still
-                                    // returns true at once, skipping the channel check, so the
-                                    // skill text filter only narrows queue rows.
+                                    // passes the text filter, so the skill text filter only
+                                    // narrows queue rows; the channel check still applies.
                                     if (filtermodel.Skill.ToLower().Contains(FilterViewModel.FilterText.ToLower()))
                                     {
                                         returnValue = true;
                                     }
                                     else if (!isQueue)
                                     {
-                                        return true;
+                                        returnValue = true;
                                     }
                                     break;
                                 case AdvStatisticsFilterTypeV8.Agent:
                                     // The agent text filter mirrors the skill case: a queue row
-                                    // whose agent name does not match returns true at once,
-                                    // skipping the channel check, so this filter only narrows
-                                    // personal rows.
+                                    // whose agent name does not match still passes the text
+                                    // filter, so this filter only narrows personal rows; the
+                                    // channel check still applies.
                                     if (filtermodel.AgentDisplayNameV8.ToLower().Contains(FilterViewModel.FilterText.ToLower()))
                                     {
                                         returnValue = true;
                                     }
                                     else if (isQueue)
                                     {
-                                        return true;
+                                        returnValue = true;
                                     }
                                     break;
                             }
