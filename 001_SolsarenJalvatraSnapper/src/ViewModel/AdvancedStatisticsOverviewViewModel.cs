@@ -682,7 +682,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
                                     _statisticsRowUpdatesList.Remove(item);
                                 }
 
-                                return;
+                                continue;
                         }
 
                         await UpdateRow(row, rowViewModel);
