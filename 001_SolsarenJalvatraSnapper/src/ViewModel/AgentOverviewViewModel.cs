@@ -200,6 +200,12 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
                 // the reason codes are reset to the built-in ones.
                 if (_uccManager != null)
                 {
+                    foreach (var agentVm in AgentCollection.ToList())
+                    {
+                        agentVm.Agent.InnerObject.AgentInformationChanged -= OnAgentInformationChanged;
+                        DeRegisterOnReasonCodeTimerTick(agentVm.ReasonCodeTimerTick);
+                    }
+
                     AgentCollection.Clear();
 
                     UpdateTabInformation(true);
