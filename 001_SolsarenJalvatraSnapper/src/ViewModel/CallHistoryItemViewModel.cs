@@ -323,6 +323,10 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
                     // The visibility handler is attached only after a contact has been found, so
                     // items without a contact never react to IsInView.
                     AttachPropertyChangedEventHandler();
+                    if (IsInView)
+                    {
+                        await InitAsync();
+                    }
                 }
             }
             catch (Exception e)
