@@ -676,6 +676,7 @@ public class CallStatisticsViewModel : ObservableRecipient
 			_answered = statistics.DirectWaitTimes;
 			_unAnswered = statistics.DirectWaitTimesUnAnswered;
 			break;
+		case DialogueFilter.None:
 		case DialogueFilter.All:
 			num2 = _acceptedWaitTimes[0] + _emailHandledWaitTimes[0];
 			num3 = _acceptedWaitTimes[1] + _emailHandledWaitTimes[1];
@@ -717,7 +718,7 @@ public class CallStatisticsViewModel : ObservableRecipient
 		}
 		else
 		{
-			num = Convert.ToDouble(_acceptedWaitTimes[0]) / (Convert.ToDouble(acceptedCalls) + Convert.ToDouble(missedCalls));
+			num = Convert.ToDouble(GetFilteredAcceptedSla1()) / (Convert.ToDouble(acceptedCalls) + Convert.ToDouble(missedCalls));
 		}
 		if (num != 0.0)
 		{
@@ -737,6 +738,20 @@ public class CallStatisticsViewModel : ObservableRecipient
 			num = Math.Round(num, 2);
 		}
 		return num;
+	}
+
+	private int GetFilteredAcceptedSla1()
+	{
+		return _dialogueFilter switch
+		{
+			DialogueFilter.InboundOutbound => _acceptedInboundWaitTimes[0] + _acceptedOutboundWaitTimes[0],
+			DialogueFilter.InboundDirect => _acceptedInboundWaitTimes[0] + _acceptedDirectWaitTimes[0],
+			DialogueFilter.OutboundDirect => _acceptedOutboundWaitTimes[0] + _acceptedDirectWaitTimes[0],
+			DialogueFilter.Inbound => _acceptedInboundWaitTimes[0],
+			DialogueFilter.Outbound => _acceptedOutboundWaitTimes[0],
+			DialogueFilter.Direct => _acceptedDirectWaitTimes[0],
+			_ => _acceptedWaitTimes[0],
+		};
 	}
 
 	private double CalculateEmailSLA()
@@ -1120,20 +1135,31 @@ public class CallStatisticsViewModel : ObservableRecipient
 
 	private void RegisterOnTimerTick(Action action)
 	{
-		_timerActions.Add(action);
+		lock (_timerActions)
+		{
+			_timerActions.Add(action);
+		}
 	}
 
 	private void UnRegisterOnTimerTick(Action action)
 	{
-		if (_timerActions.Contains(action))
+		lock (_timerActions)
 		{
-			_timerActions.Remove(action);
+			if (_timerActions.Contains(action))
+			{
+				_timerActions.Remove(action);
+			}
 		}
 	}
 
 	private void OnTimerTick(object? sender, System.EventArgs eventArgs)
 	{
-		foreach (Action item in _timerActions.ToList())
+		List<Action> actions;
+		lock (_timerActions)
+		{
+			actions = _timerActions.ToList();
+		}
+		foreach (Action item in actions)
 		{
 			item();
 		}
