@@ -26,6 +26,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
     {
         
         private readonly ObservableCollection<UccEndpointViewModel> _uccEndpoints;
+        private readonly object _uccEndpointsLock = new object();
         private ICallOnBehalfManager _callOnBehalfManager;
         private IIdentityService _identityService;
 
@@ -38,7 +39,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
             _uccEndpoints = new ObservableCollection<UccEndpointViewModel>();
             // Manager events may add or remove items off the UI thread; this lock lets WPF
             // bindings read the collection while that happens.
-            BindingOperations.EnableCollectionSynchronization(_uccEndpoints, new object());
+            BindingOperations.EnableCollectionSynchronization(_uccEndpoints, _uccEndpointsLock);
 
             this.SelectionChangedCommand = new RelayCommand<SelectionChangedEventArgs>(this.OnSelectionChangedCommand);
             // The default view is shared by every binding to _uccEndpoints, so the sort set here
@@ -265,7 +266,10 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
 
                     if (endpoint == null)
                     {
-                        _uccEndpoints.Add(new UccEndpointViewModel(uccEndpoint));
+                        lock (_uccEndpointsLock)
+                        {
+                            _uccEndpoints.Add(new UccEndpointViewModel(uccEndpoint));
+                        }
                     }
                 }
             }
@@ -285,7 +289,10 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
 
                     if (endpoint != null)
                     {
-                        _uccEndpoints.Remove(endpoint);
+                        lock (_uccEndpointsLock)
+                        {
+                            _uccEndpoints.Remove(endpoint);
+                        }
                     }
                 }
 
