@@ -32,8 +32,8 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
         private IStatisticsManager _statisticsManager;
         private IUccManager _uccManager;
         private IIdentityService _identityService;
-        private System.Collections.Generic.Dictionary<string, int> _acceptedQueueHunts;
-        private System.Collections.Generic.Dictionary<string, int> _missedQueueHunts;
+        private System.Collections.Generic.Dictionary<string, int> _acceptedQueueHunts = new System.Collections.Generic.Dictionary<string, int>();
+        private System.Collections.Generic.Dictionary<string, int> _missedQueueHunts = new System.Collections.Generic.Dictionary<string, int>();
 
         public DashboardPersonalViewModel()
         {
@@ -89,8 +89,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
         }
 
         /// <summary>
-        /// Resets all counters and per-queue totals for a new UCC; statistics received before this
-        /// call would throw on the null dictionaries.
+        /// Resets all counters and per-queue totals for a new UCC.
         /// </summary>
         public void ConfigureUcc(IUccManager uccManager)
         {
