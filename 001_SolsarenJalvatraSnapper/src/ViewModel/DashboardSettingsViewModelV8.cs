@@ -187,13 +187,12 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
             }
 
             var dialogueType = (DialogueValue)System.Enum.Parse(typeof(DialogueValue), dialogueFilterName.ToString());
-            // A duplicate check adds nothing. Both an unchecked box and an already-present checked
-            // value go to Remove.
+            // A duplicate check adds nothing. Only an unchecked box goes to Remove.
             if (isChecked && !checkBoxList.Any(x => x == dialogueType))
             {
                 checkBoxList.Add(dialogueType);
             }
-            else
+            else if (!isChecked)
             { checkBoxList.Remove(dialogueType); }
         }
 
