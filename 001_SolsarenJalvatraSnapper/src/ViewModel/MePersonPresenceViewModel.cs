@@ -105,6 +105,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
         private MePersonViewModel _mePersonViewModel;
         private MainViewModelV8 _mainViewModelV8;
         private string _agentUri;
+        private MePersonPresenceRowViewModel _resetReasonCodeRow;
 
         public MePersonPresenceViewModel()
         {
@@ -166,7 +167,9 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
             {
                 try
                 {
-                    // Rebuilt from the defaults each time, so repeated calls never pile up rows.
+                    // Rebuilt from the defaults each time, so repeated calls never pile up rows. The
+                    // dashboard list has just listed its fixed presences again, which the defaults show;
+                    // the contact centre's reason codes come after this.
                     Presence.Clear();
                     AddDefaultStatuses();
 
@@ -184,6 +187,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
 
                         var resetReasonCode = _mainViewModelV8.DashboardViewModel.ReasonCodes.GetResetReasonCode();
                         LoadReasonCode(resetReasonCode);
+                        _resetReasonCodeRow = Presence.Last();
                     }
                 }
                 catch (Exception ex)
@@ -284,8 +288,8 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
 
         private void UnloadReasonCodes(ReasonCode reasonCode)
         {
-            // Matched by title ignoring case; rows without a reason code make this lookup throw.
-            var viewModel = Presence.FirstOrDefault(x => x.ReasonCode.Title.Equals(reasonCode.Title, StringComparison.OrdinalIgnoreCase));
+            // Matched by title ignoring case; rows without a reason code are skipped.
+            var viewModel = Presence.FirstOrDefault(x => x.IsReasonCode && x.ReasonCode.Title.Equals(reasonCode.Title, StringComparison.OrdinalIgnoreCase));
             if (viewModel != null)
             {
                 Presence.Remove(viewModel);
@@ -334,12 +338,24 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
-                // A change without new items, such as a reset or a remove, rebuilds the list from
-                // the defaults only, dropping every reason code row.
+                // A remove unloads the removed reason codes; any other change without new items,
+                // such as a reset, drops the dashboard reason code rows and keeps the rest.
+                if (args.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Remove && args.OldItems != null)
+                {
+                    foreach (ReasonCode oldReasonCode in args.OldItems)
+                    {
+                        UnloadReasonCodes(oldReasonCode);
+                    }
+                    return;
+                }
+
                 if (args.NewItems == null)
                 {
-                    Presence.Clear();
-                    AddDefaultStatuses();
+                    var reasonCodeRows = Presence.Where(x => x.IsReasonCode && x != _resetReasonCodeRow).ToList();
+                    foreach (var reasonCodeRow in reasonCodeRows)
+                    {
+                        Presence.Remove(reasonCodeRow);
+                    }
                     return;
                 }
 
