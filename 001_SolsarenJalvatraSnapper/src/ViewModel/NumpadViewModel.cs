@@ -551,7 +551,7 @@ public class NumpadViewModel : ObservableRecipient
             CancellationTokenSource cts = new CancellationTokenSource();
             _tasks.Add(cts);
 
-            await Application.Current.Dispatcher.InvokeAsync(async () =>
+            await await Application.Current.Dispatcher.InvokeAsync(async () =>
             {
                 try
                 {
@@ -702,6 +702,7 @@ public class NumpadViewModel : ObservableRecipient
         {
             _message = new HeaderNotificationMessage(NotificationType.Alert, customerSip + " " + Resources.ResourceManager.GetString("Service_InvalidPhoneNumber", Thread.CurrentThread.CurrentUICulture));
             WeakReferenceMessenger.Default.Send(_message);
+            return;
         }
         else
         {
