@@ -282,8 +282,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
                     _primaryMonitorDeviceName = screen.DeviceName;
 
                     var oldPrimaryIndex = selectedScreens.IndexOf(screen.DeviceName);
-                    selectedScreens.RemoveAt(oldPrimaryIndex);
-                    selectedScreens.Insert(oldPrimaryIndex, oldPrimary);
+                    selectedScreens[oldPrimaryIndex] = oldPrimary;
 
                     if (AllScreensTypes.Contains(screen.DeviceName))
                     {
