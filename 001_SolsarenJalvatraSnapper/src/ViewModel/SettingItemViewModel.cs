@@ -188,7 +188,8 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
 
         /// <summary>
         /// Null is allowed for reference types and nullable types. Otherwise the runtime type must
-        /// match exactly, so a subtype or an int passed for a long is rejected.
+        /// match exactly (the underlying type for a nullable type), so a subtype or an int passed
+        /// for a long is rejected.
         /// </summary>
         public bool IsValueValid(object value)
         {
@@ -199,7 +200,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
                     return false;
                 }
             }
-            else if (value.GetType() != PropertyType)
+            else if (value.GetType() != (Nullable.GetUnderlyingType(PropertyType) ?? PropertyType))
             {
                 return false;
             }
