@@ -36,6 +36,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
         private readonly ConfigModule _preferedConfig;
 
         private UccService _uccService;
+        private readonly object _uccCollectionLock = new object();
 
         public UccSelectionViewModel()
             : base()
@@ -48,7 +49,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
             UccCollection = new ObservableCollection<UccViewModel>();
             // The collection is changed from service callbacks, which may come from other threads;
             // the lock object lets WPF bindings read it safely across threads.
-            BindingOperations.EnableCollectionSynchronization(UccCollection, new object());
+            BindingOperations.EnableCollectionSynchronization(UccCollection, _uccCollectionLock);
 
             SelectedUcc = new SettingItemViewModel(typeof(UccViewModel), false)
             {
@@ -112,24 +113,31 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
 
             // Added after selection, so the new item is already SelectedUcc.Value when the list
             // shows it and no SelectionChanged re-selects it.
-            UccCollection.Add(viewModel);
+            lock (_uccCollectionLock)
+            {
+                UccCollection.Add(viewModel);
+            }
         }
 
         internal void OnUccManagerRemoved(IUccManager uccManager)
         {
             // If the manager is not in the list, itemToRemove is null; Remove then does nothing,
             // and the Equals call below throws while other centers remain.
-            var itemToRemove = UccCollection.FirstOrDefault(vm => vm.UccManager.Equals(uccManager));
-            UccCollection.Remove(itemToRemove);
-            var wasUccCollectionEmpty = !UccCollection.Any();
+            var itemToRemove = SnapshotUccCollection().FirstOrDefault(vm => vm.UccManager.Equals(uccManager));
+            bool wasUccCollectionEmpty;
+            lock (_uccCollectionLock)
+            {
+                UccCollection.Remove(itemToRemove);
+                wasUccCollectionEmpty = !UccCollection.Any();
+            }
 
             // Removing the selected center moves the selection to the first remaining one and
             // stores it; removing the last one clears the selection.
-            if (UccCollection.Any())
+            if (!wasUccCollectionEmpty)
             {
                 if (itemToRemove.Equals(SelectedUcc.Value))
                 {
-                    itemToRemove = UccCollection.FirstOrDefault();
+                    itemToRemove = SnapshotUccCollection().FirstOrDefault();
                     ChangeUcc(itemToRemove, true);
                 }
             }
@@ -145,7 +153,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
         /// </summary>
         internal void OnAgentStateChanged(string uccName, AgentStateEventArgs args)
         {
-            var viewmodel = UccCollection.FirstOrDefault(vm => vm.UccManager.Name.Equals(uccName, StringComparison.OrdinalIgnoreCase));
+            var viewmodel = SnapshotUccCollection().FirstOrDefault(vm => vm.UccManager.Name.Equals(uccName, StringComparison.OrdinalIgnoreCase));
 
             if (viewmodel == null)
             {
@@ -188,6 +196,14 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
             {
                 _preferedConfig.Value(UCCSELECTION).Value = viewmodel?.Name;
                 _preferedConfig.Commit();
+            }
+        }
+
+        private List<UccViewModel> SnapshotUccCollection()
+        {
+            lock (_uccCollectionLock)
+            {
+                return UccCollection.ToList();
             }
         }
 
@@ -335,7 +351,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
                 url = url.Replace("/signalr/", string.Empty);
             }
 
-            foreach (var ucc in UccCollection)
+            foreach (var ucc in SnapshotUccCollection())
             {
                 // look if the established url matches with set urls
                 if (ucc.UccManager.DashboardServiceUrl.Equals(url, StringComparison.OrdinalIgnoreCase) ||
@@ -368,7 +384,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
             Client.Interface.StateChangedEventArgs args)
         {
             // foreach ucc manager viewmodel of connection
-            foreach (var ucc in UccCollection)
+            foreach (var ucc in SnapshotUccCollection())
             {
                 // if connection is initiated by dashboard service
                 if (sender is IDashboardService dashboardService)
@@ -398,7 +414,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
         private void OnUccManagerUccDisplayNameChanged(
             UccDisplayNameEventArgs args)
         {
-            var item = UccCollection.FirstOrDefault(x => x.Name.Equals(args.UccName, StringComparison.OrdinalIgnoreCase));
+            var item = SnapshotUccCollection().FirstOrDefault(x => x.Name.Equals(args.UccName, StringComparison.OrdinalIgnoreCase));
             if (item != null)
             {
                 item.DisplayName = args.UccDisplayName;
