@@ -332,6 +332,8 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
             // Rollback restores the stored values; reloading then pushes them back through the
             // setting delegates and recomputes host and scheme.
             this.Config.Rollback();
+            this._dashboardHub_Password_Init = false;
+            this._attendantHub_Password_Init = false;
             this.RetreiveDataFromConfig(this.Config);
         }
 

@@ -69,6 +69,11 @@ namespace Snapper.Tests.Settings
             Assert.Equal("ucc.contoso.com/AD", reloaded.UccHost);
             Assert.Equal(Bullets, reloaded.SettingInformation["AttendantHub_Password"].Value);
             Assert.Equal("s3cret", Encryption.Decrypt(reloaded.AttendantIdentityModel.Password));
+
+            // A password typed and then cancelled leaves the stored one as it was.
+            reloaded.SettingInformation["AttendantHub_Password"].Value = "typo";
+            reloaded.Cancel();
+            Assert.Equal("s3cret", Encryption.Decrypt(reloaded.AttendantIdentityModel.Password));
         }
 
         [Fact]
