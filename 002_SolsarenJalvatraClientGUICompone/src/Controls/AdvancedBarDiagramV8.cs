@@ -56,8 +56,8 @@ public class AdvancedBarDiagramV8 : Control
     }
 
     /// <summary>
-    /// Lowering MaxValue only pulls AvailableValue down here; BusyValue, AwayValue and OfflineValue
-    /// keep values above the new maximum until they are set again.
+    /// Lowering MaxValue pulls AvailableValue, BusyValue, AwayValue and OfflineValue down to the new
+    /// maximum when they are above it.
     /// </summary>
     private static void OnMaxValueChanged( DependencyObject d, DependencyPropertyChangedEventArgs args )
     {
@@ -71,6 +71,21 @@ public class AdvancedBarDiagramV8 : Control
         if ( newValue < advancedBarDiagramV8.AvailableValue )
         {
 	        advancedBarDiagramV8.AvailableValue = newValue;
+        }
+
+        if ( newValue < advancedBarDiagramV8.BusyValue )
+        {
+	        advancedBarDiagramV8.BusyValue = newValue;
+        }
+
+        if ( newValue < advancedBarDiagramV8.AwayValue )
+        {
+	        advancedBarDiagramV8.AwayValue = newValue;
+        }
+
+        if ( newValue < advancedBarDiagramV8.OfflineValue )
+        {
+	        advancedBarDiagramV8.OfflineValue = newValue;
         }
 
         // Recalculating after the clamp lets the widths reflect the new maximum. With a maximum of
