@@ -53,6 +53,14 @@ namespace Solsaren.Jalvatra.Client.GUI.Components.Controls
                 new UIPropertyMetadata(new CornerRadius(0d)));
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="NotificationDialog"/> class.
+        /// </summary>
+        public NotificationDialog()
+        {
+            SetCurrentValue(ButtonsProperty, new List<object>());
+        }
+
+        /// <summary>
         /// Gets or sets the type of the notification.
         /// </summary>
         /// <value>The type of the notification.</value>
@@ -70,8 +78,8 @@ namespace Solsaren.Jalvatra.Client.GUI.Components.Controls
         /// <value>The buttons.</value>
         public System.Collections.IList Buttons
         {
-            // Any IList is accepted. The default value is a single List created when the property
-            // is registered.
+            // Any IList is accepted. Each dialog starts with its own empty List created in the
+            // constructor.
             get { return (System.Collections.IList)GetValue(ButtonsProperty); }
             set { SetValue(ButtonsProperty, value); }
         }
