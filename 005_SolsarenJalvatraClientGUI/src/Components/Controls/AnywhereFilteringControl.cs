@@ -121,7 +121,7 @@ namespace Solsaren.Jalvatra.Client.GUI.Components.Controls
             }
 
             // Case-insensitive substring match, so "AR" matches "Mars".
-            return (obj as DistinctValueViewModel).ConvertedValue.ToString()
+            return ((obj as DistinctValueViewModel)?.ConvertedValue?.ToString() ?? string.Empty)
                 .IndexOf(FilterText, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
