@@ -62,6 +62,13 @@ namespace Solsaren.Jalvatra.Client.GUI.Components
         return;
       }
 
+      if (behavior.LastCollection != null)
+      {
+        behavior.LastCollection.CollectionChanged -= behavior.ContextSelectedItems_CollectionChanged;
+        behavior.UnloadListSubscription();
+        behavior.LastCollection = null;
+      }
+
       var collection = args.NewValue as INotifyCollectionChanged;
 
       if (collection != null)
