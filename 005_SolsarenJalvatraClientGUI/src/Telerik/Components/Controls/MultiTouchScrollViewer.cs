@@ -62,13 +62,23 @@ namespace Solsaren.Jalvatra.Client.GUI.Telerik.Components.Controls
         global::Telerik.Windows.DragDrop.DragDropManager.IsDragInProgress;
 
     /// <summary>
-    /// Starts the auto-scroll timer only when the pointer enters inside an edge band; later
+    /// Starts the auto-scroll timer when the pointer enters or moves inside an edge band; later
     /// movement is followed by the timer ticks.
     /// </summary>
     protected override void OnPreviewDragEnter(System.Windows.DragEventArgs args)
     {
-      base.OnPreviewDragOver(args);
+      base.OnPreviewDragEnter(args);
+      TryStartDragScroll();
+    }
 
+    protected override void OnPreviewDragOver(System.Windows.DragEventArgs args)
+    {
+      base.OnPreviewDragOver(args);
+      TryStartDragScroll();
+    }
+
+    private void TryStartDragScroll()
+    {
       if (!IsDragInProgress)
       {
         return;
