@@ -33,11 +33,22 @@ public class FocusControlBehavior : Behavior<FrameworkElement>
         SetInterface(AssociatedObject.DataContext as IFocus);
 
         AssociatedObject.Unloaded += AssociatedObject_Unloaded;
+        AssociatedObject.Loaded += AssociatedObject_Loaded;
+    }
+
+    private void AssociatedObject_Loaded(object sender, RoutedEventArgs e)
+    {
+        AssociatedObject.DataContextChanged -= AssociatedObject_DataContextChanged;
+        AssociatedObject.DataContextChanged += AssociatedObject_DataContextChanged;
+        _control.IsVisibleChanged -= Control_IsVisibleChanged;
+        _control.IsVisibleChanged += Control_IsVisibleChanged;
+        AssociatedObject.Unloaded -= AssociatedObject_Unloaded;
+        AssociatedObject.Unloaded += AssociatedObject_Unloaded;
+        SetInterface(AssociatedObject.DataContext as IFocus);
     }
 
     /// <summary>
-    /// All handlers are removed on Unloaded, so an element that is loaded again no longer responds
-    /// to focus requests.
+    /// All handlers are removed on Unloaded and subscribed again when the element is loaded again.
     /// </summary>
     protected void AssociatedObject_Unloaded(object sender, RoutedEventArgs e)
     {
