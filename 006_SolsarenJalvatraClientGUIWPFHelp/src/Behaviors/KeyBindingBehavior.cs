@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
+using System.Windows.Input;
 using Microsoft.Xaml.Behaviors;
 using Solsaren.Jalvatra.Client.GUI.WPF.Helpers.Interfaces;
 
@@ -14,6 +15,7 @@ public class KeyBindingBehavior : Behavior<FrameworkElement>
 {
     private FrameworkElement _element;
     private IKeyBinding _bindings;
+    private readonly List<InputBinding> _applied = new List<InputBinding>();
 
     protected override void OnAttached()
     {
@@ -53,13 +55,11 @@ public class KeyBindingBehavior : Behavior<FrameworkElement>
             {
                 _bindings.KeyBindingListChanged -= BindingsOnKeyBindingListChanged;
 
-                if (_bindings.KeyBindingList != null)
+                foreach (var i in _applied)
                 {
-                    foreach (var i in _bindings.KeyBindingList)
-                    {
-                        _element.InputBindings.Remove(i);
-                    }
+                    _element.InputBindings.Remove(i);
                 }
+                _applied.Clear();
             }
 
             _bindings = binding;
@@ -71,27 +71,26 @@ public class KeyBindingBehavior : Behavior<FrameworkElement>
             foreach (var i in _bindings.KeyBindingList)
             {
                 _element.InputBindings.Add(i);
+                _applied.Add(i);
             }
         }
         else
         {
             // A null or non-IKeyBinding DataContext removes the current bindings but keeps nothing
             // subscribed.
-            if (_bindings?.KeyBindingList != null)
+            foreach (var i in _applied)
             {
-                foreach (var i in _bindings.KeyBindingList)
-                {
-                    _element.InputBindings.Remove(i);
-                }
+                _element.InputBindings.Remove(i);
             }
+            _applied.Clear();
 
             _bindings = null;
         }
     }
 
     /// <summary>
-    /// On a change, SetBindings is called with the same instance. The removal pass iterates the
-    /// already-updated list, so entries that were dropped from the list stay on the element.
+    /// On a change, SetBindings is called with the same instance. The removal pass uses the
+    /// bindings recorded when they were added, so entries dropped from the list are removed too.
     /// </summary>
     private void BindingsOnKeyBindingListChanged(object sender, EventArgs eventArgs)
     {
