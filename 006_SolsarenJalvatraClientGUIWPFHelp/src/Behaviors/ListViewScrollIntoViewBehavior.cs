@@ -31,6 +31,7 @@ public class ListViewScrollIntoViewBehavior : Behavior<FrameworkElement>
         var selectedItem = (sender as ListView)?.SelectedItem;
         if (selectedItem == null)
         {
+            _lastItem = null;
             if (GetScrollviewer())
             {
                 _scrollviewer.ScrollToTop();
