@@ -146,8 +146,9 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
             System.Enum.TryParse(generalConfigModule.Value("ShowAgentLastPresenceChangeTimer")?.Value, out _showAgentLastPresenceChangeTimer);
 
             AgentCollection = new ObservableCollection<AgentViewModel>();
-            // This allows the collection to be changed from non-UI threads while bound.
-            BindingOperations.EnableCollectionSynchronization(AgentCollection, new object());
+            // This allows the collection to be changed from non-UI threads while bound; writers take
+            // the same lock.
+            BindingOperations.EnableCollectionSynchronization(AgentCollection, _collectionLock);
 
             _reasonCodeTimerActions = new List<Action<DateTime>>();
             // The timer ticks on the application dispatcher at background priority, so the
@@ -159,7 +160,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
             _reasonCodeTimer.Tick += OnReasonCodeTimerTick;
 
             ReasonCodes = new ObservableCollection<ReasonCode>();
-            BindingOperations.EnableCollectionSynchronization(ReasonCodes, new object());
+            BindingOperations.EnableCollectionSynchronization(ReasonCodes, _collectionLock);
             AddReasonCodesToList();
 
             AgentsViewSource = CollectionViewSource.GetDefaultView(AgentCollection);
@@ -206,7 +207,10 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
                         DeRegisterOnReasonCodeTimerTick(agentVm.ReasonCodeTimerTick);
                     }
 
-                    AgentCollection.Clear();
+                    lock (_collectionLock)
+                    {
+                        AgentCollection.Clear();
+                    }
 
                     UpdateTabInformation(true);
 
@@ -214,8 +218,11 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
 
                     _uccManager.HubConnectionTimedOutEvent -= OnHubConnectionTimedOut;
 
-                    ReasonCodes.Clear();
-                    AddReasonCodesToList();
+                    lock (_collectionLock)
+                    {
+                        ReasonCodes.Clear();
+                        AddReasonCodesToList();
+                    }
                 }
 
                 _uccManager = uccManager;
@@ -333,7 +340,10 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
                     agent.AgentInformationChanged += OnAgentInformationChanged;
                     agentVm = new AgentViewModel(new AgentBase(agent), _identityService.ClientType, _showAgentUccPresence, _uccManager);
                     RegisterOnReasonCodeTimerTick(agentVm.ReasonCodeTimerTick);
-                    AgentCollection.Add(agentVm);
+                    lock (_collectionLock)
+                    {
+                        AgentCollection.Add(agentVm);
+                    }
                 }
 
                 UpdateShowAgentLastPresenceChangeTimerType();
@@ -364,7 +374,10 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
                     }
 
                     DeRegisterOnReasonCodeTimerTick(agentVm.ReasonCodeTimerTick);
-                    AgentCollection.Remove(agentVm);
+                    lock (_collectionLock)
+                    {
+                        AgentCollection.Remove(agentVm);
+                    }
                 }
 
                 await UpdateTabFilters();
@@ -404,7 +417,10 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
                     if (ReasonCodes.Any(r => r.Title.Equals(addReasonCode.Name, StringComparison.OrdinalIgnoreCase)))
                         continue;
 
-                    ReasonCodes.Add(new ReasonCode(addReasonCode.Name, StatusConverter.GetStatus(addReasonCode.AvailabilityValue), addReasonCode.Code));
+                    lock (_collectionLock)
+                    {
+                        ReasonCodes.Add(new ReasonCode(addReasonCode.Name, StatusConverter.GetStatus(addReasonCode.AvailabilityValue), addReasonCode.Code));
+                    }
                 }
             }
             catch (Exception exception)
@@ -424,7 +440,10 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
                     var reasonCode = ReasonCodes.FirstOrDefault(r => r.Title.Equals(removeReasonCode.Name, StringComparison.OrdinalIgnoreCase));
                     if (reasonCode != null)
                     {
-                        ReasonCodes.Remove(reasonCode);
+                        lock (_collectionLock)
+                        {
+                            ReasonCodes.Remove(reasonCode);
+                        }
                     }
                 }
             }
@@ -843,6 +862,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
         private static readonly Logger _log = new Logger("AgentOverviewViewModel", false);
         private readonly DispatcherTimer _reasonCodeTimer;
         private readonly List<Action<DateTime>> _reasonCodeTimerActions;
+        private readonly object _collectionLock = new object();
 
         private IUccManager _uccManager;
         private ICollectionView _agentsViewSource;
