@@ -17,7 +17,7 @@ using ProgramCore = Solsaren.Jalvatra.Client.Core.Core;
 namespace Snapper.Tests.Identity
 {
     /// <summary>
-    /// J05: the agent's identity as the services take it from SnapperIdentityService, over the client
+    /// The agent's identity as the services take it from SnapperIdentityService, over the client
     /// App starts for the configured client type.
     /// </summary>
     public class IdentityTests : IDisposable

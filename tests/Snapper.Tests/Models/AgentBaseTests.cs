@@ -8,7 +8,7 @@ using Xunit;
 namespace Snapper.Tests.Models
 {
     /// <summary>
-    /// The agent list (J18) shows each contact-centre agent through an AgentBase: a change the
+    /// The agent list shows each contact-centre agent through an AgentBase: a change the
     /// contact centre reports for an agent's property reaches the AgentBase property of that name
     /// and its PropertyChanged, which the agent's view model follows.
     /// </summary>

@@ -15,7 +15,7 @@ using ProgramCore = Solsaren.Jalvatra.Client.Core.Core;
 namespace Snapper.Tests.Models
 {
     /// <summary>
-    /// J19 and J24 (issue 8): the views take their contacts from the GUI contact manager App makes
+    /// The views take their contacts from the GUI contact manager App makes
     /// over the Core's Skype for Business contacts.
     /// </summary>
     public class ContactManagerTests

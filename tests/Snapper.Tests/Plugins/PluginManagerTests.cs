@@ -14,7 +14,7 @@ using ProgramCore = Solsaren.Jalvatra.Client.Core.Core;
 namespace Snapper.Tests.Plugins
 {
     /// <summary>
-    /// J32: the plug-in manager as App starts it (App.Initialize → IPlugin.LoadAll), over a plug-in
+    /// The plug-in manager as App starts it (App.Initialize → IPlugin.LoadAll), over a plug-in
     /// folder of its own holding the test plug-in assembly (Snapper.Tests.Plugin) and a file that is
     /// no assembly.
     /// </summary>

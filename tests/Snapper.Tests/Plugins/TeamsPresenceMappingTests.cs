@@ -11,7 +11,7 @@ using TeamsPresencePlugin = Solsaren.Jalvatra.Plugin.TeamsPresence.Plugin;
 namespace Snapper.Tests.Plugins
 {
     /// <summary>
-    /// J33's mapping: each Teams availability and activity the plug-in reads, from the Teams
+    /// The plug-in's mapping: each Teams availability and activity the plug-in reads, from the Teams
     /// Graph API (Plugin) or from the Teams desktop client (OfficeIMClient), gives the presence,
     /// the contact-centre code and the activity token the plug-in's code says (IMPresence).
     /// </summary>

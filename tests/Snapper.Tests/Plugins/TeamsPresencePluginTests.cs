@@ -38,7 +38,7 @@ namespace Snapper.Tests.Plugins
     }
 
     /// <summary>
-    /// J33 from the plug-in host on: Plugin.Init with the selected contact centre started runs the
+    /// From the plug-in host on: Plugin.Init with the selected contact centre started runs the
     /// presence loop every PresenceInterval seconds. The tests return a Task: after a void test xunit
     /// waits for the async void handlers started while it ran, and the loop one of them runs never ends. On this machine no Teams desktop client is
     /// registered (the registry is Windows-only), as on a PC without one.

@@ -9,14 +9,14 @@ using Xunit;
 namespace Snapper.Tests.Services
 {
     /// <summary>
-    /// J16: the agent's own presence, which AgentService sends to the selected contact centre when its
-    /// settings say so; and J18's service part: a supervisor sets another agent's presence.
+    /// The agent's own presence, which AgentService sends to the selected contact centre when its
+    /// settings say so; and the agent list's service part: a supervisor sets another agent's presence.
     /// </summary>
     [Collection(ServicesCollection.Name)]
     public class AgentServiceTests
     {
         [Fact]
-        public async Task J16_With_update_agent_presence_on_my_presence_reaches_the_selected_contact_centre_until_it_is_switched_off()
+        public async Task With_update_agent_presence_on_my_presence_reaches_the_selected_contact_centre_until_it_is_switched_off()
         {
             using var snapper = await SnapperServices.StartAsync();
             var centre = snapper.Open();
@@ -38,7 +38,7 @@ namespace Snapper.Tests.Services
         }
 
         [Fact]
-        public async Task J16_With_update_agent_presence_off_nothing_is_sent_until_it_is_switched_on()
+        public async Task With_update_agent_presence_off_nothing_is_sent_until_it_is_switched_on()
         {
             using var snapper = await SnapperServices.StartAsync();
             var centre = snapper.Open();
@@ -58,7 +58,7 @@ namespace Snapper.Tests.Services
         }
 
         [Fact]
-        public async Task J16_A_contact_centre_chosen_after_another_gets_the_current_presence()
+        public async Task A_contact_centre_chosen_after_another_gets_the_current_presence()
         {
             using var snapper = await SnapperServices.StartAsync();
             var north = snapper.Open("North");
@@ -78,7 +78,7 @@ namespace Snapper.Tests.Services
         }
 
         [Fact]
-        public async Task J18_A_supervisor_sets_another_agents_presence_and_reason_code_at_the_selected_contact_centre()
+        public async Task A_supervisor_sets_another_agents_presence_and_reason_code_at_the_selected_contact_centre()
         {
             using var snapper = await SnapperServices.StartAsync();
             var centre = snapper.Open();

@@ -15,13 +15,13 @@ using ProgramCore = Solsaren.Jalvatra.Client.Core.Core;
 namespace Snapper.Tests.Services
 {
     /// <summary>
-    /// J24 below the numpad's view model: the Core's search manager with the Skype for Business
+    /// Below the numpad's view model: the Core's search manager with the Skype for Business
     /// client's search registered as App registers it.
     /// </summary>
     public class ContactSearchTests
     {
         [Fact]
-        public async Task J24_The_numpad_search_finds_contacts_by_name_and_by_number_and_nobody_for_a_query_that_matches_none()
+        public async Task The_numpad_search_finds_contacts_by_name_and_by_number_and_nobody_for_a_query_that_matches_none()
         {
             var client = new Client(new IdentityModel(Guid.NewGuid(), new SfbAuthenticationProvider()));
             await client.InitAsync();

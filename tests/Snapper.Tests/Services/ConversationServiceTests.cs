@@ -9,14 +9,14 @@ using Xunit;
 namespace Snapper.Tests.Services
 {
     /// <summary>
-    /// J23: ConversationService follows each call by its id, from the contact centre's hunt through the
+    /// ConversationService follows each call by its id, from the contact centre's hunt through the
     /// client's ringing, answered and ended call.
     /// </summary>
     [Collection(ServicesCollection.Name)]
     public class ConversationServiceTests
     {
         [Fact]
-        public async Task J23_A_hunted_call_is_one_session_from_hunt_to_disconnect_beside_a_call_of_another_id()
+        public async Task A_hunted_call_is_one_session_from_hunt_to_disconnect_beside_a_call_of_another_id()
         {
             using var snapper = await SnapperServices.StartAsync();
             var centre = snapper.Open();

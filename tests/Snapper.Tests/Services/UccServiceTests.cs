@@ -18,14 +18,14 @@ using Xunit;
 namespace Snapper.Tests.Services
 {
     /// <summary>
-    /// J13 and J14: the contact centres the settings configure, through UccService, and the agent's
+    /// The contact centres the settings configure, through UccService, and the agent's
     /// start and stop through it, with the stand-in contact centre as the server.
     /// </summary>
     [Collection(ServicesCollection.Name)]
     public class UccServiceTests
     {
         [Fact]
-        public async Task J13_A_configured_contact_centre_connects_registers_the_agent_and_is_announced_as_added()
+        public async Task A_configured_contact_centre_connects_registers_the_agent_and_is_announced_as_added()
         {
             using var snapper = await SnapperServices.StartAsync();
             var centre = snapper.Open();
@@ -59,7 +59,7 @@ namespace Snapper.Tests.Services
         }
 
         [Fact]
-        public async Task J13_A_contact_centre_at_an_address_nobody_serves_times_out_and_fails_to_register()
+        public async Task A_contact_centre_at_an_address_nobody_serves_times_out_and_fails_to_register()
         {
             using var snapper = await SnapperServices.StartAsync();
             var timedOut = new List<HubConnectionTimedOutEventArgs>();
@@ -82,7 +82,7 @@ namespace Snapper.Tests.Services
         }
 
         [Fact]
-        public async Task J12_A_new_contact_centre_saved_with_auto_discovery_on_finds_the_one_it_announces()
+        public async Task A_new_contact_centre_saved_with_auto_discovery_on_finds_the_one_it_announces()
         {
             using var snapper = await SnapperServices.StartAsync();
             var main = snapper.Open("Main", "main.contoso.com");
@@ -102,7 +102,7 @@ namespace Snapper.Tests.Services
         }
 
         [Fact]
-        public async Task J14_Starting_and_stopping_reach_the_contact_centre_and_a_stop_it_asks_to_confirm_goes_through_once_confirmed()
+        public async Task Starting_and_stopping_reach_the_contact_centre_and_a_stop_it_asks_to_confirm_goes_through_once_confirmed()
         {
             using var snapper = await SnapperServices.StartAsync();
             var centre = snapper.Open();

@@ -7,14 +7,14 @@ using Xunit;
 namespace Snapper.Tests.Services
 {
     /// <summary>
-    /// J22: the wrap-up after a call of the selected contact centre, as WrapUpService hands it to the
+    /// The wrap-up after a call of the selected contact centre, as WrapUpService hands it to the
     /// wrap-up view, and the view's increase and cancel.
     /// </summary>
     [Collection(ServicesCollection.Name)]
     public class WrapUpServiceTests
     {
         [Fact]
-        public async Task J22_A_call_that_connects_and_ends_starts_the_wrap_up_which_is_increased_and_cancelled_at_the_contact_centre()
+        public async Task A_call_that_connects_and_ends_starts_the_wrap_up_which_is_increased_and_cancelled_at_the_contact_centre()
         {
             using var snapper = await SnapperServices.StartAsync();
             var centre = snapper.Open();

@@ -13,7 +13,7 @@ using Xunit;
 namespace Snapper.Tests.Settings
 {
     /// <summary>
-    /// J12: a contact centre added in the settings. The settings page (UccSettingsViewModel, WPF)
+    /// A contact centre added in the settings. The settings page (UccSettingsViewModel, WPF)
     /// makes a UccSettingsItemViewModel on a new group of its own, saves it, then adds the group to
     /// the UCC module and commits it; the tests take that page's part.
     /// </summary>
