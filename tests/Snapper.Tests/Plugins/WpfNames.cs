@@ -1,4 +1,4 @@
-// The WPF names the Teams presence plug-in (007) is written against, so that its code compiles and runs here, where
+// The WPF names the Teams presence plug-in is written against, so that its code compiles and runs here, where
 // WPF does not: a UserControl that holds only its data context, and the InitializeComponent that the XAML of its two
 // settings views would generate; no XAML is loaded here.
 namespace System.Windows.Controls

@@ -11,21 +11,24 @@ using ProgramResources = Solsaren.Jalvatra.Snapper.Resources.Properties.Resource
 namespace Snapper.Tests.Resources
 {
     /// <summary>
-    /// The program's strings as its callers read them: the 008 designer (linked) over the 008 resx
-    /// (embedded under the designer's name). The keys are taken from the 001, 002 and 007 sources.
+    /// The program's strings as its callers read them: the resources project's designer (linked) over
+    /// its resx (embedded under the designer's name). The keys are taken from the sources of the
+    /// program, the GUI components and the plug-in.
     /// </summary>
     public class ProgramStringsTests
     {
-        // 001 reaches the 008 class as Resources.Properties.Resources, Properties.Resources (alias),
-        // Resourses (alias) or Resources (alias or using inside the namespace); 002 and 007 only
+        private const string Program = "Solsaren.Jalvatra.Snapper";
+
+        // The program reaches the resources class as Resources.Properties.Resources, Properties.Resources
+        // (alias), Resourses (alias) or Resources (alias or using inside the namespace); the others only
         // through the full name, their own Properties.Resources being their own strings.
-        private static readonly Regex PropertyIn001 = new Regex(
+        private static readonly Regex PropertyInProgram = new Regex(
             @"(?<![\w.])(?:(?:global::)?(?:Solsaren\.Jalvatra\.)?(?:Snapper\.)?Resources\.Properties\.Resources|Properties\.Resources|Resourses|Resources)\.(\w+)");
         private static readonly Regex PropertyQualified = new Regex(
             @"Solsaren\.Jalvatra\.Snapper\.Resources\.Properties\.Resources\.(\w+)");
 
-        // Keys passed as literals: to the ResourceManager, to the 008 wrappers GetResource (not
-        // ResourceService's, which reads 002) and GetHeader, to CreateTab and as a reason-code title.
+        // Keys passed as literals: to the ResourceManager, to the resources project's wrappers
+        // GetResource (not ResourceService's, which reads the GUI components') and GetHeader, to CreateTab and as a reason-code title.
         private static readonly Regex Literal = new Regex(
             @"(?<!ResourceService\.)\b(?:GetString|GetResource|GetHeader)\(\s*""([^""]+)""" +
             @"|\bCreateTab\([^,()]+,\s*""([^""]+)""\)" +
@@ -42,7 +45,7 @@ namespace Snapper.Tests.Resources
 
             // By property: through the designer's getter.
             var propertyNames = sources
-                .SelectMany(s => (s.Part == "001" ? PropertyIn001 : PropertyQualified).Matches(s.Text))
+                .SelectMany(s => (s.Part == Program ? PropertyInProgram : PropertyQualified).Matches(s.Text))
                 .Select(m => m.Groups[1].Value)
                 .Where(properties.ContainsKey)
                 .Distinct()
@@ -57,7 +60,7 @@ namespace Snapper.Tests.Resources
 
             // By literal key: through the designer's ResourceManager.
             var literalKeys = sources
-                .Where(s => s.Part == "001")
+                .Where(s => s.Part == Program)
                 .SelectMany(s => Literal.Matches(s.Text))
                 .Select(m => m.Groups.Cast<Group>().Skip(1).First(g => g.Success).Value)
                 .Distinct()
@@ -70,15 +73,15 @@ namespace Snapper.Tests.Resources
                 }
             }
 
-            // Formatted: each string.Format over a 008 string, with as many arguments as the caller
+            // Formatted: each string.Format over a program string, with as many arguments as the caller
             // passes; every argument must show in the text.
             var formatted = 0;
-            foreach (var source in sources.Where(s => s.Part == "001"))
+            foreach (var source in sources.Where(s => s.Part == Program))
             {
                 foreach (var arguments in FormatCalls(source.Text))
                 {
                     var format = arguments[0];
-                    var property = Regex.Match(format, "^" + PropertyIn001 + "$");
+                    var property = Regex.Match(format, "^" + PropertyInProgram + "$");
                     var literal = Regex.Match(format, @"^[\w.:]*\.GetString\(\s*""([^""]+)""");
                     string text;
                     if (literal.Success)
@@ -130,9 +133,8 @@ namespace Snapper.Tests.Resources
             }
 
             Assert.NotNull(root);
-            return new[] { "001", "002", "007" }
-                .SelectMany(part => root.GetDirectories(part + "_*")
-                    .SelectMany(d => Directory.GetFiles(Path.Combine(d.FullName, "src"), "*.cs", SearchOption.AllDirectories))
+            return new[] { Program, "Solsaren.Jalvatra.Client.GUI.Components", "Solsaren.Jalvatra.Plugin.TeamsPresence" }
+                .SelectMany(part => Directory.GetFiles(Path.Combine(root.FullName, part, "src"), "*.cs", SearchOption.AllDirectories)
                     .Where(f => !f.EndsWith(".Designer.cs", StringComparison.Ordinal))
                     .Select(f => (part, File.ReadAllText(f))))
                 .ToList();

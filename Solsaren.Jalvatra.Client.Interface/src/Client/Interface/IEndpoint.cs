@@ -5,7 +5,7 @@ namespace Solsaren.Jalvatra.Client.Interface
 {
     /// <summary>
     /// One way of reaching a contact, as the client gives it in the contact's Endpoints property:
-    /// its kind and the address to dial (004 EndpointBase copies both).
+    /// its kind and the address to dial (the GUI models' EndpointBase copies both).
     /// </summary>
     public interface IEndpoint
     {

@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.Xaml.Behaviors.Wpf (Microsoft.Xaml.Behaviors.Behavior), which no package source here serves.
-// Only what 005 and 006 use: attach to an element, OnAttached/OnDetaching, AssociatedObject.
+// Only what the GUI and WPF helper projects use: attach to an element, OnAttached/OnDetaching, AssociatedObject.
 using System;
 using System.Windows;
 using System.Windows.Media.Animation;

@@ -1,6 +1,6 @@
 // Stand-in for Microsoft.Office.Uc, the COM interop of the IM provider that Office talks to (the Teams or Skype for
 // Business desktop client), which no package source here serves: the interfaces, enum members and event data that
-// 007's OfficeIMClient uses (the integration entry point, the provider's client, its user's own contact, a
+// The Teams presence plug-in's OfficeIMClient uses (the integration entry point, the provider's client, its user's own contact, a
 // subscription to that contact's information and the event that tells of a change). The objects behind them come
 // from the IM provider registered on the PC; none is registered here, so OfficeIMClient's connect attempt finds none.
 namespace Microsoft.Office.Uc
