@@ -553,31 +553,31 @@ public class CallStatisticsViewModel : ObservableRecipient
 
 	private void CreateTab(CallState callState, string? headerResourceKey)
 	{
-		string? text = Resources.Properties.Resources.ResourceManager.GetString(headerResourceKey!, Thread.CurrentThread.CurrentUICulture);
-		CallTabViewModel item = new CallTabViewModel(text, new IncomingV8(), new IncomingV8(), this, (object callInfoViewModel) => ((CallInfoViewModel)callInfoViewModel).State == callState);
+		string? header = Resources.Properties.Resources.ResourceManager.GetString(headerResourceKey!, Thread.CurrentThread.CurrentUICulture);
+		CallTabViewModel item = new CallTabViewModel(header, new IncomingV8(), new IncomingV8(), this, (object callInfoViewModel) => ((CallInfoViewModel)callInfoViewModel).State == callState);
 		switch (callState)
 		{
 		case CallState.QualityMonitor:
-			item = new CallTabViewModel(text, new WaitingV8(), new WaitingV8(), this, (object callInfoViewModel) => ((CallInfoViewModel)callInfoViewModel).State == callState)
+			item = new CallTabViewModel(header, new WaitingV8(), new WaitingV8(), this, (object callInfoViewModel) => ((CallInfoViewModel)callInfoViewModel).State == callState)
 			{
 				IsTakeVisible = true
 			};
 			item.SetTabColors("#E8EEF0", "#C2D1DA");
 			break;
 		case CallState.WaitingForAgents:
-			item = new CallTabViewModel(text, new WaitingV8(), new WaitingV8(), this, (object callInfoViewModel) => ((CallInfoViewModel)callInfoViewModel).State == callState)
+			item = new CallTabViewModel(header, new WaitingV8(), new WaitingV8(), this, (object callInfoViewModel) => ((CallInfoViewModel)callInfoViewModel).State == callState)
 			{
 				IsTakeVisible = true
 			};
 			item.SetTabColors("#F7E7BF", "#F5B818");
 			break;
 		case CallState.Connected:
-			item = new CallTabViewModel(text, new ConnectedV8(), new ConnectedV8(), this, (object callInfoViewModel) => ((CallInfoViewModel)callInfoViewModel).State == callState);
+			item = new CallTabViewModel(header, new ConnectedV8(), new ConnectedV8(), this, (object callInfoViewModel) => ((CallInfoViewModel)callInfoViewModel).State == callState);
 			item.SetTabColors("#B9EDDD", "#00D090");
 			break;
 		case CallState.Incomming:
 		default:
-			item = new CallTabViewModel(text, new IncomingV8(), new IncomingV8(), this, (object callInfoViewModel) => ((CallInfoViewModel)callInfoViewModel).State == callState);
+			item = new CallTabViewModel(header, new IncomingV8(), new IncomingV8(), this, (object callInfoViewModel) => ((CallInfoViewModel)callInfoViewModel).State == callState);
 			item.SetTabColors("#B9CFEC", "#0058CC");
 			break;
 		}
@@ -618,99 +618,99 @@ public class CallStatisticsViewModel : ObservableRecipient
 		{
 			if (!(emailState.Received == default(DateTime)) && !(emailState.InStateSince == default(DateTime)) && !string.IsNullOrEmpty(emailState.State) && emailState.State.Equals("handled", StringComparison.OrdinalIgnoreCase))
 			{
-				int num = (int)(emailState.InStateSince - emailState.Received).TotalSeconds;
-				_emailWaitTimes.Add(num);
-				if (num < _settingSla1)
+				int waitSeconds = (int)(emailState.InStateSince - emailState.Received).TotalSeconds;
+				_emailWaitTimes.Add(waitSeconds);
+				if (waitSeconds < _settingSla1)
 				{
 					_emailHandledWaitTimes[0]++;
 				}
-				else if (num >= _settingSla1 && num < _settingSla2)
+				else if (waitSeconds >= _settingSla1 && waitSeconds < _settingSla2)
 				{
 					_emailHandledWaitTimes[1]++;
 				}
-				else if (num > _settingSla2)
+				else if (waitSeconds > _settingSla2)
 				{
 					_emailHandledWaitTimes[2]++;
 				}
 			}
 		}
-		int num2 = 0;
-		int num3 = 0;
+		int sla1Count = 0;
+		int sla2Count = 0;
 		_answered = new List<int>();
 		_unAnswered = new List<int>();
 		switch (_dialogueFilter)
 		{
 		case DialogueFilter.InboundOutbound:
-			num2 = _acceptedInboundWaitTimes[0] + _acceptedOutboundWaitTimes[0];
-			num3 = _acceptedInboundWaitTimes[1] + _acceptedOutboundWaitTimes[1];
+			sla1Count = _acceptedInboundWaitTimes[0] + _acceptedOutboundWaitTimes[0];
+			sla2Count = _acceptedInboundWaitTimes[1] + _acceptedOutboundWaitTimes[1];
 			_answered = statistics.InboundWaitTimes.Concat(statistics.OutboundWaitTimes).ToList();
 			_unAnswered = statistics.InboundWaitTimesUnAnswered.Concat(statistics.OutboundWaitTimesUnAnswered).ToList();
 			break;
 		case DialogueFilter.InboundDirect:
-			num2 = _acceptedInboundWaitTimes[0] + _acceptedDirectWaitTimes[0];
-			num3 = _acceptedInboundWaitTimes[1] + _acceptedDirectWaitTimes[1];
+			sla1Count = _acceptedInboundWaitTimes[0] + _acceptedDirectWaitTimes[0];
+			sla2Count = _acceptedInboundWaitTimes[1] + _acceptedDirectWaitTimes[1];
 			_answered = statistics.InboundWaitTimes.Concat(statistics.DirectWaitTimes).ToList();
 			_unAnswered = statistics.InboundWaitTimesUnAnswered.Concat(statistics.DirectWaitTimesUnAnswered).ToList();
 			break;
 		case DialogueFilter.OutboundDirect:
-			num2 = _acceptedOutboundWaitTimes[0] + _acceptedDirectWaitTimes[0];
-			num3 = _acceptedOutboundWaitTimes[1] + _acceptedDirectWaitTimes[1];
+			sla1Count = _acceptedOutboundWaitTimes[0] + _acceptedDirectWaitTimes[0];
+			sla2Count = _acceptedOutboundWaitTimes[1] + _acceptedDirectWaitTimes[1];
 			_answered = statistics.OutboundWaitTimes.Concat(statistics.DirectWaitTimes).ToList();
 			_unAnswered = statistics.OutboundWaitTimesUnAnswered.Concat(statistics.DirectWaitTimesUnAnswered).ToList();
 			break;
 		case DialogueFilter.Inbound:
-			num2 = _acceptedInboundWaitTimes[0];
-			num3 = _acceptedInboundWaitTimes[1];
+			sla1Count = _acceptedInboundWaitTimes[0];
+			sla2Count = _acceptedInboundWaitTimes[1];
 			_answered = statistics.InboundWaitTimes;
 			_unAnswered = statistics.InboundWaitTimesUnAnswered;
 			break;
 		case DialogueFilter.Outbound:
-			num2 = _acceptedOutboundWaitTimes[0];
-			num3 = _acceptedOutboundWaitTimes[1];
+			sla1Count = _acceptedOutboundWaitTimes[0];
+			sla2Count = _acceptedOutboundWaitTimes[1];
 			_answered = statistics.OutboundWaitTimes;
 			_unAnswered = statistics.OutboundWaitTimesUnAnswered;
 			break;
 		case DialogueFilter.Direct:
-			num2 = _acceptedDirectWaitTimes[0];
-			num3 = _acceptedDirectWaitTimes[1];
+			sla1Count = _acceptedDirectWaitTimes[0];
+			sla2Count = _acceptedDirectWaitTimes[1];
 			_answered = statistics.DirectWaitTimes;
 			_unAnswered = statistics.DirectWaitTimesUnAnswered;
 			break;
 		case DialogueFilter.None:
 		case DialogueFilter.All:
-			num2 = _acceptedWaitTimes[0] + _emailHandledWaitTimes[0];
-			num3 = _acceptedWaitTimes[1] + _emailHandledWaitTimes[1];
+			sla1Count = _acceptedWaitTimes[0] + _emailHandledWaitTimes[0];
+			sla2Count = _acceptedWaitTimes[1] + _emailHandledWaitTimes[1];
 			_answered = statistics.WaitTimes.Concat(_emailWaitTimes).ToList();
 			_unAnswered = statistics.WaitTimesUnAnswered;
 			break;
 		}
-		SLA1 = num2.ToString();
-		SLA2 = num3.ToString();
-		int num4 = 0;
+		SLA1 = sla1Count.ToString();
+		SLA2 = sla2Count.ToString();
+		int averageDecline = 0;
 		if (_unAnswered.Count > 0)
 		{
-			int num5 = 0;
+			int declineTotal = 0;
 			foreach (int item in _unAnswered)
 			{
-				num5 += item;
+				declineTotal += item;
 			}
-			num4 = ((num5 != 0) ? (num5 / _unAnswered.Count) : 0);
+			averageDecline = ((declineTotal != 0) ? (declineTotal / _unAnswered.Count) : 0);
 		}
-		TimeSpan timeSpan = TimeSpan.FromSeconds(num4);
+		TimeSpan timeSpan = TimeSpan.FromSeconds(averageDecline);
 		AverageDecline = timeSpan.ToString("hh\\:mm\\:ss");
 	}
 
 	private double CalculateSLA(IStatistics statistics, int acceptedCalls, int missedCalls)
 	{
-		double num = 0.0;
-		string text = _configModule.Value("SlaFormula").Value;
-		if (!string.IsNullOrEmpty(text))
+		double sla = 0.0;
+		string formula = _configModule.Value("SlaFormula").Value;
+		if (!string.IsNullOrEmpty(formula))
 		{
-			SLAFormula_Label = text;
-			text = ConvertSLAFormula(text, statistics);
+			SLAFormula_Label = formula;
+			formula = ConvertSLAFormula(formula, statistics);
 			try
 			{
-				num = (double)new DataTable().Compute(text, null);
+				sla = (double)new DataTable().Compute(formula, null);
 			}
 			catch
 			{
@@ -718,26 +718,26 @@ public class CallStatisticsViewModel : ObservableRecipient
 		}
 		else
 		{
-			num = Convert.ToDouble(GetFilteredAcceptedSla1()) / (Convert.ToDouble(acceptedCalls) + Convert.ToDouble(missedCalls));
+			sla = Convert.ToDouble(GetFilteredAcceptedSla1()) / (Convert.ToDouble(acceptedCalls) + Convert.ToDouble(missedCalls));
 		}
-		if (num != 0.0)
+		if (sla != 0.0)
 		{
-			num *= 100.0;
-			if (num > 100.0)
+			sla *= 100.0;
+			if (sla > 100.0)
 			{
-				num = 100.0;
+				sla = 100.0;
 			}
-			else if (num < 0.0)
+			else if (sla < 0.0)
 			{
-				num = 0.0;
+				sla = 0.0;
 			}
-			else if (double.IsNaN(num))
+			else if (double.IsNaN(sla))
 			{
-				num = 0.0;
+				sla = 0.0;
 			}
-			num = Math.Round(num, 2);
+			sla = Math.Round(sla, 2);
 		}
-		return num;
+		return sla;
 	}
 
 	private int GetFilteredAcceptedSla1()
@@ -756,25 +756,25 @@ public class CallStatisticsViewModel : ObservableRecipient
 
 	private double CalculateEmailSLA()
 	{
-		double num = Convert.ToDouble(_emailHandledWaitTimes[0]) / Convert.ToDouble(_emailWaitTimes.Count);
-		if (num != 0.0)
+		double sla = Convert.ToDouble(_emailHandledWaitTimes[0]) / Convert.ToDouble(_emailWaitTimes.Count);
+		if (sla != 0.0)
 		{
-			num *= 100.0;
-			if (num > 100.0)
+			sla *= 100.0;
+			if (sla > 100.0)
 			{
-				num = 100.0;
+				sla = 100.0;
 			}
-			else if (num < 0.0)
+			else if (sla < 0.0)
 			{
-				num = 0.0;
+				sla = 0.0;
 			}
-			else if (double.IsNaN(num))
+			else if (double.IsNaN(sla))
 			{
-				num = 0.0;
+				sla = 0.0;
 			}
-			num = Math.Round(num, 2);
+			sla = Math.Round(sla, 2);
 		}
-		return num;
+		return sla;
 	}
 
 	private string? ConvertSLAFormula(string? slaFormula, IStatistics statistics)
@@ -910,65 +910,65 @@ public class CallStatisticsViewModel : ObservableRecipient
 			{
 				return;
 			}
-			CommitUpdate commitUpdate = eventArgs.CommitUpdates.FirstOrDefault((CommitUpdate u) => u.UpdateType == UpdateType.Insert && u.ConfigurableItem.Name.Equals("SLA1", StringComparison.OrdinalIgnoreCase));
-			if (commitUpdate != null)
+			CommitUpdate sla1Update = eventArgs.CommitUpdates.FirstOrDefault((CommitUpdate u) => u.UpdateType == UpdateType.Insert && u.ConfigurableItem.Name.Equals("SLA1", StringComparison.OrdinalIgnoreCase));
+			if (sla1Update != null)
 			{
-				int num = int.Parse(((ConfigurableValue)commitUpdate.ConfigurableItem).Value);
-				if (_settingSla1 != num)
+				int sla1 = int.Parse(((ConfigurableValue)sla1Update.ConfigurableItem).Value);
+				if (_settingSla1 != sla1)
 				{
-					_settingSla1 = num;
+					_settingSla1 = sla1;
 					SLA1_Label = $"< {_settingSla1} sec";
 					SLA1_LabelV8 = $"{_settingSla1}s";
 				}
 			}
-			CommitUpdate commitUpdate2 = eventArgs.CommitUpdates.FirstOrDefault((CommitUpdate u) => u.UpdateType == UpdateType.Insert && u.ConfigurableItem.Name.Equals("SLA2", StringComparison.OrdinalIgnoreCase));
-			if (commitUpdate2 != null)
+			CommitUpdate sla2Update = eventArgs.CommitUpdates.FirstOrDefault((CommitUpdate u) => u.UpdateType == UpdateType.Insert && u.ConfigurableItem.Name.Equals("SLA2", StringComparison.OrdinalIgnoreCase));
+			if (sla2Update != null)
 			{
-				int num2 = int.Parse(((ConfigurableValue)commitUpdate2.ConfigurableItem).Value);
-				if (_settingSla2 != num2)
+				int sla2 = int.Parse(((ConfigurableValue)sla2Update.ConfigurableItem).Value);
+				if (_settingSla2 != sla2)
 				{
-					_settingSla2 = num2;
+					_settingSla2 = sla2;
 					SLA2_Label = $"< {_settingSla2} sec";
 					SLA2_LabelV8 = $"{_settingSla2}s";
 				}
 			}
-			CommitUpdate commitUpdate3 = eventArgs.CommitUpdates.FirstOrDefault((CommitUpdate u) => u.UpdateType == UpdateType.Insert && u.ConfigurableItem.Name.Equals("QuickDropValue", StringComparison.OrdinalIgnoreCase));
-			if (commitUpdate3 != null)
+			CommitUpdate quickDropUpdate = eventArgs.CommitUpdates.FirstOrDefault((CommitUpdate u) => u.UpdateType == UpdateType.Insert && u.ConfigurableItem.Name.Equals("QuickDropValue", StringComparison.OrdinalIgnoreCase));
+			if (quickDropUpdate != null)
 			{
-				int num3 = int.Parse(((ConfigurableValue)commitUpdate3.ConfigurableItem).Value);
-				if (SettingQuickDropValue != num3)
+				int quickDropValue = int.Parse(((ConfigurableValue)quickDropUpdate.ConfigurableItem).Value);
+				if (SettingQuickDropValue != quickDropValue)
 				{
-					SettingQuickDropValue = num3;
+					SettingQuickDropValue = quickDropValue;
 					QuickDropped_Label = $"{(global::Solsaren.Jalvatra.Snapper.Resources.Properties.Resources.ResourceManager.GetString("CallStats_QuickDropped", Thread.CurrentThread.CurrentUICulture))} {SettingQuickDropValue}s";
 				}
 			}
-			CommitUpdate commitUpdate4 = eventArgs.CommitUpdates.FirstOrDefault((CommitUpdate u) => u.UpdateType == UpdateType.Insert && u.ConfigurableItem.Name.Equals("DialogueFilter", StringComparison.OrdinalIgnoreCase));
-			if (commitUpdate4 != null)
+			CommitUpdate dialogueFilterUpdate = eventArgs.CommitUpdates.FirstOrDefault((CommitUpdate u) => u.UpdateType == UpdateType.Insert && u.ConfigurableItem.Name.Equals("DialogueFilter", StringComparison.OrdinalIgnoreCase));
+			if (dialogueFilterUpdate != null)
 			{
-				string text = ((ConfigurableValue)commitUpdate4.ConfigurableItem).Value;
-				if (_settingDialogueFilter != text)
+				string dialogueFilter = ((ConfigurableValue)dialogueFilterUpdate.ConfigurableItem).Value;
+				if (_settingDialogueFilter != dialogueFilter)
 				{
-					_settingDialogueFilter = text;
+					_settingDialogueFilter = dialogueFilter;
 					_dialogueFilter = DetermineDialogueFilter();
 				}
 			}
-			CommitUpdate commitUpdate5 = eventArgs.CommitUpdates.FirstOrDefault((CommitUpdate u) => u.UpdateType == UpdateType.Insert && u.ConfigurableItem.Name.Equals("ShowAgentUccPresence", StringComparison.OrdinalIgnoreCase));
-			if (commitUpdate5 != null)
+			CommitUpdate showAgentUccPresenceUpdate = eventArgs.CommitUpdates.FirstOrDefault((CommitUpdate u) => u.UpdateType == UpdateType.Insert && u.ConfigurableItem.Name.Equals("ShowAgentUccPresence", StringComparison.OrdinalIgnoreCase));
+			if (showAgentUccPresenceUpdate != null)
 			{
-				bool flag = bool.Parse(((ConfigurableValue)commitUpdate5.ConfigurableItem).Value);
-				if (_settingShowAgentUccPresence != flag)
+				bool showAgentUccPresence = bool.Parse(((ConfigurableValue)showAgentUccPresenceUpdate.ConfigurableItem).Value);
+				if (_settingShowAgentUccPresence != showAgentUccPresence)
 				{
-					_settingShowAgentUccPresence = flag;
+					_settingShowAgentUccPresence = showAgentUccPresence;
 					UpdateShowAgentPresenceType();
 				}
 			}
-			CommitUpdate commitUpdate6 = eventArgs.CommitUpdates.FirstOrDefault((CommitUpdate u) => u.UpdateType == UpdateType.Insert && u.ConfigurableItem.Name.Equals("StatisticsWaitTime", StringComparison.OrdinalIgnoreCase));
-			if (commitUpdate6 != null)
+			CommitUpdate queueTimeTypeUpdate = eventArgs.CommitUpdates.FirstOrDefault((CommitUpdate u) => u.UpdateType == UpdateType.Insert && u.ConfigurableItem.Name.Equals("StatisticsWaitTime", StringComparison.OrdinalIgnoreCase));
+			if (queueTimeTypeUpdate != null)
 			{
-				string text2 = ((ConfigurableValue)commitUpdate6.ConfigurableItem).Value.ToString();
-				if (QueueTimeType != text2)
+				string queueTimeType = ((ConfigurableValue)queueTimeTypeUpdate.ConfigurableItem).Value.ToString();
+				if (QueueTimeType != queueTimeType)
 				{
-					QueueTimeType = text2;
+					QueueTimeType = queueTimeType;
 				}
 			}
 			SetStatisticsData(_statisticsManager.Statistics);
@@ -985,32 +985,32 @@ public class CallStatisticsViewModel : ObservableRecipient
 	{
 		if (!string.IsNullOrEmpty(_settingDialogueFilter))
 		{
-			string text = _settingDialogueFilter.ToLower();
-			if (text.Contains("inbound") && text.Contains("outbound") && text.Contains("direct"))
+			string dialogueFilter = _settingDialogueFilter.ToLower();
+			if (dialogueFilter.Contains("inbound") && dialogueFilter.Contains("outbound") && dialogueFilter.Contains("direct"))
 			{
 				return DialogueFilter.All;
 			}
-			if (text.Contains("inbound") && text.Contains("outbound"))
+			if (dialogueFilter.Contains("inbound") && dialogueFilter.Contains("outbound"))
 			{
 				return DialogueFilter.InboundOutbound;
 			}
-			if (text.Contains("inbound") && text.Contains("direct"))
+			if (dialogueFilter.Contains("inbound") && dialogueFilter.Contains("direct"))
 			{
 				return DialogueFilter.InboundDirect;
 			}
-			if (text.Contains("outbound") && text.Contains("direct"))
+			if (dialogueFilter.Contains("outbound") && dialogueFilter.Contains("direct"))
 			{
 				return DialogueFilter.OutboundDirect;
 			}
-			if (text.Contains("inbound"))
+			if (dialogueFilter.Contains("inbound"))
 			{
 				return DialogueFilter.Inbound;
 			}
-			if (text.Contains("outbound"))
+			if (dialogueFilter.Contains("outbound"))
 			{
 				return DialogueFilter.Outbound;
 			}
-			if (text.Contains("direct"))
+			if (dialogueFilter.Contains("direct"))
 			{
 				return DialogueFilter.Direct;
 			}
@@ -1080,9 +1080,8 @@ public class CallStatisticsViewModel : ObservableRecipient
 	{
 		try
 		{
-			foreach (CallTabViewModel tab2 in Tabs)
+			foreach (CallTabViewModel tab in Tabs)
 			{
-				CallTabViewModel tab = tab2;
 				await Application.Current.Dispatcher.InvokeAsync(delegate
 				{
 					tab.Refresh();
@@ -1101,12 +1100,12 @@ public class CallStatisticsViewModel : ObservableRecipient
 	{
 		try
 		{
-			string text = args.Url;
+			string uccUrl = args.Url;
 			if (args.Url.Contains("signalr"))
 			{
-				text = text.Replace("/signalr/", string.Empty);
+				uccUrl = uccUrl.Replace("/signalr/", string.Empty);
 			}
-			if (_uccManager == null || (!_uccManager.DashboardServiceUrl.Equals(text, StringComparison.OrdinalIgnoreCase) && !_uccManager.AttendantServiceUrl.Equals(text, StringComparison.OrdinalIgnoreCase)))
+			if (_uccManager == null || (!_uccManager.DashboardServiceUrl.Equals(uccUrl, StringComparison.OrdinalIgnoreCase) && !_uccManager.AttendantServiceUrl.Equals(uccUrl, StringComparison.OrdinalIgnoreCase)))
 			{
 				return;
 			}
@@ -1221,9 +1220,9 @@ public class CallStatisticsViewModel : ObservableRecipient
 				{
 					try
 					{
-						IEmailState emailState2 = _emailStates.FirstOrDefault((IEmailState s) => s.Id.Equals(emailState.Id));
+						IEmailState knownEmailState = _emailStates.FirstOrDefault((IEmailState s) => s.Id.Equals(emailState.Id));
 						CallInfoViewModel callInfoViewModel = CallSessions.FirstOrDefault((CallInfoViewModel s) => s.CallId.Equals(emailState.Id.ToString(), StringComparison.OrdinalIgnoreCase));
-						if (!remove && emailState2 == null)
+						if (!remove && knownEmailState == null)
 						{
 							_emailStates.Add(emailState);
 							emailState.EmailStatePropertyChanged += OnEmailStatePropertyChanged;
@@ -1232,17 +1231,17 @@ public class CallStatisticsViewModel : ObservableRecipient
 								continue;
 							}
 							ISession session = ConvertEmailStateToSession(emailState);
-							CallInfoViewModel callInfoViewModel2 = CreateCallSession(session, null, SessionConverter.GetEmailState(emailState.State), ExtendedModalityType.EmailPush);
-							CallSessions.Add(callInfoViewModel2);
-							await UpdateExistingCallSession(callInfoViewModel2, session, "disconnected").ConfigureAwait(false);
+							CallInfoViewModel emailCallInfoViewModel = CreateCallSession(session, null, SessionConverter.GetEmailState(emailState.State), ExtendedModalityType.EmailPush);
+							CallSessions.Add(emailCallInfoViewModel);
+							await UpdateExistingCallSession(emailCallInfoViewModel, session, "disconnected").ConfigureAwait(false);
 							continue;
 						}
-						if (!remove || emailState2 == null)
+						if (!remove || knownEmailState == null)
 						{
 							continue;
 						}
-						emailState2.EmailStatePropertyChanged -= OnEmailStatePropertyChanged;
-						_emailStates.Remove(emailState2);
+						knownEmailState.EmailStatePropertyChanged -= OnEmailStatePropertyChanged;
+						_emailStates.Remove(knownEmailState);
 						if (callInfoViewModel != null)
 						{
 							UnRegisterOnTimerTick(callInfoViewModel.TimerOnTick);
@@ -1264,47 +1263,47 @@ public class CallStatisticsViewModel : ObservableRecipient
 			Accepted.ValueSet[ExtendedModalityType.EmailPush] = _emailStates.Count((IEmailState e) => e.State.Equals("handled", StringComparison.OrdinalIgnoreCase));
 			Accepted.UpdateValues();
 			Answer30s = _answered.Count((int i) => i < 30).ToString();
-			double num = ((_answered.Count > 0) ? ((double)_answered.Max()) : 0.0);
-			TimeSpan timeSpan = TimeSpan.FromSeconds(num);
-			if (num >= 86400.0)
+			double longestWait = ((_answered.Count > 0) ? ((double)_answered.Max()) : 0.0);
+			TimeSpan timeSpan = TimeSpan.FromSeconds(longestWait);
+			if (longestWait >= 86400.0)
 			{
-				double num2 = Math.Floor(num / 60.0 / 60.0);
-				string text = timeSpan.ToString("hh\\:mm\\:ss");
-				text = text.Substring(text.IndexOf(':'));
-				LongestWait = $"{num2}{text}";
+				double hours = Math.Floor(longestWait / 60.0 / 60.0);
+				string minutesAndSeconds = timeSpan.ToString("hh\\:mm\\:ss");
+				minutesAndSeconds = minutesAndSeconds.Substring(minutesAndSeconds.IndexOf(':'));
+				LongestWait = $"{hours}{minutesAndSeconds}";
 			}
 			else
 			{
 				LongestWait = timeSpan.ToString("hh\\:mm\\:ss");
 			}
-			int num3 = (_answered.Any() ? ((int)_answered.Average()) : 0);
-			TimeSpan timeSpan2 = TimeSpan.FromSeconds(num3);
-			AverageWait = timeSpan2.ToString("hh\\:mm\\:ss");
-			double num4 = num;
+			int averageWait = (_answered.Any() ? ((int)_answered.Average()) : 0);
+			TimeSpan averageWaitTime = TimeSpan.FromSeconds(averageWait);
+			AverageWait = averageWaitTime.ToString("hh\\:mm\\:ss");
+			double queueTime = longestWait;
 			if (!string.IsNullOrEmpty(QueueTimeType) && QueueTimeType.ToLower() == "average")
 			{
-				num4 = num3;
-				timeSpan = TimeSpan.FromSeconds(num4);
+				queueTime = averageWait;
+				timeSpan = TimeSpan.FromSeconds(queueTime);
 			}
-			if (num4 > 0.0)
+			if (queueTime > 0.0)
 			{
 				QueueTime.MaxValueSet[ExtendedModalityType.Call] = ((_answered.Count > 0) ? ((double)_answered.Max()) : 0.0);
-				QueueTime.ValueSet[ExtendedModalityType.Call] = num4;
+				QueueTime.ValueSet[ExtendedModalityType.Call] = queueTime;
 				QueueTime.UpdateValues();
 			}
-			double num5 = CalculateEmailSLA();
-			if (num5 > 0.0)
+			double emailSla = CalculateEmailSLA();
+			if (emailSla > 0.0)
 			{
 				SLA.MaxValueSet[ExtendedModalityType.EmailPush] = 100.0;
-				SLA.ValueSet[ExtendedModalityType.EmailPush] = num5;
+				SLA.ValueSet[ExtendedModalityType.EmailPush] = emailSla;
 				SLA.UpdateValues();
 			}
 			WeakReferenceMessenger.Default.Send(new UpdateMenuNotificationMessage(OpenMenuOption.Dashboard, string.Empty, Math.Round(SLA.Value).ToString(Thread.CurrentThread.CurrentUICulture)));
 			await RefreshCallSessionTabs().ConfigureAwait(false);
 		}
-		catch (Exception ex2)
+		catch (Exception ex)
 		{
-			_log.Error("SetEmailStateData error", ex2);
+			_log.Error("SetEmailStateData error", ex);
 		}
 	}
 
@@ -1338,10 +1337,10 @@ public class CallStatisticsViewModel : ObservableRecipient
 		{
 			foreach (IEmailState emailState in _emailStates)
 			{
-				IEmailState emailState2 = _emailStates.FirstOrDefault((IEmailState e) => e.Id.Equals(emailState.Id));
-				if (emailState2 != null)
+				IEmailState knownEmailState = _emailStates.FirstOrDefault((IEmailState e) => e.Id.Equals(emailState.Id));
+				if (knownEmailState != null)
 				{
-					emailState2.EmailStatePropertyChanged -= OnEmailStatePropertyChanged;
+					knownEmailState.EmailStatePropertyChanged -= OnEmailStatePropertyChanged;
 				}
 			}
 			_emailStates.Clear();
@@ -1508,9 +1507,9 @@ public class CallStatisticsViewModel : ObservableRecipient
 			}
 			await RefreshCallSessionTabs().ConfigureAwait(false);
 		}
-		catch (Exception ex2)
+		catch (Exception ex)
 		{
-			_log.Error("SetCallSessionData error", ex2);
+			_log.Error("SetCallSessionData error", ex);
 		}
 	}
 
@@ -1583,14 +1582,14 @@ public class CallStatisticsViewModel : ObservableRecipient
 				if (!callSessionToUpdate.WaitingQueueNotificationSend)
 				{
 					callSessionToUpdate.WaitingQueueNotificationSend = true;
-					string text = session.CustomerSipAddress;
+					string customer = session.CustomerSipAddress;
 					if (session.CustomerSipAddress.Contains("user=phone"))
 					{
-						text = text.Replace("sip:", string.Empty);
-						text = text.Substring(0, text.IndexOf('@'));
+						customer = customer.Replace("sip:", string.Empty);
+						customer = customer.Substring(0, customer.IndexOf('@'));
 					}
-					string param3 = $"{(global::Solsaren.Jalvatra.Snapper.Resources.Properties.Resources.ResourceManager.GetString("Notification_NewCallInQueue", Thread.CurrentThread.CurrentUICulture))}: {text} - {session.Skill}";
-					WeakReferenceMessenger.Default.Send(new ToastNotificationActivationMessage("DefaultNotification", "Jalvatra Snapper", param3));
+					string notification = $"{(global::Solsaren.Jalvatra.Snapper.Resources.Properties.Resources.ResourceManager.GetString("Notification_NewCallInQueue", Thread.CurrentThread.CurrentUICulture))}: {customer} - {session.Skill}";
+					WeakReferenceMessenger.Default.Send(new ToastNotificationActivationMessage("DefaultNotification", "Jalvatra Snapper", notification));
 				}
 				if (session.InQueueSince != default(DateTime))
 				{
@@ -1605,7 +1604,7 @@ public class CallStatisticsViewModel : ObservableRecipient
 				if (_contactManager != null && !string.IsNullOrEmpty(session.AgentSipAddress))
 				{
 					string agentSipAddress = session.AgentSipAddress;
-					string text2 = string.Empty;
+					string agentName = string.Empty;
 					Status status = Status.Offline;
 					bool hasException = false;
 					if (callSessionToUpdate.Agent == null || (callSessionToUpdate.Agent != null && !callSessionToUpdate.Agent.SipUri.Uri.Equals(agentSipAddress, StringComparison.OrdinalIgnoreCase)))
@@ -1618,24 +1617,24 @@ public class CallStatisticsViewModel : ObservableRecipient
 								await callSessionToUpdate.Agent.InitAsync(false).ConfigureAwait(false);
 							}
 						}
-						catch (Exception ex3)
+						catch (Exception ex)
 						{
-							_log.Error(ex3.Message ?? "");
+							_log.Error(ex.Message ?? "");
 							hasException = true;
 						}
 					}
-					IAgent iAgent2 = (callSessionToUpdate.IAgent = _agentManager.Agents.FirstOrDefault((IAgent a) => a.SipAddress.Equals(agentSipAddress, StringComparison.OrdinalIgnoreCase)));
-					if (iAgent2 != null & hasException)
+					IAgent agent = (callSessionToUpdate.IAgent = _agentManager.Agents.FirstOrDefault((IAgent a) => a.SipAddress.Equals(agentSipAddress, StringComparison.OrdinalIgnoreCase)));
+					if (agent != null & hasException)
 					{
-						text2 = iAgent2.SipAddress;
-						status = StatusConverter.GetStatus(iAgent2, _settingShowAgentUccPresence);
+						agentName = agent.SipAddress;
+						status = StatusConverter.GetStatus(agent, _settingShowAgentUccPresence);
 					}
 					else if (callSessionToUpdate.Agent != null)
 					{
-						text2 = callSessionToUpdate.Agent.DisplayName;
+						agentName = callSessionToUpdate.Agent.DisplayName;
 						status = callSessionToUpdate.Agent.Status;
 					}
-					callSessionToUpdate.AgentDisplayName = (string.IsNullOrEmpty(text2) ? agentSipAddress : text2);
+					callSessionToUpdate.AgentDisplayName = (string.IsNullOrEmpty(agentName) ? agentSipAddress : agentName);
 					callSessionToUpdate.AgentStatus = status;
 				}
 				else if (!string.IsNullOrEmpty(session.AgentSipAddress))
@@ -1644,8 +1643,8 @@ public class CallStatisticsViewModel : ObservableRecipient
 				}
 				if (session.AcceptedSince != default(DateTime))
 				{
-					DateTime dateTime2 = ((callSessionToUpdate.Type == ExtendedModalityType.EmailPush) ? session.AcceptedSince : session.AcceptedSince.Add(_uccManager.OffSet));
-					callSessionToUpdate.InConversationSince = DateTime.SpecifyKind(dateTime2, DateTimeKind.Local);
+					DateTime acceptedSince = ((callSessionToUpdate.Type == ExtendedModalityType.EmailPush) ? session.AcceptedSince : session.AcceptedSince.Add(_uccManager.OffSet));
+					callSessionToUpdate.InConversationSince = DateTime.SpecifyKind(acceptedSince, DateTimeKind.Local);
 				}
 				break;
 			}
@@ -1682,9 +1681,9 @@ public class CallStatisticsViewModel : ObservableRecipient
 			}
 			CheckIsSupervisor();
 		}
-		catch (Exception ex4)
+		catch (Exception ex)
 		{
-			_log.Error("UpdateExistingCallSession error", ex4);
+			_log.Error("UpdateExistingCallSession error", ex);
 		}
 	}
 
@@ -1827,81 +1826,81 @@ public class CallStatisticsViewModel : ObservableRecipient
 		{
 			return;
 		}
-		int num = 0;
-		int num2 = 0;
-		int num3 = 0;
+		int accepted = 0;
+		int missed = 0;
+		int averageWait = 0;
 		switch (_dialogueFilter)
 		{
 		case DialogueFilter.InboundOutbound:
-			num = statistics.InboundAcceptedCalls + statistics.OutboundAcceptedCalls;
-			num2 = statistics.InboundNotAcceptedCalls + statistics.OutboundNotAcceptedCalls;
-			num3 = Convert.ToInt32(((double)statistics.InboundAvarageWaitTime + (double)statistics.OutboundAvarageWaitTime) / 2.0);
+			accepted = statistics.InboundAcceptedCalls + statistics.OutboundAcceptedCalls;
+			missed = statistics.InboundNotAcceptedCalls + statistics.OutboundNotAcceptedCalls;
+			averageWait = Convert.ToInt32(((double)statistics.InboundAvarageWaitTime + (double)statistics.OutboundAvarageWaitTime) / 2.0);
 			break;
 		case DialogueFilter.InboundDirect:
-			num = statistics.InboundAcceptedCalls + statistics.DirectAcceptedCalls;
-			num2 = statistics.InboundNotAcceptedCalls + statistics.DirectNotAcceptedCalls;
-			num3 = Convert.ToInt32(((double)statistics.InboundAvarageWaitTime + (double)statistics.DirectAvarageWaitTime) / 2.0);
+			accepted = statistics.InboundAcceptedCalls + statistics.DirectAcceptedCalls;
+			missed = statistics.InboundNotAcceptedCalls + statistics.DirectNotAcceptedCalls;
+			averageWait = Convert.ToInt32(((double)statistics.InboundAvarageWaitTime + (double)statistics.DirectAvarageWaitTime) / 2.0);
 			break;
 		case DialogueFilter.OutboundDirect:
-			num = statistics.OutboundAcceptedCalls + statistics.DirectAcceptedCalls;
-			num2 = statistics.OutboundNotAcceptedCalls + statistics.DirectNotAcceptedCalls;
-			num3 = Convert.ToInt32(((double)statistics.OutboundAvarageWaitTime + (double)statistics.DirectAvarageWaitTime) / 2.0);
+			accepted = statistics.OutboundAcceptedCalls + statistics.DirectAcceptedCalls;
+			missed = statistics.OutboundNotAcceptedCalls + statistics.DirectNotAcceptedCalls;
+			averageWait = Convert.ToInt32(((double)statistics.OutboundAvarageWaitTime + (double)statistics.DirectAvarageWaitTime) / 2.0);
 			break;
 		case DialogueFilter.Inbound:
-			num = statistics.InboundAcceptedCalls;
-			num2 = statistics.InboundNotAcceptedCalls;
-			num3 = statistics.InboundAvarageWaitTime;
+			accepted = statistics.InboundAcceptedCalls;
+			missed = statistics.InboundNotAcceptedCalls;
+			averageWait = statistics.InboundAvarageWaitTime;
 			break;
 		case DialogueFilter.Outbound:
-			num = statistics.OutboundAcceptedCalls;
-			num2 = statistics.OutboundNotAcceptedCalls;
-			num3 = statistics.OutboundAvarageWaitTime;
+			accepted = statistics.OutboundAcceptedCalls;
+			missed = statistics.OutboundNotAcceptedCalls;
+			averageWait = statistics.OutboundAvarageWaitTime;
 			break;
 		case DialogueFilter.Direct:
-			num = statistics.DirectAcceptedCalls;
-			num2 = statistics.DirectNotAcceptedCalls;
-			num3 = statistics.DirectAvarageWaitTime;
+			accepted = statistics.DirectAcceptedCalls;
+			missed = statistics.DirectNotAcceptedCalls;
+			averageWait = statistics.DirectAvarageWaitTime;
 			break;
 		case DialogueFilter.None:
 		case DialogueFilter.All:
-			num = statistics.AcceptedCalls;
-			num2 = statistics.NotAcceptedCalls;
-			num3 = statistics.AvarageWaitTime;
+			accepted = statistics.AcceptedCalls;
+			missed = statistics.NotAcceptedCalls;
+			averageWait = statistics.AvarageWaitTime;
 			break;
 		}
 		ParseWaitTimes(statistics);
-		if (num > 0)
+		if (accepted > 0)
 		{
-			Accepted.MaxValueSet[ExtendedModalityType.Call] = num + num2;
+			Accepted.MaxValueSet[ExtendedModalityType.Call] = accepted + missed;
 		}
 		else
 		{
 			Accepted.MaxValueSet[ExtendedModalityType.Call] = 0.0;
 		}
-		Accepted.ValueSet[ExtendedModalityType.Call] = num;
+		Accepted.ValueSet[ExtendedModalityType.Call] = accepted;
 		Accepted.UpdateValues();
-		if (num2 > 0)
+		if (missed > 0)
 		{
-			Missed.MaxValueSet[ExtendedModalityType.Call] = num + num2;
+			Missed.MaxValueSet[ExtendedModalityType.Call] = accepted + missed;
 		}
 		else
 		{
 			Missed.MaxValueSet[ExtendedModalityType.Call] = 0.0;
 		}
-		Missed.ValueSet[ExtendedModalityType.Call] = num2;
+		Missed.ValueSet[ExtendedModalityType.Call] = missed;
 		Missed.UpdateValues();
-		int num4 = ((_answered.Count > 0) ? _answered.Max() : 0);
-		TimeSpan timeSpan = TimeSpan.FromSeconds(num4);
+		int longestWait = ((_answered.Count > 0) ? _answered.Max() : 0);
+		TimeSpan timeSpan = TimeSpan.FromSeconds(longestWait);
 		LongestWait = timeSpan.ToString("hh\\:mm\\:ss");
-		TimeSpan timeSpan2 = TimeSpan.FromSeconds(num3);
-		AverageWait = timeSpan2.ToString("hh\\:mm\\:ss");
-		int num5 = num4;
+		TimeSpan averageWaitTime = TimeSpan.FromSeconds(averageWait);
+		AverageWait = averageWaitTime.ToString("hh\\:mm\\:ss");
+		int queueTime = longestWait;
 		if (!string.IsNullOrEmpty(QueueTimeType) && QueueTimeType.ToLower() == "average")
 		{
-			num5 = num3;
-			timeSpan = TimeSpan.FromSeconds(num5);
+			queueTime = averageWait;
+			timeSpan = TimeSpan.FromSeconds(queueTime);
 		}
-		if (num5 > 0)
+		if (queueTime > 0)
 		{
 			QueueTime.MaxValueSet[ExtendedModalityType.Call] = ((_answered.Count > 0) ? _answered.Max() : 0);
 		}
@@ -1909,12 +1908,12 @@ public class CallStatisticsViewModel : ObservableRecipient
 		{
 			QueueTime.MaxValueSet[ExtendedModalityType.Call] = 0.0;
 		}
-		QueueTime.ValueSet[ExtendedModalityType.Call] = num5;
+		QueueTime.ValueSet[ExtendedModalityType.Call] = queueTime;
 		QueueTime.UpdateValues();
 		Answer30s = _answered.Count((int i) => i < 30).ToString();
 		QuickDropped = _unAnswered.Count((int i) => i < _settingQuickDropValue).ToString();
-		double num6 = CalculateSLA(statistics, num, num2);
-		if (num6 > 0.0)
+		double sla = CalculateSLA(statistics, accepted, missed);
+		if (sla > 0.0)
 		{
 			SLA.MaxValueSet[ExtendedModalityType.Call] = 100.0;
 		}
@@ -1922,7 +1921,7 @@ public class CallStatisticsViewModel : ObservableRecipient
 		{
 			SLA.MaxValueSet[ExtendedModalityType.Call] = 0.0;
 		}
-		SLA.ValueSet[ExtendedModalityType.Call] = num6;
+		SLA.ValueSet[ExtendedModalityType.Call] = sla;
 		SLA.UpdateValues();
 		WeakReferenceMessenger.Default.Send(new UpdateMenuNotificationMessage(OpenMenuOption.Dashboard, string.Empty, Math.Round(SLA.Value).ToString(Thread.CurrentThread.CurrentUICulture)));
 	}
