@@ -110,10 +110,10 @@ namespace Solsaren.Jalvatra.Snapper.Service
                         break;
                     case "Wrapup":
                         var backupTime = (TimeSpan)messageArguments[0];
-                        var startWrapUpNotificationTimer = (bool)messageArguments[1];
+                        var updateWrapUpNotificationTimer = (bool)messageArguments[1];
                         // When this flag is true, a third TimeSpan argument is read and the timer
                         // is updated; otherwise it is started with the backup time only.
-                        if (startWrapUpNotificationTimer)
+                        if (updateWrapUpNotificationTimer)
                             ActionCenterControl!.SendUpdateWrapUpNotificationTimer(backupTime, (TimeSpan)messageArguments[2]);
                         else
                             ActionCenterControl!.SendStartWrapUpNotificationTimer(backupTime);
