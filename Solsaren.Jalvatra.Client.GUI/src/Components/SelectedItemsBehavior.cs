@@ -51,22 +51,18 @@ namespace Solsaren.Jalvatra.Client.GUI.Components
     {
       var behavior = (SelectedItemsBehavior)target;
 
-      // When the combo has no ItemsSource, any SelectedItems change detaches from the previous
-      // list instead of attaching.
-      if (behavior.ComboBox.ItemsSource == null && behavior.LastCollection != null)
-      {
-        behavior.LastCollection.CollectionChanged -= behavior.ContextSelectedItems_CollectionChanged;
-        behavior.UnloadListSubscription();
-        behavior.LastCollection = null;
-
-        return;
-      }
-
+      // The previous list is always detached. When the combo has no ItemsSource, a change away
+      // from a list only detaches and attaches nothing.
       if (behavior.LastCollection != null)
       {
         behavior.LastCollection.CollectionChanged -= behavior.ContextSelectedItems_CollectionChanged;
         behavior.UnloadListSubscription();
         behavior.LastCollection = null;
+
+        if (behavior.ComboBox.ItemsSource == null)
+        {
+          return;
+        }
       }
 
       var collection = args.NewValue as INotifyCollectionChanged;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
 using Solsaren.Jalvatra.Generic;
 using Solsaren.Jalvatra.Snapper.Enum;
 using Solsaren.Jalvatra.Snapper.FrameworkShared.Configuration;
