@@ -421,9 +421,7 @@ namespace Solsaren.Jalvatra.Snapper.ViewModel
         {
             if (e.PropertyName.Equals("DisplayName"))
             {
-                // As with the contact, only the first DisplayName change is taken. The Status
-                // subscription ends with it because both share this handler.
-                _agent.PropertyChanged -= OnAgentPropertyChanged;
+                // The handler stays subscribed, as it also carries the Status changes.
                 AgentDisplayName = _agent.DisplayName;
             }
             else if (e.PropertyName.Equals("Status"))

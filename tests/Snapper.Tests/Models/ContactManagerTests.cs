@@ -7,6 +7,7 @@ using Solsaren.Jalvatra.Client.Generic;
 using Solsaren.Jalvatra.Client.GUI.Models;
 using Solsaren.Jalvatra.Client.Interface.Authentication;
 using Solsaren.Jalvatra.Generic;
+using Solsaren.Jalvatra.Snapper.ViewModel;
 using Stubs.SkypeForBusiness;
 using Xunit;
 using GuiContactManager = Solsaren.Jalvatra.Client.GUI.Core.ContactManager;
@@ -62,6 +63,23 @@ namespace Snapper.Tests.Models
 
             Assert.Equal(("+4930123456", Status.Offline), (contact.DisplayName, contact.Status));
             Assert.Empty(contact.EndPointList);
+        }
+
+        /// <summary>
+        /// The call statistics show a call's agent as the contact this manager gives, initialised;
+        /// the agent's status keeps following it after a rename.
+        /// </summary>
+        [Fact]
+        public async Task A_calls_agent_follows_the_agents_status_after_the_agent_is_renamed()
+        {
+            AddressBook.Add("sip:grace.hopper@navy.example", "Grace Hopper", new Dictionary<ContactPropertyType, object> { [ContactPropertyType.Availability] = 3500 });
+            var call = new CallInfoViewModel { Agent = await _contacts.GetContactBySipUriAsync(new SipUri("sip:grace.hopper@navy.example")) };
+            await call.Agent.InitAsync(false);
+
+            AddressBook.Update("sip:grace.hopper@navy.example", ContactPropertyType.DisplayName, "Rear Admiral Hopper");
+            AddressBook.Update("sip:grace.hopper@navy.example", ContactPropertyType.Availability, 6500);
+
+            Assert.Equal(("Rear Admiral Hopper", Status.Busy), (call.AgentDisplayName, call.AgentStatus));
         }
     }
 }
