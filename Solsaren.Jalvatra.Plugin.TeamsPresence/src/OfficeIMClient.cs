@@ -91,12 +91,13 @@ namespace Solsaren.Jalvatra.Plugin.TeamsPresence
                 if (hrQueryInterface != 0)
                 {
                     _log?.Error($"IM client doesn't support {nameof(IUCOfficeIntegration)}", null, nameof(EnsureOI));
+                    _officeIntegration = null;
                     return false;
                 }
 
-                // Versions are tried newest first: 15, then 14, then 13.
-                // _office_integration_version keeps the last one tried, so after a failure it
-                // stays at 13.
+                // Versions are tried newest first: 15, then 14, then 13, on every attempt.
+                // _office_integration_version keeps the one that answered.
+                _office_integration_version = "15.0.0.0";
                 if (_officeIntegration.GetAuthenticationInfo(_office_integration_version).Equals("<authenticationinfo>"))
                 {                    
                     _log?.Info("IM client office integration succeeded for version 15", null, nameof(EnsureOI));
@@ -116,9 +117,10 @@ namespace Solsaren.Jalvatra.Plugin.TeamsPresence
                     _log?.Info("IM client office integration succeeded for version 13", null, nameof(EnsureOI));
                     return true;
                 }
-                // When no version matches, _officeIntegration still holds the created object, so a
-                // later EnsureOI returns true early without trying the versions again.
+                // When no version matches, the created object is dropped, so the next
+                // ConnectToIMClient starts over from the registry lookup.
                 _log?.Error("IM client doesn't support office integration version 15, 14 or 13", null, nameof(EnsureOI));
+                _officeIntegration = null;
             }
             catch (Exception exception)
             {
@@ -137,8 +139,7 @@ namespace Solsaren.Jalvatra.Plugin.TeamsPresence
                     _log?.Error(exception, nameof(EnsureOI));
                 }
 
-                // The reference is cleared only on an exception, so the next call starts over from
-                // the registry lookup.
+                // The reference is cleared, so the next call starts over from the registry lookup.
                 _officeIntegration = null;
             }
             return false;
@@ -335,7 +336,7 @@ namespace Solsaren.Jalvatra.Plugin.TeamsPresence
             }
             else if (availability > 12000 && availability <= 17999)
             {
-                imPresence.Presence = Presence.DoNotDisturb;
+                imPresence.Presence = Presence.Away;
                 imPresence.Code = 15500;
             }
             else if (availability > 6000 && availability <= 8999)
@@ -345,7 +346,7 @@ namespace Solsaren.Jalvatra.Plugin.TeamsPresence
             }
             else if (availability > 9000 && availability <= 11999)
             {
-                imPresence.Presence = Presence.Away;
+                imPresence.Presence = Presence.DoNotDisturb;
                 imPresence.Code = 9500;
             }
 

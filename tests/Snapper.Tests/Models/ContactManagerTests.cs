@@ -72,14 +72,14 @@ namespace Snapper.Tests.Models
         [Fact]
         public async Task A_calls_agent_follows_the_agents_status_after_the_agent_is_renamed()
         {
-            AddressBook.Add("sip:grace.hopper@navy.example", "Grace Hopper", new Dictionary<ContactPropertyType, object> { [ContactPropertyType.Availability] = 3500 });
-            var call = new CallInfoViewModel { Agent = await _contacts.GetContactBySipUriAsync(new SipUri("sip:grace.hopper@navy.example")) };
+            AddressBook.Add("sip:mary.jackson@langley.example", "Mary Winston", new Dictionary<ContactPropertyType, object> { [ContactPropertyType.Availability] = 3500 });
+            var call = new CallInfoViewModel { Agent = await _contacts.GetContactBySipUriAsync(new SipUri("sip:mary.jackson@langley.example")) };
             await call.Agent.InitAsync(false);
 
-            AddressBook.Update("sip:grace.hopper@navy.example", ContactPropertyType.DisplayName, "Rear Admiral Hopper");
-            AddressBook.Update("sip:grace.hopper@navy.example", ContactPropertyType.Availability, 6500);
+            AddressBook.Update("sip:mary.jackson@langley.example", ContactPropertyType.DisplayName, "Mary Jackson");
+            AddressBook.Update("sip:mary.jackson@langley.example", ContactPropertyType.Availability, 6500);
 
-            Assert.Equal(("Rear Admiral Hopper", Status.Busy), (call.AgentDisplayName, call.AgentStatus));
+            Assert.Equal(("Mary Jackson", Status.Busy), (call.AgentDisplayName, call.AgentStatus));
         }
     }
 }

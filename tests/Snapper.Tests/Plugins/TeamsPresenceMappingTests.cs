@@ -50,9 +50,9 @@ namespace Snapper.Tests.Plugins
         [Theory]
         [InlineData(3500, "", Presence.Available, 3500)]
         [InlineData(6500, "on-the-phone", Presence.Busy, 6500)]
-        [InlineData(9500, "", Presence.Away, 9500)]
-        [InlineData(12500, "", Presence.DoNotDisturb, 15500)]
-        [InlineData(15500, "", Presence.DoNotDisturb, 15500)]
+        [InlineData(9500, "", Presence.DoNotDisturb, 9500)]
+        [InlineData(12500, "", Presence.Away, 15500)]
+        [InlineData(15500, "", Presence.Away, 15500)]
         [InlineData(18500, "", Presence.Offline, 18000)]
         public void A_presence_the_Teams_client_pushes_for_my_own_contact_gives_the_code_of_its_availability_and_keeps_its_activity(
             int availability, string activity, Presence presence, int code)
