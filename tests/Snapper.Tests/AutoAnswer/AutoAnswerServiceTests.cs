@@ -43,7 +43,9 @@ namespace Snapper.Tests.AutoAnswer
             await Task.Delay(500);
             Assert.Equal(ModalityState.Notified, call.Voice.State);
             Assert.True(await AgentWorkplace.EventuallyAsync(() => call.Voice.State == ModalityState.Connected, _timeout));
-            Assert.True(clock.Elapsed >= TimeSpan.FromSeconds(1));
+            // The runtime's timers count on a coarser clock than the stopwatch, so the interval's
+            // delay may end a tick (a few milliseconds) before the stopwatch reaches it.
+            Assert.True(clock.Elapsed >= TimeSpan.FromSeconds(1) - TimeSpan.FromMilliseconds(20));
         }
 
         [Fact]
